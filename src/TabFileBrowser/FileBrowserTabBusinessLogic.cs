@@ -1,0 +1,18 @@
+using TormeraComponents.MM;
+using MediaManager.ViewModel;
+
+namespace MediaManager.TabFileBrowser
+{
+	/// <summary>
+	/// Holds only the tab view model it was created for.
+	/// </summary>
+	internal class FileBrowserTabBusinessLogic : IFileBrowserTabBusinessLogic
+	{
+		public FileBrowserTabBusinessLogic(FileBrowserTabVm FileBrowserTabVm)
+		{
+			this.Vm = FileBrowserTabVm;
+		}
+
+		public FileBrowserTabVm Vm { get; private set; }
+	}
+}

@@ -1,0 +1,12 @@
+namespace MediaManager.ViewModel
+{
+    /// <summary>
+    /// Picks which recording date counts among duplicates.
+    /// </summary>
+    public enum DuplicatesRecodingDate
+    {
+        Oldest,
+        Best,
+        Newest,
+    }
+}

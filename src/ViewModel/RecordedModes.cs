@@ -1,0 +1,12 @@
+namespace MediaManager.ViewModel
+{
+    /// <summary>
+    /// All applies no recorded filter.
+    /// </summary>
+    public enum RecordedModes
+    {
+        All,
+        Recorded,
+        NotRecorded,
+    }
+}
