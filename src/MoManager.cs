@@ -296,7 +296,7 @@ namespace MediaManager
 		private void OnTormeraSessionChanged(bool accountChanged)
 		{
 			MbsOperations.OnTormeraSessionChanged(accountChanged);
-			AnywhereBusinessLogic.OnTormeraSessionChanged(accountChanged);
+			AnywhereBusinessLogic.OnAudialsSessionChanged(accountChanged);
 
 			//The Session ID will change after a login/logout. 
 			//At this point we need to reset all base tracks of the playlists and they will refresh them on their own.
@@ -305,7 +305,7 @@ namespace MediaManager
 
 		private bool CanExitTormera()
 		{
-			return BackgroundJobs.CanExitTormera();
+			return BackgroundJobs.CanExitAudials();
 		}
 
 		private async void LoadAndScanAllDevices()
@@ -609,7 +609,7 @@ namespace MediaManager
 				DelayHelper.Delay(200, () => streamingDevice.IsEnabled = true);
 			}
 
-			var results = searchResults.Select(s => TormeraItemDataHelper.GetOrCreateMediaFile(s, interpretAsAudio)).NotNull().ToArray();
+			var results = searchResults.Select(s => AudialsItemDataHelper.GetOrCreateMediaFile(s, interpretAsAudio)).NotNull().ToArray();
 			AddFiles(results);
 			return results;
 		}

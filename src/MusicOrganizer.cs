@@ -219,14 +219,14 @@ namespace MediaManager
             {
                 // We need to remove search results immediately and do not run a background job (downloader jobs are running at this time) to delete them.
                 var searchResultFiles = files.OfType<MediaFile>().Where(f => f.IsSearchResult).ToList();
-                this.moManager.Data.Remove(searchResultFiles);
+                this.moManager.Data.Remove(searchResultFiles, true);
 
                 // Delete all files that are not search results
                 this.moManager.BackgroundJobs.DeleteFiles(files.Except(searchResultFiles).ToArray());
             }
             else
             {
-                this.moManager.Data.Remove(files);
+                this.moManager.Data.Remove(files, true);
             }
 
             // UpdateVms is false; the AllFiles view is reset explicitly on the next line instead.

@@ -24,7 +24,7 @@ namespace MediaManager.Anywhere
         {
             if (!Device.IsIndexUpToDate)
             {
-                await TormeraApiHelper.RefreshIndexAsync(Device.MbsId);
+                await AudialsApiHelper.RefreshIndexAsync(Device.MbsId);
 
                 // wait max 20 sec, for refreshing the index
                 var cts = new CancellationTokenSource(20000);

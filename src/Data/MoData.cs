@@ -11,7 +11,6 @@ using GalaSoft.MvvmLight.Messaging;
 using MediaManager.BackgroundJobs;
 using MediaManager.EF;
 using MediaManager.Exceptions;
-using MediaManager.LogHelper;
 using MediaManager.Model;
 using MediaManager.Progress;
 using MediaManager.Search.Music;
@@ -461,6 +460,7 @@ namespace MediaManager.Data
 			// messages are handled so that entries move to their new keys.
 			new Task(RunContinuously, TaskCreationOptions.LongRunning).Start();
             Messenger.Default.Register<IdentifierChangedMessage>(this, OnIdentifierChanged);
+            Messenger.Default.Register<DataUpdateMessage>(this, MessengerTokens.DataUpdate, Update);
 		}
 
 		public event NotifyCollectionChangedEventHandler CollectionChanged;
@@ -1480,7 +1480,7 @@ namespace MediaManager.Data
 			queue.Enqueue(new SaveItem(this, modb, progress));
 		}
 
-		public static void SaveChanges(EntityBase[] entities)
+		public static void SaveChanges(params EntityBase[] entities)
 		{
 			Messenger.Default.Send(new DataUpdateMessage(entities) { UpdateVms = false, SaveToDataBase = DataUpdateMessage.SaveMode.Now }, MessengerTokens.DataUpdate);
 		}

@@ -3,15 +3,10 @@ using System.Windows.Input;
 using Utils;
 using ManagedInterfaces;
 using MediaManager.Model;
-using MediaManager.Configuration;
-using MediaManager.Configuration.MessageTypes;
-using MediaManager.ChartData;
 using System.Windows;
 using TormeraComponents;
 using TormeraComponents.TormeraKernelBase;
 using TormeraComponents.Resources;
-using MediaManager.DataServiceCalls;
-using MediaManager.ConstData;
 using GalaSoft.MvvmLight.Messaging;
 using System.Windows.Controls;
 

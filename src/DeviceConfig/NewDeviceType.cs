@@ -11,5 +11,9 @@ namespace MediaManager.DeviceConfig
         LocalCollection,
         Android,
         iOS,
+        Folder,
+        File,
+        Google,
+        Dropbox,
     }
 }

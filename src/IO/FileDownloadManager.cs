@@ -11,7 +11,6 @@ using MediaManager.Config;
 using MediaManager.Model;
 using MediaManager.Model.Interfaces;
 using MediaManager.Utils;
-using MediaManager.Utils.Extensions;
 using BelsaTra.Utils;
 
 namespace MediaManager.IO

@@ -179,7 +179,7 @@ namespace MediaManager.Jobs
       {
           Collection = device.Collection
       };
-      TormeraItemDataHelper.UpdateMediaFile(itemData, mediaFile);
+      AudialsItemDataHelper.UpdateMediaFile(itemData, mediaFile);
       mediaFile.Session = moManager.Data.GetSession(itemData.sessionID);
 
       if (mediaFile.Device == null)

@@ -113,7 +113,7 @@ namespace MediaManager.Mbs
 			};
 			index.insTracks.AddRange(selector.Keys);
 
-			var res = TormeraApiHelper.UploadIndex(device.MbsId, index, true);
+			var res = AudialsApiHelper.UploadIndex(device.MbsId, index, true);
 			if (res == null || !AssignTrackIds)
 				return;
 			foreach (var newTrack in res.newTracks)
@@ -151,7 +151,7 @@ namespace MediaManager.Mbs
 			if (index.IsEmpty)
 				return;
 
-			var res = TormeraApiHelper.UploadIndex(device.MbsId, index, false);
+			var res = AudialsApiHelper.UploadIndex(device.MbsId, index, false);
 			if (res == null || res.missingTracks.Count > 0)
 			{
 				UploadAll();

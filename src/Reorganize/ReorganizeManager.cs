@@ -8,8 +8,6 @@ using MediaManager.Exceptions;
 using MediaManager.IO;
 using MediaManager.Scanning;
 using ManagedInterfaces;
-using MediaManager.DAL;
-using MediaManager.Mappers;
 using MediaManager.Model;
 using System.IO;
 using MediaManager.Utils;

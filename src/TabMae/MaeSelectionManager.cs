@@ -10,6 +10,7 @@ using ManagedInterfaces;
 
 using BelsaTra.ExtensionMethods;
 using BelsaTra.Utils;
+using MediaManager.ViewModel;
 
 namespace MediaManager.TabMae
 {

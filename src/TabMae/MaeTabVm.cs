@@ -10,7 +10,6 @@ using ManagedInterfaces;
 
 using MediaManager.DeviceConfig;
 using MediaManager.Model;
-using MediaManager.ModelDataAccess;
 using MediaManager.SpecializedCollections;
 using MediaManager.Utils;
 using MediaManager.ViewModel;

@@ -14,7 +14,6 @@ using jData.media;
 using ManagedInterfaces;
 using MediaManager.Model;
 using MediaManager.Model.Subscriptions;
-using MediaManager.Music;
 using MediaManager.SpecializedCollections;
 using MediaManager.Utils;
 using MediaManager.ViewModel;

@@ -14,7 +14,6 @@ using MediaManager.DeviceConfig;
 using MediaManager.SpecializedCollections.Grouping;
 using ManagedInterfaces;
 using System.Windows.Input;
-using MediaManager.BusinessLogic;
 using TormeraItems;
 using ItemListControls;
 using MediaManager.ItemDisplay;

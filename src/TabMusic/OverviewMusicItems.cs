@@ -4,7 +4,6 @@ using MediaManager.SpecializedCollections.Grouping;
 using MediaManager.Utils;
 using MediaManager.ViewModel;
 using MediaManager.ViewModel.FilesView;
-using MediaManager.Widgets;
 using Music;
 using SearchMusic;
 using System;

@@ -2,8 +2,7 @@ using MediaManager.ViewModel;
 using System.Windows.Input;
 using GalaSoft.MvvmLight.Command;
 using ManagedConfig;
-using MediaManager.Properties;
-using MediaManager.SearchMusic;
+using SearchMusic;
 using Wishlist;
 
 namespace MediaManager.TabMusic

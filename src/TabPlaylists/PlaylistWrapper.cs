@@ -1,7 +1,6 @@
 using ManagedInterfaces;
 using MediaManager.Model;
 using BelsaTra.Utils;
-using TormeraItems = Tormera.UI.Views;
 
 namespace MediaManager.TabPlaylists {
   /// <summary>

@@ -6,7 +6,6 @@ using ManagedInterfaces;
 using MediaManager.Config;
 using MediaManager.IO;
 using MediaManager.Model;
-using MediaManager.Music;
 using MediaManager.Scanning;
 using MediaManager.Utils;
 using MediaManager.ViewModel;

@@ -4,12 +4,11 @@ using System.Linq;
 using MediaManager.Config;
 using MediaManager.Data;
 using MediaManager.IO;
-using MediaManager.LogHelper;
 using MediaManager.Model;
 using MediaManager.Utils;
 using TagLib;
 using File = TagLib.File;
-using Logger = MediaManager.LogHelper.Logger;
+using Logger = MediaManager.LogHelper;
 using Picture = TagLib.Picture;
 
 namespace MediaManager.Tagging
@@ -156,7 +155,7 @@ namespace MediaManager.Tagging
 			}
 		}
 
-		private static TagsCollection.MediaTypes ToMediaType(MediaTypes taglibMediaType)
+		private static TagsCollection.MediaTypes ToMediaType(TagLib.MediaTypes taglibMediaType)
 		{
 			// This relies on both enums having the same numeric values.
 			return (TagsCollection.MediaTypes)(int)taglibMediaType;

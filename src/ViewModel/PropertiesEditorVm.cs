@@ -158,7 +158,7 @@ namespace MediaManager.ViewModel
 		}
 		private void SearchMovieTags(Window owner)
 		{
-			CommandsCenterBase.SearchMovieTagsFromInternet(itemDisplayData.Files.OfType<MediaFileVm>().FirstOrDefault(), EditableData, owner, isManualyInTagsRequest: false, showResultDialog: false, manualRequest: false);
+			CommandsCenterBase.SearchMovieTagsFromInternet(itemDisplayData.Files.OfType<MediaFileVm>().FirstOrDefault(), EditableData, owner, autoSearch: false, canEditTags: false, isSaveTags: false);
 		}
 		private bool IsAutotaggingAllowed(Window owner)
 		{

@@ -4,7 +4,6 @@ using System.Linq;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
 using MediaManager.Config;
-using MediaManager.ImageTools;
 using MediaManager.ItemDisplay;
 using MediaManager.SpecializedCollections;
 using BelsaTra.Utils;

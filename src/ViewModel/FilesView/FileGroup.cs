@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
-using AudialsItems;
+using TormeraItems;
 using MediaManager.ItemDisplay;
 using MediaManager.SpecializedCollections.Grouping;
 

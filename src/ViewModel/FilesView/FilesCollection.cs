@@ -1,6 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
-using AudialsItems;
+using TormeraItems;
 using MediaManager.ItemDisplay;
 using MediaManager.SpecializedCollections;
 

@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using AudialsItems;
+using TormeraItems;
 using MediaManager.ItemDisplay;
 using MediaManager.SpecializedCollections;
 

@@ -1,0 +1,28 @@
+using System;
+
+namespace MediaManager.Model
+{
+    /// <summary>
+    /// States a file has only while the program runs, for example while a background job works on
+    /// it or while it is being recorded. They are not stored.
+    /// </summary>
+    [Flags]
+    public enum TemporaryStates
+    {
+        None = 0,
+        Processing = 1 << 0,
+        MarkedForDeletion = 1 << 1,
+        CopiedFileEntry = 1 << 2,
+        SynchronizingSubtitles = 1 << 3,
+        RecordingInProgress = 1 << 4,
+        DuringFileDeletion = 1 << 5,
+        Rescanning = 1 << 6,
+        ToBeCopied = 1 << 7,
+        ToBeDeleted = 1 << 8,
+        ToBeEdited = 1 << 9,
+        ToBeReordered = 1 << 10,
+        ToBeRescanned = 1 << 11,
+        ToBeSynced = 1 << 12,
+        ToBeTagged = 1 << 13
+    }
+}

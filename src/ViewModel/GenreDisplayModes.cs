@@ -1,0 +1,11 @@
+namespace MediaManager.ViewModel
+{
+    /// <summary>
+    /// How the genre column of the music tab shows its items: as a list or as a combo box.
+    /// </summary>
+    public enum GenreDisplayModes
+    {
+        List,
+        ComboBox,
+    }
+}
