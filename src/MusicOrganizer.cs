@@ -7,7 +7,6 @@ namespace MediaManager
     using System.Threading.Tasks;
 
     using TormeraComponents.MM;
-    using TormeraComponents.TaskDialogs;
 
     using TormeraItems;
     using Controls.TagDialog;

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using TormeraComponents;
 using TormeraComponents.ItemDisplayAndPlayer;
-using TormeraComponents.TaskDialogs;
 using TormeraComponents.VideoEditor;
 using TormeraItems;
 using GlobalPlayer;

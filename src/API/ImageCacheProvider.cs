@@ -1,5 +1,4 @@
 using MOP;
-using AudialsComponents.Utils;
 using System.Threading.Tasks;
 using System.Windows.Media;
 

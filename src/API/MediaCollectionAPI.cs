@@ -1,7 +1,6 @@
 using System.Net;
 using AudialsComponents.AudialsServerAPI;
 using AudialsComponents.Common;
-using AudialsComponents.TaskDialogs;
 using MediaManager.Model;
 using BelsaTra.Utils;
 

@@ -1,5 +1,3 @@
-using AudialsComponents.TaskDialogs;
-using AudialsComponents.VideoEditor;
 using AudialsItems;
 using BelsaTra.Utils;
 using ManagedInterfaces;
@@ -17,7 +15,6 @@ using System.Threading.Tasks;
 using MediaManager.BackgroundJobs.BackgroundJobContent;
 using Utils;
 using System.Windows;
-using Audials.Media.MAS.DeviceManagement;
 
 namespace MediaManager.BackgroundJobs
 {

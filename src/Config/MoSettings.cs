@@ -19,6 +19,7 @@ namespace MediaManager.Config
 		private string[] recentPlaylists = new string[0];
 		private bool appendNewRecordings;
 		private bool appendToBottom;
+		private string pcMusicFolder;
 
 		/// <summary>
 		/// The module's data folder; set by the program that loads the module before the first
@@ -102,6 +103,15 @@ namespace MediaManager.Config
 		{
 			get { return appendToBottom; }
 			set { appendToBottom = value; Save(); }
+		}
+
+		/// <summary>
+		/// The music folder the PC device gets when it is created; null means this machine's.
+		/// </summary>
+		public string PcMusicFolder
+		{
+			get { return pcMusicFolder; }
+			set { pcMusicFolder = value; Save(); }
 		}
 
 		private static string GetFolder(string subFolder)

@@ -13,7 +13,6 @@ using MediaManager.EF;
 using MediaManager.Exceptions;
 using MediaManager.Model;
 using MediaManager.Progress;
-using MediaManager.Search.Music;
 using MediaManager.Utils;
 using BelsaTra.Utils;
 using MediaFileInfo = MediaManager.Model.MediaFileInfo;

@@ -1,5 +1,4 @@
 using AudialsComponents;
-using AudialsComponents.TaskDialogs;
 using GalaSoft.MvvmLight.Messaging;
 using ManagedInterfaces;
 using MediaManager.IO;

@@ -397,8 +397,9 @@ namespace MediaManager.DeviceConfig
 		}
 
 		/// <summary>
-		/// The PC device of a new data folder: the music and video folders of this machine's user,
-		/// or folders in the data folder where the machine names none.
+		/// The PC device of a new data folder: the music folder the settings give, else the music and
+		/// video folders of this machine's user, or folders in the data folder where the machine names
+		/// none.
 		/// </summary>
 		private static Device CreatePcDevice()
 		{
@@ -408,7 +409,7 @@ namespace MediaManager.DeviceConfig
 				Name = PcDeviceId,
 				Type = DeviceTypes.Fix,
 				IsEnabled = true,
-				AudioBaseFolder = new RootDirectory(GetUserFolder(Environment.SpecialFolder.MyMusic, "Music")),
+				AudioBaseFolder = new RootDirectory(MoSettings.Instance.PcMusicFolder ?? GetUserFolder(Environment.SpecialFolder.MyMusic, "Music")),
 				VideoBaseFolder = new RootDirectory(GetUserFolder(Environment.SpecialFolder.MyVideos, "Videos"))
 			};
 

@@ -6,7 +6,6 @@ using MediaManager.Model;
 using System.Windows;
 using TormeraComponents;
 using TormeraComponents.TormeraKernelBase;
-using TormeraComponents.Resources;
 using GalaSoft.MvvmLight.Messaging;
 using System.Windows.Controls;
 

@@ -9,7 +9,6 @@ using ManagedInterfaces;
 using MediaManager.Anywhere;
 using MediaManager.Config;
 using MediaManager.Model;
-using MediaManager.Model.Interfaces;
 using MediaManager.Utils;
 using BelsaTra.Utils;
 

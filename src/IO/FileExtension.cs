@@ -1,5 +1,4 @@
 using MediaManager.Model;
-using MediaManager.Model.Interfaces;
 
 namespace MediaManager.IO
 {

@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using TormeraComponents;
-using TormeraComponents.TaskDialogs;
 using MediaManager.Data;
 using MediaManager.IO;
 using MediaManager.Model;

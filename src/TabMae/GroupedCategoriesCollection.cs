@@ -5,7 +5,6 @@ using System.Linq;
 using GalaSoft.MvvmLight.Messaging;
 
 using GlobalPlayer;
-using GlobalPlayer.MediaItemCollection;
 
 using ManagedInterfaces;
 

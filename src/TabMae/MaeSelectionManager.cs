@@ -8,7 +8,6 @@ using TormeraComponents;
 
 using ManagedInterfaces;
 
-using BelsaTra.ExtensionMethods;
 using BelsaTra.Utils;
 using MediaManager.ViewModel;
 

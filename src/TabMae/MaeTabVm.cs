@@ -13,7 +13,6 @@ using MediaManager.Model;
 using MediaManager.SpecializedCollections;
 using MediaManager.Utils;
 using MediaManager.ViewModel;
-using MediaManager.ViewModel.Devices;
 using MediaManager.ViewModel.FilesView;
 
 using BelsaTra;

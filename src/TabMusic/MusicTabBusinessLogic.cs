@@ -13,18 +13,14 @@ using GalaSoft.MvvmLight.Messaging;
 using jData.media;
 using ManagedInterfaces;
 using MediaManager.Model;
-using MediaManager.Model.Subscriptions;
 using MediaManager.SpecializedCollections;
 using MediaManager.Utils;
 using MediaManager.ViewModel;
 using MediaManager.ViewModel.FilesView;
-using MediaManager.ViewModel.Rows;
 using Music;
 using NewArtistBrowser;
 using BelsaTra.ArtistBrowser;
 using BelsaTra.Utils;
-using BelsaTra.Utils.Collections;
-using Rules;
 using Mess = GalaSoft.MvvmLight.Messaging.Messenger;
 
 namespace MediaManager.TabMusic {

@@ -15,7 +15,6 @@ using MediaManager.SpecializedCollections.Grouping;
 using ManagedInterfaces;
 using System.Windows.Input;
 using TormeraItems;
-using ItemListControls;
 using MediaManager.ItemDisplay;
 using MediaManager.ViewModel.FilesView;
 

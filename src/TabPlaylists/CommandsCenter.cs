@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using TormeraComponents.TaskDialogs;
 using GalaSoft.MvvmLight.Messaging;
 using ManagedInterfaces;
 using MediaManager.Model;

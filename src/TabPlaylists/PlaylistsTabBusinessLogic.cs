@@ -1,6 +1,5 @@
 using TormeraComponents.TormeraSync;
 using TormeraComponents.MM;
-using TormeraComponents.TaskDialogs;
 using GalaSoft.MvvmLight.Messaging;
 using ManagedInterfaces;
 using MediaManager.Config;

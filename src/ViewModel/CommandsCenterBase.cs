@@ -11,34 +11,24 @@ using System.Windows.Input;
 using MediaManager.Commands;
 using TormeraComponents;
 using TormeraComponents.Utils;
-using CmfConnector;
 using GalaSoft.MvvmLight.Messaging;
 using ManagedInterfaces;
 using MediaDevices;
 using MediaManager.Config;
-using MediaManager.EF.Extensions;
 using MediaManager.IO;
 using MediaManager.Jobs;
 using MediaManager.Model;
-using MediaManager.Model.ModelExtensions;
 using MediaManager.Progress;
 using MediaManager.Tagging;
 using MediaManager.TabPlaylists;
 using MediaManager.Utils;
-using BelsaTra.Mvvm.Dialogs;
-using BelsaTra.Utils.Commands;
 using Wishlist;
 using Track = MediaDevices.Track;
 using System.IO.Pipes;
-using BelsaTra.Drawing;
-using MediaManager.Model.CmfMigrationFromCF;
 using System.Drawing.Imaging;
 using TormeraItems;
-using GUI.BarsRadiosPanel;
 using TormeraGUI;
-using TormeraData;
 using MediaManager.ItemDisplay;
-using MoConnector;
 
 
 namespace MediaManager.ViewModel

@@ -7,8 +7,6 @@ using System.Linq;
 using MediaManager.Model;
 using MediaManager.Utils;
 using System;
-using TormeraComponents.Shell.AsioRouting;
-using SongID.Model;
 using System.Windows.Data;
 using System.IO;
 using System.Windows;
@@ -16,8 +14,6 @@ using System.Windows.Controls;
 using ManagedInterfaces;
 using System.ComponentModel;
 using GalaSoft.MvvmLight.CommandWpf;
-using TagsCloudControl;
-using CoverManager;
 using MediaManager.ItemDisplay;
 
 namespace MediaManager.ViewModel

@@ -1,4 +1,3 @@
-using AudialsComponents.Infrastructure;
 using AudialsItems;
 using GlobalPlayer;
 using ManagedInterfaces;

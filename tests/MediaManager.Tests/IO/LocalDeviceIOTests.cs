@@ -130,11 +130,13 @@ namespace MediaManager.Tests.IO
 		}
 
 		[Fact]
-		public async Task AMissingRootFolderStopsTheFileTree()
+		public async Task AMissingRootFolderGivesAnEmptyFileTree()
 		{
 			var tree = new FileTree(device.IO.GetDirectory(Path.Combine(folder, "missing")));
 
-			await Assert.ThrowsAsync<DirectoryNotFoundException>(() => tree.BuildAsync(null));
+			await tree.BuildAsync(null);
+
+			Assert.Empty(tree.Root.GetAllChildren(true).SelectMany(n => n.Files));
 		}
 
 		[Fact]

@@ -1,4 +1,0 @@
-// Stand-in for the maker's collection helpers: the module imports the namespace but uses nothing from it.
-namespace BelsaTra.Utils.Collections
-{
-}
