@@ -119,7 +119,6 @@ namespace MediaManager.Model
 
         public FlagTypes Flags { get; set; }
 
-        [XmlIgnore]
         public TemporaryStates TemporaryStates { get; set; }
 
         /// <summary>

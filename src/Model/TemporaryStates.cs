@@ -3,8 +3,8 @@ using System;
 namespace MediaManager.Model
 {
     /// <summary>
-    /// States a file has only while the program runs, for example while a background job works on
-    /// it or while it is being recorded. They are not stored.
+    /// States of a file while work on it is pending or running, for example a background job or a
+    /// recording. They are stored, so pending work resumes after a restart.
     /// </summary>
     [Flags]
     public enum TemporaryStates

@@ -263,8 +263,9 @@ namespace MediaManager.Reorganize
             Rule used = FindRule(file, out string parentPath);
             rule = rule ?? used;
             string path = file.Path;
-            // Without a rule the current path is used, so an unruled file maps to itself.
-            string relativePath = rule?.GetPath(file) ?? path;
+            // Without a rule, or when the rule gives no path (e.g. it is invalid), the current path
+            // is used below, so such a file maps to itself.
+            string relativePath = rule?.GetPath(file);
 
             if (string.IsNullOrEmpty(relativePath))
             {

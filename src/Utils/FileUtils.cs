@@ -90,8 +90,9 @@ namespace MediaManager.Utils
         #region Names and paths
 
         /// <summary>
-        /// Makes a string usable as one file or folder name: invalid characters become '_', and
-        /// trailing dots and spaces are cut, e.g. "AC/DC: Live." gives "AC_DC_ Live".
+        /// Makes a string usable in a file or folder name: invalid characters become '_', e.g.
+        /// "AC/DC: Live" gives "AC_DC_ Live". Nothing is cut, since the string may be only a part
+        /// of a name (a rule's "{TrackNumber}" gives "3 " before the title).
         /// </summary>
         public static string AssureValidName(this string name)
         {
@@ -102,12 +103,13 @@ namespace MediaManager.Utils
             foreach (char c in name)
                 sb.Append(invalidNameChars.Contains(c) ? '_' : c);
 
-            return sb.ToString().TrimEnd('.', ' ');
+            return sb.ToString();
         }
 
         /// <summary>
-        /// Makes every folder and file name of a path valid; the root ("C:\", "\\server\share\" or
-        /// "/") is kept, both '\' and '/' separate parts, and empty parts are dropped.
+        /// Makes every folder and file name of a path valid and cuts their trailing dots and
+        /// spaces; the root ("C:\", "\\server\share\" or "/") is kept, both '\' and '/' separate
+        /// parts, and empty parts are dropped.
         /// </summary>
         public static string AssureValidPath(this string path)
         {
@@ -125,7 +127,7 @@ namespace MediaManager.Utils
 
             var parts = path.Substring(root.Length)
                             .Split('\\', '/')
-                            .Select(p => p.AssureValidName())
+                            .Select(p => p.AssureValidName().TrimEnd('.', ' '))
                             .Where(p => p.Length > 0);
 
             return root + string.Join(Path.DirectorySeparatorChar.ToString(), parts);
@@ -133,7 +135,7 @@ namespace MediaManager.Utils
 
         /// <summary>
         /// Gives a path on the device that no other file uses: the path itself when it is free or
-        /// is the file's current path, otherwise the first free "name (1).ext", "name (2).ext", ...
+        /// is the file's current path, otherwise the first free "name_1.ext", "name_2.ext", ...
         /// A path is used when it exists on the device or a stored file of the device has it.
         /// fileExists, when given, answers the check for the path itself without looking.
         /// </summary>
@@ -154,7 +156,7 @@ namespace MediaManager.Utils
 
             for (int i = 1; ; i++)
             {
-                string candidate = Path.Combine(folder, $"{name} ({i}){extension}");
+                string candidate = Path.Combine(folder, $"{name}_{i}{extension}");
 
                 if (currentPath != null && string.Equals(candidate, currentPath, StringComparison.OrdinalIgnoreCase))
                     return candidate;

@@ -2,11 +2,13 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using MediaManager.Data;
 using MediaManager.Model;
+using MediaManager.Tests.Config;
 using Xunit;
 
 namespace MediaManager.Tests.Data
 {
-	public class MoDataCollectionChangedNotifierTests
+	[Collection(DataFolderCollection.Name)]
+	public class MoDataCollectionChangedNotifierTests : DataFolderTestBase
 	{
 		[Fact]
 		public void ChangesInABlockAreReportedWhenTheOutermostBlockEnds()

@@ -13,7 +13,7 @@ namespace MediaManager.Tests.IO
 		[Fact]
 		public void NamesLoseTheCharactersWindowsDoesNotAllow()
 		{
-			Assert.Equal("AC_DC_ Live", "AC/DC: Live.".AssureValidName());
+			Assert.Equal("AC_DC_ Live.", "AC/DC: Live.".AssureValidName());
 			Assert.Equal("a_b_c", FileUtils.AssureValidName("a?b*c"));
 			Assert.Equal("", FileUtils.AssureValidName(null));
 		}
@@ -26,6 +26,7 @@ namespace MediaManager.Tests.IO
 
 			Assert.Equal(root + "Music" + sep + "A_B" + sep + "x.mp3", FileUtils.AssureValidPath(root + @"Music\A?B\x.mp3"));
 			Assert.Equal("Artist" + sep + "Title.mp3", FileUtils.AssureValidPath(@"Artist\\Title.mp3"));
+			Assert.Equal("Live" + sep + "3 Bijou.mp3", FileUtils.AssureValidPath(@"Live. \3 Bijou.mp3 "));
 		}
 
 		[Fact]

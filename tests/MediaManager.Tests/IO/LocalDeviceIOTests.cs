@@ -106,11 +106,11 @@ namespace MediaManager.Tests.IO
 			Assert.Equal(path, FileUtils.GetFinalPath(device, path));
 
 			File.WriteAllText(path, "x");
-			Assert.Equal(Path.Combine(folder, "Song (1).mp3"), FileUtils.GetFinalPath(device, path));
+			Assert.Equal(Path.Combine(folder, "Song_1.mp3"), FileUtils.GetFinalPath(device, path));
 			Assert.Equal(path, FileUtils.GetFinalPath(device, path, path));
 
-			File.WriteAllText(Path.Combine(folder, "Song (1).mp3"), "x");
-			Assert.Equal(Path.Combine(folder, "Song (2).mp3"), FileUtils.GetFinalPath(device, path));
+			File.WriteAllText(Path.Combine(folder, "Song_1.mp3"), "x");
+			Assert.Equal(Path.Combine(folder, "Song_2.mp3"), FileUtils.GetFinalPath(device, path));
 		}
 
 		[Fact]

@@ -3,11 +3,13 @@ using MediaManager.Data;
 using MediaManager.DeviceConfig;
 using MediaManager.Model;
 using MediaManager.ViewModel;
+using MediaManager.Tests.Config;
 using Xunit;
 
 namespace MediaManager.Tests.ViewModel
 {
-	public class DataVmTests
+	[Collection(DataFolderCollection.Name)]
+	public class DataVmTests : DataFolderTestBase
 	{
 		[Fact]
 		public void FilesAndTheirGroupsFollowTheData()

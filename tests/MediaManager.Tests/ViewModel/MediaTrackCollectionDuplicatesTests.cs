@@ -2,11 +2,13 @@ using System.Collections.Generic;
 using System.Linq;
 using MediaManager.Model;
 using MediaManager.ViewModel;
+using MediaManager.Tests.Config;
 using Xunit;
 
 namespace MediaManager.Tests.ViewModel
 {
-	public class MediaTrackCollectionDuplicatesTests
+	[Collection(DataFolderCollection.Name)]
+	public class MediaTrackCollectionDuplicatesTests : DataFolderTestBase
 	{
 		private static MediaFileVm NewFile(string path, string artist, string title, int qualityScore)
 		{

@@ -5,11 +5,13 @@ using MediaManager.DeviceConfig;
 using MediaManager.Model;
 using MediaManager.SpecializedCollections;
 using MediaManager.ViewModel;
+using MediaManager.Tests.Config;
 using Xunit;
 
 namespace MediaManager.Tests.ViewModel
 {
-	public class TrackRichViewTests
+	[Collection(DataFolderCollection.Name)]
+	public class TrackRichViewTests : DataFolderTestBase
 	{
 		private static MediaFile NewFile(Collection collection, string path, string artist, string title, int qualityScore)
 		{

@@ -1,0 +1,139 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using MediaManager.BackgroundJobs;
+using MediaManager.IO;
+using MediaManager.Model;
+using MediaManager.Tests.Config;
+using MediaManager.Utils;
+using Xunit;
+
+namespace MediaManager.Tests.BackgroundJobs
+{
+	/// <summary>
+	/// The background jobs behind the music organizer's saving of tags and deleting of files, run
+	/// on a local device. The jobs reach the module's tags analyzer and data through MoManager.
+	/// </summary>
+	[Collection(DataFolderCollection.Name)]
+	public class SaveTagsAndDeleteJobTests : DataFolderTestBase
+	{
+		private readonly string music;
+		private readonly Device device;
+		private readonly Collection collection;
+
+		public SaveTagsAndDeleteJobTests()
+		{
+			music = Path.Combine(Folder, "music");
+			Directory.CreateDirectory(music);
+			DeviceIO.Factory = new DeviceIOFactory();
+			device = new Device { Id = "Jobs", Name = "Jobs", Type = DeviceTypes.Fix, AudioBaseFolder = new RootDirectory(music) };
+			collection = new Collection { Device = device };
+		}
+
+		/// <summary>
+		/// A few silent MPEG-1 layer III frames, tagged through TagLib.
+		/// </summary>
+		private string WriteMp3(string name)
+		{
+			var path = Path.Combine(music, name);
+			var frame = new byte[417];
+			frame[0] = 0xFF;
+			frame[1] = 0xFB;
+			frame[2] = 0x90;
+			frame[3] = 0x64;
+			using (var stream = File.Create(path))
+			{
+				for (int i = 0; i < 40; i++)
+				{
+					stream.Write(frame, 0, frame.Length);
+				}
+			}
+			using (var file = TagLib.File.Create(path))
+			{
+				file.Tag.Performers = new[] { "Old Artist" };
+				file.Tag.Title = "Old Title";
+				file.Tag.Genres = new[] { "Old Genre" };
+				file.Save();
+			}
+			return path;
+		}
+
+		private static void Run(BackgroundJob job, params FileBase[] files)
+		{
+			job.AddNewFiles(files.ToDictionary(f => f, f => f.TemporaryStates));
+			job.Run();
+		}
+
+		[Fact]
+		public void ASaveTagsJobWritesTheLibraryTagsIntoTheFile()
+		{
+			var path = WriteMp3("a.mp3");
+			var mediaFile = new MediaFile
+			{
+				Collection = collection,
+				Path = path,
+				Artist = "New Artist",
+				Album = "New Album",
+				PureTitle = "New Title",
+				TitleSuffix = "(Live)",
+				Year = 2001,
+				TemporaryStates = TemporaryStates.ToBeTagged,
+			};
+			var job = new SaveTagsJob(device);
+
+			Run(job, mediaFile);
+
+			Assert.Equal(FileStates.Success, job.GetFileItem(mediaFile).State);
+			Assert.Equal(TemporaryStates.None, mediaFile.TemporaryStates);
+			using (var file = TagLib.File.Create(path))
+			{
+				Assert.Equal("New Artist", file.Tag.JoinedPerformers);
+				Assert.Equal("New Album", file.Tag.Album);
+				Assert.Equal("New Title (Live)", file.Tag.Title);
+				Assert.Equal(2001u, file.Tag.Year);
+				Assert.Empty(file.Tag.Genres);
+			}
+			Assert.Equal(new FileInfo(path).Length, mediaFile.Size);
+			Assert.Equal(FileUtils.BuildFileHash(path), mediaFile.Hash);
+		}
+
+		[Fact]
+		public void FilesTheSaveTagsJobCannotTagFailAndKeepTheirState()
+		{
+			var other = new OtherFile { Collection = collection, Path = Path.Combine(music, "a.txt"), TemporaryStates = TemporaryStates.ToBeTagged };
+			File.WriteAllText(other.Path, "text");
+			var missing = new MediaFile { Collection = collection, Path = Path.Combine(music, "missing.mp3"), TemporaryStates = TemporaryStates.ToBeTagged };
+			var job = new SaveTagsJob(device);
+
+			Run(job, other, missing);
+
+			Assert.Equal(FailReasons.TagsNotSupported, job.GetFileItem(other).FailReason);
+			Assert.Equal(FailReasons.MissingFile, job.GetFileItem(missing).FailReason);
+			Assert.All(new FileBase[] { other, missing }, f =>
+			{
+				Assert.Equal(FileStates.Failed, job.GetFileItem(f).State);
+				Assert.Equal(TemporaryStates.ToBeTagged, f.TemporaryStates);
+			});
+			Assert.Equal("text", File.ReadAllText(other.Path));
+		}
+
+		[Fact]
+		public void ADeleteJobDeletesTheFileAndAFileAlreadyGoneCountsAsDeleted()
+		{
+			var present = new MediaFile { Collection = collection, Path = WriteMp3("a.mp3"), TemporaryStates = TemporaryStates.ToBeDeleted };
+			var gone = new MediaFile { Collection = collection, Path = Path.Combine(music, "gone.mp3"), TemporaryStates = TemporaryStates.ToBeDeleted };
+			var kept = WriteMp3("kept.mp3");
+			var job = new DeleteJob(device);
+
+			Run(job, present, gone);
+
+			Assert.False(File.Exists(present.Path));
+			Assert.True(File.Exists(kept));
+			Assert.All(new[] { present, gone }, f =>
+			{
+				Assert.Equal(FileStates.Success, job.GetFileItem(f).State);
+				Assert.False(f.TemporaryStates.HasFlag(TemporaryStates.ToBeDeleted));
+			});
+		}
+	}
+}
