@@ -175,8 +175,8 @@ namespace BelsaTra.Utils
         }
 
         /// <summary>
-        /// Asks work running on this collection to stop: ThrowIfCancellationRequested throws until
-        /// the next change of the collection starts.
+        /// Asks work running on this collection to stop: ThrowIfCancellationRequested throws inside
+        /// the collection's own locked work until the next change of the collection starts.
         /// </summary>
         public virtual void Cancel()
         {
@@ -185,7 +185,9 @@ namespace BelsaTra.Utils
 
         protected void ThrowIfCancellationRequested()
         {
-            if (cancellationRequested)
+            // Outside its own locked work (e.g. while a parent passes on added items) nothing of
+            // this collection is running that a Cancel could have meant.
+            if (cancellationRequested && (lockSlim.IsUpgradeableReadLockHeld || lockSlim.IsWriteLockHeld))
             {
                 throw new OperationCanceledException($"{DebugName}: cancelled");
             }

@@ -1,0 +1,75 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using MediaManager.Data;
+using MediaManager.DeviceConfig;
+using MediaManager.Model;
+using MediaManager.TabMae;
+using MediaManager.ViewModel;
+using Xunit;
+
+namespace MediaManager.Tests.TabMae
+{
+	public class MaeTabVmTests
+	{
+		/// <summary>
+		/// The views are filled in the background, partly through the test's own context, so the
+		/// test waits without blocking it.
+		/// </summary>
+		private static async Task Until(Func<bool> condition)
+		{
+			for (int i = 0; i < 250 && !condition(); i++)
+				await Task.Delay(20);
+		}
+
+		private static string[][] Groups(GroupedCategoriesCollection grouped)
+		{
+			return grouped.Select(g => new[] { g.Key.Name }.Concat(g.Items.Select(f => f.Entity.PureTitle).OrderBy(t => t)).ToArray()).ToArray();
+		}
+
+		[Fact]
+		public async Task OtherMediaAreGroupedByTheirCategoryUnderTheirMediaType()
+		{
+			var data = new MoData();
+			var deviceConfig = new DeviceConfigVm();
+			var dataVm = new DataVm(data, deviceConfig);
+			var tab = new MaeTabVm(dataVm, deviceConfig);
+			var collection = new Collection { DeviceId = "maeTest" };
+			MediaFile NewFile(int id, MediaTypes mediaType, string artist, string title) => new MediaFile
+			{
+				Collection = collection,
+				Path = $@"C:\Videos\{id}.mp4",
+				Artist = artist,
+				PureTitle = title,
+				MediaType = mediaType,
+			};
+			tab.Initialize();
+
+			data.Add(collection);
+			data.Add(
+				NewFile(1, MediaTypes.MoeMaeMovies, "Spielberg", "Jaws"),
+				NewFile(2, MediaTypes.MoeMaeMovies, "Lucas", "Star Wars"),
+				NewFile(3, MediaTypes.MoeMaeMovies, "SPIELBERG ", "E.T."),
+				NewFile(4, MediaTypes.VideoWmv, "Nolan", "Memento"),
+				NewFile(5, MediaTypes.AudioBook, "Tolkien", "The Hobbit"),
+				NewFile(6, MediaTypes.MusicMp3Cbr, "Abba", "SOS"));
+			data.Wait();
+
+			// The stand-in host is the freeware edition: no audiobooks, one collection per main
+			// category, each holding one group per category, ordered by name.
+			var collections = tab.AllLeftItems.OfType<GroupedCategoriesCollection>().ToList();
+			Assert.DoesNotContain(collections, c => c.Category.MediaType == MediaTypes.AudioBook);
+			var movies = collections.Single(c => c.Category.MediaType == MediaTypes.MoeMaeMovies);
+			var videos = collections.Single(c => c.Category.MediaType == MediaTypes.VideoWmv);
+			await Until(() => Groups(movies).Length == 2 && videos.Any());
+			Assert.Equal(new[] { new[] { "Lucas", "Star Wars" }, new[] { "Spielberg", "E.T.", "Jaws" } }, Groups(movies));
+			Assert.Equal(new[] { new[] { "Nolan", "Memento" } }, Groups(videos));
+			Assert.Equal(4, tab.FilteredFiles.Count());
+
+			tab.Filter.Text = "jaws";
+			await Until(() => Groups(movies).Length == 1 && !videos.Any());
+			Assert.Equal(new[] { new[] { "Spielberg", "Jaws" } }, Groups(movies));
+			Assert.Empty(videos);
+		}
+	}
+}

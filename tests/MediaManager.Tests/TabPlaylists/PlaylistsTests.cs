@@ -1,0 +1,248 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using MediaManager.Data;
+using MediaManager.DeviceConfig;
+using MediaManager.Model;
+using MediaManager.TabPlaylists;
+using MediaManager.Tests.Config;
+using MediaManager.ViewModel;
+using Xunit;
+
+namespace MediaManager.Tests.TabPlaylists
+{
+	/// <summary>
+	/// The playlists tab joined the way the module joins it: the tab and the mini player are
+	/// initialized, then their business logic loads the stored playlists. A restart is a new tab,
+	/// mini player and business logic on the same data folder. (Playlist view models name the
+	/// business logic of MoManager.Instance, so that instance is created, but not initialized.)
+	/// </summary>
+	[Collection(DataFolderCollection.Name)]
+	public class PlaylistsTests : DataFolderTestBase
+	{
+		private readonly MoData data = new MoData();
+		private readonly DataVm dataVm;
+		private readonly Collection collection = new Collection { Device = new Device { Id = "playlistsTest", MbsId = "dev1", Name = "PC" } };
+
+		public PlaylistsTests()
+		{
+			dataVm = new DataVm(data, new DeviceConfigVm());
+			data.Add(collection);
+		}
+
+		private async Task<PlaylistsTabBusinessLogic> Start()
+		{
+			var tab = new PlaylistsTabVm(dataVm, new DeviceConfigVm());
+			var miniPlayer = new MiniPlayerVm(dataVm, new DeviceConfigVm());
+			tab.Initialize();
+			miniPlayer.Initialize();
+
+			// The playlists are loaded once the tabs have taken the files that are there already.
+			var files = dataVm.AllFiles.OfType<MediaFileVm>().Count(f => !f.Entity.TemporaryStates.HasFlag(TemporaryStates.RecordingInProgress));
+			await Until(() => tab.MediaFilesView.Count() == files && miniPlayer.MediaFilesView.Count() == files);
+			var logic = new PlaylistsTabBusinessLogic(tab, miniPlayer);
+			logic.Initialize();
+			return logic;
+		}
+
+		private MediaFile NewFile(int id, string artist, string title, SourceType source = SourceType.Unknown, int addedMinute = 0)
+		{
+			return new MediaFile
+			{
+				Id = id,
+				Collection = collection,
+				Path = $@"C:\Music\{id}.mp3",
+				Artist = artist,
+				PureTitle = title,
+				MediaType = MediaTypes.MusicMp3Cbr,
+				SourceType = source,
+				AddedTime = new DateTime(2020, 1, 1).AddMinutes(addedMinute),
+			};
+		}
+
+		private void Add(params MediaFile[] files)
+		{
+			data.Add(files);
+			data.Wait();
+		}
+
+		private static UserPlaylist User(PlaylistsTabBusinessLogic logic, string name)
+		{
+			return (UserPlaylist)logic.Vm.UserPlaylists.Single(p => p.Name == name).Playlist;
+		}
+
+		private static string[] Titles(PlaylistVm playlist)
+		{
+			return playlist.MediaTracks.Select(t => t.MediaFile?.Entity.PureTitle).ToArray();
+		}
+
+		/// <summary>
+		/// The track views are filled in the background, partly through the test's own context,
+		/// so the test waits without blocking it.
+		/// </summary>
+		private static async Task Until(Func<bool> condition)
+		{
+			for (int i = 0; i < 250 && !condition(); i++)
+				await Task.Delay(20);
+		}
+
+		private static async Task AssertTitles(string[] expected, PlaylistVm playlist)
+		{
+			await Until(() => Titles(playlist).SequenceEqual(expected));
+			Assert.Equal(expected, Titles(playlist));
+		}
+
+		[Fact]
+		public async Task UserPlaylistsAndTheirTracksAreKeptAcrossARestart()
+		{
+			var a = NewFile(1, "Abba", "Waterloo");
+			var b = NewFile(2, "Beatles", "Help");
+			Add(a, b);
+			var logic = await Start();
+
+			var road = logic.CreateNewPlaylist("Road");
+			logic.AddToPlaylist(road, new[] { a, b });
+
+			var again = await Start();
+			var loaded = again.Vm.UserPlaylists.Single();
+			Assert.Equal("Road", loaded.Name);
+			Assert.Equal(road.Uid, loaded.Playlist.Uid);
+			await AssertTitles(new[] { "Waterloo", "Help" }, loaded);
+			Assert.Contains(again.MiniPlayerVm.UserPlaylists, p => p.Playlist.Uid == road.Uid);
+		}
+
+		[Fact]
+		public async Task NewTracksGoOnTopOrAtTheBottomOrNextToAnAnchorAndTheStoreKeepsTheirOrder()
+		{
+			var a = NewFile(1, "Abba", "Waterloo");
+			var b = NewFile(2, "Beatles", "Help");
+			var c = NewFile(3, "Cream", "Badge");
+			var d = NewFile(4, "Doors", "Touch");
+			var noDevice = new MediaFile { Id = 5, Path = @"C:\x.mp3", PureTitle = "Nowhere", MediaType = MediaTypes.MusicMp3Cbr };
+			Add(a, b, c, d);
+			var logic = await Start();
+			var list = logic.CreateNewPlaylist("List");
+
+			logic.AddToPlaylist(list, new[] { a });
+			logic.AddToPlaylist(list, new[] { b, noDevice });
+			list.AppendToBottom = true;
+			logic.AddToPlaylist(list, new[] { c });
+			logic.InsertIntoPlaylist(list, new[] { d }, list.Entries[0], false);
+
+			var expected = new[] { "Help", "Touch", "Waterloo", "Badge" };
+			await AssertTitles(expected, logic.Vm.UserPlaylists.Single());
+			await AssertTitles(expected, (await Start()).Vm.UserPlaylists.Single());
+		}
+
+		[Fact]
+		public async Task RemovedTracksStayRemovedAfterARestart()
+		{
+			var a = NewFile(1, "Abba", "Waterloo");
+			var b = NewFile(2, "Beatles", "Help");
+			Add(a, b);
+			var logic = await Start();
+			logic.AddToPlaylist(logic.CreateNewPlaylist("List"), new[] { a, b });
+
+			var again = await Start();
+			var loaded = again.Vm.UserPlaylists.Single();
+			await AssertTitles(new[] { "Waterloo", "Help" }, loaded);
+			again.RemoveFromPlaylist((UserPlaylist)loaded.Playlist, loaded.MediaTracks.Where(t => t.MediaFile.Entity == a).ToList());
+
+			await AssertTitles(new[] { "Help" }, loaded);
+			await AssertTitles(new[] { "Help" }, (await Start()).Vm.UserPlaylists.Single());
+		}
+
+		[Fact]
+		public async Task MovedPlaylistsTakeTheAnchorsPlaceAndKeepItAfterARestart()
+		{
+			var logic = await Start();
+			foreach (var name in new[] { "A", "B", "C", "D" })
+				logic.CreateNewPlaylist(name);
+
+			// A after C, then D and B (in their order) before A.
+			logic.MovePlaylists(new[] { User(logic, "A") }, User(logic, "C"), false);
+			Assert.Equal(new[] { "B", "C", "A", "D" }, logic.Vm.UserPlaylists.Select(p => p.Name).ToArray());
+			logic.MovePlaylists(new[] { User(logic, "D"), User(logic, "B") }, User(logic, "A"), true);
+			Assert.Equal(new[] { "C", "B", "D", "A" }, logic.Vm.UserPlaylists.Select(p => p.Name).ToArray());
+
+			// An anchor that is no longer a playlist of the tab moves nothing.
+			var gone = User(logic, "C");
+			logic.DeletePlaylist(gone);
+			logic.MovePlaylists(new[] { User(logic, "A") }, gone, true);
+
+			Assert.Equal(new[] { "B", "D", "A" }, (await Start()).Vm.UserPlaylists.Select(p => p.Name).ToArray());
+		}
+
+		[Fact]
+		public async Task AUserPlaylistIsSortedByTheChosenFieldAndKeepsTheChoice()
+		{
+			var a = NewFile(1, "Beatles", "Help", addedMinute: 3);
+			var b = NewFile(2, "Abba", "Waterloo", addedMinute: 1);
+			var c = NewFile(3, "Cream", "Badge", addedMinute: 2);
+			Add(a, b, c);
+			var logic = await Start();
+			logic.AddToPlaylist(logic.CreateNewPlaylist("List"), new[] { a, b, c });
+			var list = logic.Vm.UserPlaylists.Single();
+
+			await AssertTitles(new[] { "Help", "Waterloo", "Badge" }, list);
+			list.Sort.CurrentSort = TrackSort.Track;
+			await AssertTitles(new[] { "Badge", "Help", "Waterloo" }, list);
+			list.Sort.CurrentSort = TrackSort.Artist;
+			await AssertTitles(new[] { "Waterloo", "Help", "Badge" }, list);
+			list.Sort.CurrentSort = TrackSort.TimeAsc;
+			await AssertTitles(new[] { "Waterloo", "Badge", "Help" }, list);
+			list.Sort.CurrentSort = TrackSort.TimeDesc;
+			await AssertTitles(new[] { "Help", "Badge", "Waterloo" }, list);
+
+			var loaded = (await Start()).Vm.UserPlaylists.Single();
+			Assert.Equal(TrackSort.TimeDesc, loaded.Sort.CurrentSort);
+			await AssertTitles(new[] { "Help", "Badge", "Waterloo" }, loaded);
+		}
+
+		[Fact]
+		public async Task SmartPlaylistsHoldTheNewestRecordedFilesUpToTheirLimit()
+		{
+			var files = Enumerable.Range(1, 101).Select(i => NewFile(i, "Artist", "Song " + i, SourceType.Mp3File, i)).ToList();
+			var notRecorded = NewFile(200, "Artist", "Bought", SourceType.Unknown, 500);
+			var recording = NewFile(201, "Artist", "Recording", SourceType.Mp3File, 501);
+			recording.TemporaryStates = TemporaryStates.RecordingInProgress;
+			var logic = await Start();
+
+			// The files come from the store after the tabs were built.
+			Add(files.Concat(new[] { notRecorded, recording }).ToArray());
+
+			var top100 = logic.Vm.AllPlaylists.Single(p => p.Playlist is SmartPlaylist s && s.Limit == 100);
+			var top1000 = logic.Vm.AllPlaylists.Single(p => p.Playlist is SmartPlaylist s && s.Limit == 1000);
+			await Until(() => top1000.MediaTracks.Count() == 101);
+			Assert.Equal(101, top1000.MediaTracks.Count());
+			Assert.Equal(100, top100.MediaTracks.Count());
+			Assert.DoesNotContain(top100.MediaTracks, t => t.MediaFile.Entity == files[0]);
+		}
+
+		[Fact]
+		public async Task TheTextFilterMatchesArtistOrTitleAndHidesEntriesWithoutAFile()
+		{
+			var a = NewFile(1, "ABBA", "Waterloo");
+			var b = NewFile(2, "Beatles", "Help");
+			var gone = NewFile(3, "Abba", "SOS");
+			Add(a, b, gone);
+			var logic = await Start();
+			logic.AddToPlaylist(logic.CreateNewPlaylist("List"), new[] { a, b, gone });
+			data.Remove(gone, false);
+			data.Wait();
+			var list = logic.Vm.UserPlaylists.Single();
+			await Until(() => list.MediaTracks.Count() == 3);
+			Assert.Equal(3, list.MediaTracks.Count());
+
+			logic.Vm.Filter.Text = " abba";
+			await AssertTitles(new[] { "Waterloo" }, list);
+
+			logic.Vm.Filter.Text = "HELP";
+			await AssertTitles(new[] { "Help" }, list);
+
+			logic.Vm.Filter.IsVisible = true;
+			logic.Vm.Filter.IsVisible = false;
+			Assert.Equal(3, list.MediaTracks.Count());
+		}
+	}
+}
