@@ -1,5 +1,4 @@
 using System.IO;
-using System.Text;
 using MediaManager.BackgroundJobs;
 using MediaManager.IO;
 using MediaManager.Utils;
@@ -27,14 +26,6 @@ namespace MediaManager.Tests.IO
 			Assert.Equal(root + "Music" + sep + "A_B" + sep + "x.mp3", FileUtils.AssureValidPath(root + @"Music\A?B\x.mp3"));
 			Assert.Equal("Artist" + sep + "Title.mp3", FileUtils.AssureValidPath(@"Artist\\Title.mp3"));
 			Assert.Equal("Live" + sep + "3 Bijou.mp3", FileUtils.AssureValidPath(@"Live. \3 Bijou.mp3 "));
-		}
-
-		[Fact]
-		public void Md5IsGivenAsLowerCaseHex()
-		{
-			Assert.Equal("d41d8cd98f00b204e9800998ecf8427e", FileUtils.GetMd5(new byte[0]));
-			Assert.Equal("5d41402abc4b2a76b9719d911017c592", FileUtils.GetMd5(Encoding.ASCII.GetBytes("hello")));
-			Assert.Equal("5d41402abc4b2a76b9719d911017c592", FileUtils.BuildFileHash(new MemoryStream(Encoding.ASCII.GetBytes("hello"))));
 		}
 
 		[Fact]

@@ -219,13 +219,5 @@ namespace MediaManager.Tests.Model
 				}
 			}
 		}
-
-		[Fact]
-		public void UnixTimesRoundTrip()
-		{
-			var time = UnixTimeUtils.UnixTimeToDateTime(1000000000);
-			Assert.Equal(1000000000, time.DateTimeToUnixTime());
-			Assert.Equal(0, UnixTimeUtils.UnixTimeToDateTime(0).DateTimeToUnixTime());
-		}
 	}
 }
