@@ -25,11 +25,23 @@ namespace MediaManager.Tests.Config
 
 		protected string Folder { get; }
 
+		/// <summary>
+		/// Work of the module that still runs in the background may write into the folder while it
+		/// is removed, so the removal is tried a few times; a folder left over in the temp folder
+		/// does no harm.
+		/// </summary>
 		public void Dispose()
 		{
-			if (Directory.Exists(Folder))
+			for (int i = 0; i < 5 && Directory.Exists(Folder); i++)
 			{
-				Directory.Delete(Folder, true);
+				try
+				{
+					Directory.Delete(Folder, true);
+				}
+				catch (IOException)
+				{
+					System.Threading.Thread.Sleep(100);
+				}
 			}
 		}
 	}
