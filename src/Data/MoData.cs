@@ -1285,8 +1285,8 @@ namespace MediaManager.Data
 					await LoadAsync(musicSearchInfos, modb.MusicSearchInfos, loadGroupsProgress);
 					await LoadAsync(videoInfos, modb.VideoInfos, loadGroupsProgress);
 
-					autoripInfos.Join(fpCutInfos, a => a.MediaFileId, f => f.MediaFileId, (a, f) => a.FpCutInfo = f);
-					convertInfos.Join(convertQualityInfos, c => c.MediaFileId, q => q.MediaFileId, (c, q) => c.ConvertQuality = q);
+					autoripInfos.Join(fpCutInfos, a => a.MediaFileId, f => f.MediaFileId, (a, f) => a.FpCutInfo = f).ToList();
+					convertInfos.Join(convertQualityInfos, c => c.MediaFileId, q => q.MediaFileId, (c, q) => c.ConvertQuality = q).ToList();
 
 				    await LoadAsync(acStreamStorages, modb.ACStreamStorages, loadGroupsProgress);
 				    await LoadAsync(acTrackStorages, modb.ACTrackStorages, loadGroupsProgress);
