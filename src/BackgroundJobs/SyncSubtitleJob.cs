@@ -24,7 +24,7 @@ namespace MediaManager.BackgroundJobs
         {
         }
 
-        public override TemporaryStates TemporaryState => TemporaryStates.SynchronizingSubtitles;
+        public override TemporaryStates TemporaryState => TemporaryStates.ToBeSynced;
 
         public override string Description => string.Format(GUIUtils.GetStringResource("BackgroundJobs_JobDescription_SyncSubtitle"), GetDeviceOrPluginName(Device));
 

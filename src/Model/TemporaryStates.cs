@@ -13,7 +13,6 @@ namespace MediaManager.Model
         Processing = 1 << 0,
         MarkedForDeletion = 1 << 1,
         CopiedFileEntry = 1 << 2,
-        SynchronizingSubtitles = 1 << 3,
         RecordingInProgress = 1 << 4,
         DuringFileDeletion = 1 << 5,
         Rescanning = 1 << 6,
