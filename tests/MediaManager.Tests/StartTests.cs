@@ -18,8 +18,8 @@ namespace MediaManager.Tests
 		{
 			var data = Path.Combine(folder, "data");
 			var music = Path.Combine(folder, "music");
-			WriteMp3(Path.Combine(music, "a.mp3"), "Alpha", "First Song");
-			WriteMp3(Path.Combine(music, "b.mp3"), "Beta", "Second Song");
+			TestMp3.Write(Path.Combine(music, "a.mp3"), "Alpha", "First Song");
+			TestMp3.Write(Path.Combine(music, "b.mp3"), "Beta", "Second Song");
 
 			var first = RunExample(data, music);
 			Assert.Contains("Files: 2,", first);
@@ -49,33 +49,6 @@ namespace MediaManager.Tests
 				Assert.True(process.WaitForExit(180000));
 				Assert.Equal(0, process.ExitCode);
 				return output;
-			}
-		}
-
-		/// <summary>
-		/// A few silent MPEG-1 layer III frames, tagged through TagLib.
-		/// </summary>
-		private static void WriteMp3(string path, string artist, string title)
-		{
-			Directory.CreateDirectory(Path.GetDirectoryName(path));
-			var frame = new byte[417];
-			frame[0] = 0xFF;
-			frame[1] = 0xFB;
-			frame[2] = 0x90;
-			frame[3] = 0x64;
-			using (var stream = File.Create(path))
-			{
-				for (int i = 0; i < 40; i++)
-				{
-					stream.Write(frame, 0, frame.Length);
-				}
-			}
-			using (var file = TagLib.File.Create(path))
-			{
-				file.Tag.Performers = new[] { artist };
-				file.Tag.Title = title;
-				file.Tag.Album = "Album " + artist;
-				file.Save();
 			}
 		}
 

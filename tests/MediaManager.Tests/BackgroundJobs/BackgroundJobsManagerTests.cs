@@ -31,7 +31,7 @@ namespace MediaManager.Tests.BackgroundJobs
 			var folder = Path.Combine(Folder, name);
 			foreach (var title in titles)
 			{
-				MoTestDevice.WriteMp3(Path.Combine(folder, title + ".mp3"), "Alpha", title);
+				TestMp3.Write(Path.Combine(folder, title + ".mp3"), "Alpha", title);
 			}
 			var device = await MoTestDevice.LoadAsync(folder, watch: false);
 			await MoTestDevice.ScanAsync(device);
@@ -78,7 +78,7 @@ namespace MediaManager.Tests.BackgroundJobs
 			var one = await ScannedDeviceAsync("one", "Song");
 			var two = await ScannedDeviceAsync("two", "Song");
 			var target = await ScannedDeviceAsync("target", "Song");
-			MoTestDevice.WriteMp3(Files(two).Single().Path, "Beta", "Song");
+			TestMp3.Write(Files(two).Single().Path, "Beta", "Song");
 			var sources = Files(one).Concat(Files(two)).Concat(Files(target)).ToArray();
 			var contents = sources.Select(f => Convert.ToBase64String(File.ReadAllBytes(f.Path))).OrderBy(c => c).ToArray();
 

@@ -30,31 +30,15 @@ namespace MediaManager.Tests.BackgroundJobs
 			collection = new Collection { Device = device };
 		}
 
-		/// <summary>
-		/// A few silent MPEG-1 layer III frames, tagged through TagLib.
-		/// </summary>
 		private string WriteMp3(string name)
 		{
 			var path = Path.Combine(music, name);
-			var frame = new byte[417];
-			frame[0] = 0xFF;
-			frame[1] = 0xFB;
-			frame[2] = 0x90;
-			frame[3] = 0x64;
-			using (var stream = File.Create(path))
+			TestMp3.Write(path, tag =>
 			{
-				for (int i = 0; i < 40; i++)
-				{
-					stream.Write(frame, 0, frame.Length);
-				}
-			}
-			using (var file = TagLib.File.Create(path))
-			{
-				file.Tag.Performers = new[] { "Old Artist" };
-				file.Tag.Title = "Old Title";
-				file.Tag.Genres = new[] { "Old Genre" };
-				file.Save();
-			}
+				tag.Performers = new[] { "Old Artist" };
+				tag.Title = "Old Title";
+				tag.Genres = new[] { "Old Genre" };
+			});
 			return path;
 		}
 

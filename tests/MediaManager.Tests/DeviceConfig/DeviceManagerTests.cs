@@ -92,7 +92,7 @@ namespace MediaManager.Tests.DeviceConfig
 		[Fact]
 		public async Task ARemovedDeviceTakesItsFilesOutOfTheData()
 		{
-			MoTestDevice.WriteMp3(Path.Combine(Folder, "music", "a.mp3"), "Alpha", "Song");
+			TestMp3.Write(Path.Combine(Folder, "music", "a.mp3"), "Alpha", "Song");
 			var device = await MoTestDevice.LoadAsync(Path.Combine(Folder, "music"), watch: false);
 			await MoTestDevice.ScanAsync(device);
 			var manager = MoManager.Instance.DeviceManager;

@@ -31,16 +31,16 @@ namespace MediaManager.Tests.Scanning
 		[Fact]
 		public async Task ARescanFindsNewChangedAndRemovedFiles()
 		{
-			MoTestDevice.WriteMp3(Path.Combine(Music, "a.mp3"), "Alpha", "First Song");
-			MoTestDevice.WriteMp3(Path.Combine(Music, "b.mp3"), "Beta", "Second Song");
+			TestMp3.Write(Path.Combine(Music, "a.mp3"), "Alpha", "First Song");
+			TestMp3.Write(Path.Combine(Music, "b.mp3"), "Beta", "Second Song");
 			var device = await MoTestDevice.LoadAsync(Music, watch: false);
 
 			await MoTestDevice.ScanAsync(device);
 			Assert.Equal(new[] { "First Song", "Second Song" }, MoTestDevice.Titles(device));
 
 			File.Delete(Path.Combine(Music, "a.mp3"));
-			MoTestDevice.WriteMp3(Path.Combine(Music, "b.mp3"), "Beta", "Changed Song");
-			MoTestDevice.WriteMp3(Path.Combine(Music, "c.mp3"), "Gamma", "Third Song");
+			TestMp3.Write(Path.Combine(Music, "b.mp3"), "Beta", "Changed Song");
+			TestMp3.Write(Path.Combine(Music, "c.mp3"), "Gamma", "Third Song");
 			await MoTestDevice.ScanAsync(device);
 
 			await MoTestDevice.WaitUntil(() => MoTestDevice.Titles(device).Length == 2);
@@ -50,14 +50,14 @@ namespace MediaManager.Tests.Scanning
 		[Fact]
 		public async Task AScannedDeviceIsWatchedForNewChangedAndDeletedFiles()
 		{
-			MoTestDevice.WriteMp3(Path.Combine(Music, "a.mp3"), "Alpha", "First Song");
-			MoTestDevice.WriteMp3(Path.Combine(Music, "b.mp3"), "Beta", "Second Song");
+			TestMp3.Write(Path.Combine(Music, "a.mp3"), "Alpha", "First Song");
+			TestMp3.Write(Path.Combine(Music, "b.mp3"), "Beta", "Second Song");
 			var device = await MoTestDevice.LoadAsync(Music);
 			await MoTestDevice.ScanAsync(device);
 
 			File.Delete(Path.Combine(Music, "a.mp3"));
-			MoTestDevice.WriteMp3(Path.Combine(Music, "b.mp3"), "Beta", "Changed Song");
-			MoTestDevice.WriteMp3(Path.Combine(Music, "c.mp3"), "Gamma", "Third Song");
+			TestMp3.Write(Path.Combine(Music, "b.mp3"), "Beta", "Changed Song");
+			TestMp3.Write(Path.Combine(Music, "c.mp3"), "Gamma", "Third Song");
 
 			await MoTestDevice.WaitUntil(() => MoTestDevice.Titles(device).SequenceEqual(new[] { "Changed Song", "Third Song" }));
 			Assert.Equal(new[] { "Changed Song", "Third Song" }, MoTestDevice.Titles(device));
@@ -67,11 +67,11 @@ namespace MediaManager.Tests.Scanning
 		public async Task AFileThatLooksUnchangedSinceItsScanIsOnlyReadAgainByAFullScan()
 		{
 			var path = Path.Combine(Music, "a.mp3");
-			MoTestDevice.WriteMp3(path, "Alpha", "First Song");
+			TestMp3.Write(path, "Alpha", "First Song");
 			var device = await MoTestDevice.LoadAsync(Music, watch: false);
 			await MoTestDevice.ScanAsync(device);
 
-			MoTestDevice.WriteMp3(path, "Alpha", "Retagged Song");
+			TestMp3.Write(path, "Alpha", "Retagged Song");
 			File.SetLastWriteTimeUtc(path, DateTime.UtcNow.AddDays(-1));
 
 			await MoTestDevice.ScanAsync(device);
@@ -85,12 +85,12 @@ namespace MediaManager.Tests.Scanning
 		public async Task GoneFilesStayWhenTheDeviceKeepsOldFilesOrTheyAreBeingProcessed()
 		{
 			var keeping = Path.Combine(Folder, "keeping");
-			MoTestDevice.WriteMp3(Path.Combine(keeping, "a.mp3"), "Alpha", "Kept Song");
+			TestMp3.Write(Path.Combine(keeping, "a.mp3"), "Alpha", "Kept Song");
 			var keepingDevice = await MoTestDevice.LoadAsync(keeping, watch: false, removeOldFiles: false);
 			await MoTestDevice.ScanAsync(keepingDevice);
 
-			MoTestDevice.WriteMp3(Path.Combine(Music, "a.mp3"), "Alpha", "Processed Song");
-			MoTestDevice.WriteMp3(Path.Combine(Music, "b.mp3"), "Beta", "Removed Song");
+			TestMp3.Write(Path.Combine(Music, "a.mp3"), "Alpha", "Processed Song");
+			TestMp3.Write(Path.Combine(Music, "b.mp3"), "Beta", "Removed Song");
 			var device = await MoTestDevice.LoadAsync(Music, watch: false);
 			await MoTestDevice.ScanAsync(device);
 			MoManager.Instance.Data.GetFiles(device.Collection).Single(f => f.Path.EndsWith("a.mp3")).TemporaryStates |= TemporaryStates.Processing;
@@ -112,7 +112,7 @@ namespace MediaManager.Tests.Scanning
 			Directory.CreateDirectory(Music);
 			File.WriteAllBytes(Path.Combine(Music, "empty.mp3"), new byte[0]);
 			File.WriteAllText(Path.Combine(Music, "notes.txt"), "not music");
-			MoTestDevice.WriteMp3(Path.Combine(Music, "track01.mp3"), "Alpha", null);
+			TestMp3.Write(Path.Combine(Music, "track01.mp3"), "Alpha", null);
 			var device = await MoTestDevice.LoadAsync(Music, watch: false);
 
 			await MoTestDevice.ScanAsync(device);
@@ -195,32 +195,6 @@ namespace MediaManager.Tests.Scanning
 				{
 					Thread.Sleep(100);
 				}
-			}
-		}
-
-		/// <summary>
-		/// A few silent MPEG-1 layer III frames, tagged through TagLib.
-		/// </summary>
-		public static void WriteMp3(string path, string artist, string title)
-		{
-			Directory.CreateDirectory(Path.GetDirectoryName(path));
-			var frame = new byte[417];
-			frame[0] = 0xFF;
-			frame[1] = 0xFB;
-			frame[2] = 0x90;
-			frame[3] = 0x64;
-			using (var stream = File.Create(path))
-			{
-				for (int i = 0; i < 40; i++)
-				{
-					stream.Write(frame, 0, frame.Length);
-				}
-			}
-			using (var file = TagLib.File.Create(path))
-			{
-				file.Tag.Performers = new[] { artist };
-				file.Tag.Title = title;
-				file.Save();
 			}
 		}
 	}

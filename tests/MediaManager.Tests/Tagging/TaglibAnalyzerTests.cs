@@ -33,29 +33,10 @@ namespace MediaManager.Tests.Tagging
 			collection = new Collection { Device = device };
 		}
 
-		/// <summary>
-		/// A few silent MPEG-1 layer III frames, tagged through TagLib.
-		/// </summary>
 		private string WriteMp3(string name, Action<TagLib.Tag> tag = null)
 		{
 			var path = Path.Combine(music, name);
-			var frame = new byte[417];
-			frame[0] = 0xFF;
-			frame[1] = 0xFB;
-			frame[2] = 0x90;
-			frame[3] = 0x64;
-			using (var stream = File.Create(path))
-			{
-				for (int i = 0; i < 40; i++)
-				{
-					stream.Write(frame, 0, frame.Length);
-				}
-			}
-			using (var file = TagLib.File.Create(path))
-			{
-				tag?.Invoke(file.Tag);
-				file.Save();
-			}
+			TestMp3.Write(path, tag);
 			return path;
 		}
 
