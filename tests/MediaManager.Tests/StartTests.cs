@@ -35,7 +35,10 @@ namespace MediaManager.Tests
 			Assert.Contains("Beta - Second Song", second);
 		}
 
-		private static string RunExample(string data, string music)
+		/// <summary>
+		/// Starts the example program in a child process and returns what it printed.
+		/// </summary>
+		internal static string RunExample(string data, string music)
 		{
 			var exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MediaManager.Example.exe");
 			var start = new ProcessStartInfo("mono", $"\"{exe}\" \"{data}\" \"{music}\"")

@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -110,19 +109,7 @@ namespace MediaManager.Tests.DeviceConfig
 		{
 			var music = Path.Combine(Folder, "music");
 			Directory.CreateDirectory(music);
-			var exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MediaManager.Example.exe");
-			var start = new ProcessStartInfo("mono", $"\"{exe}\" \"{Folder}\" \"{music}\"")
-			{
-				UseShellExecute = false,
-				RedirectStandardOutput = true,
-			};
-			using (var process = Process.Start(start))
-			{
-				var output = process.StandardOutput.ReadToEnd();
-				Assert.True(process.WaitForExit(180000));
-				Assert.Equal(0, process.ExitCode);
-				return output;
-			}
+			return StartTests.RunExample(Folder, music);
 		}
 	}
 }
