@@ -66,9 +66,9 @@ namespace BelsaTra.Utils
             var list = newItems as IList<T> ?? newItems.ToList();
             if (comparer == null || list.Count <= SortBatchThreshold)
             {
-                if (comparer == null && AllowDuplicates)
+                if (comparer == null)
                 {
-                    items.AddRange(list);
+                    AddUnsorted(list);
                     return;
                 }
                 foreach (var item in list)

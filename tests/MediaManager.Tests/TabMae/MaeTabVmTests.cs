@@ -27,7 +27,7 @@ namespace MediaManager.Tests.TabMae
 			return grouped.Select(g => new[] { g.Key.Name }.Concat(g.Items.Select(f => f.Entity.PureTitle).OrderBy(t => t)).ToArray()).ToArray();
 		}
 
-		[Fact(Skip = "Files added while the tab resets its views are sometimes put into a category group twice; open in issue 5")]
+		[Fact]
 		public async Task OtherMediaAreGroupedByTheirCategoryUnderTheirMediaType()
 		{
 			var data = new MoData();
