@@ -45,12 +45,14 @@ namespace MediaManager.Tests
 			{
 				UseShellExecute = false,
 				RedirectStandardOutput = true,
+				RedirectStandardError = true,
 			};
 			using (var process = Process.Start(start))
 			{
+				var error = process.StandardError.ReadToEndAsync();
 				var output = process.StandardOutput.ReadToEnd();
 				Assert.True(process.WaitForExit(180000));
-				Assert.Equal(0, process.ExitCode);
+				Assert.True(process.ExitCode == 0, error.Result);
 				return output;
 			}
 		}

@@ -17,13 +17,8 @@ namespace MediaManager.Tests.BackgroundJobs
 	/// and scanned as the module does it.
 	/// </summary>
 	[Collection(DataFolderCollection.Name)]
-	public class BackgroundJobsManagerTests : DataFolderTestBase, IDisposable
+	public class BackgroundJobsManagerTests : MoTestDeviceTestBase
 	{
-		public new void Dispose()
-		{
-			MoTestDevice.CleanUp(() => base.Dispose());
-		}
-
 		private static FileBase[] Files(Device device) => MoManager.Instance.Data.GetFiles(device.Collection).ToArray();
 
 		private async Task<Device> ScannedDeviceAsync(string name, params string[] titles)

@@ -15,13 +15,8 @@ namespace MediaManager.Tests.DeviceConfig
 	/// program started in a child process on the same data folder; it prints the devices it loaded.
 	/// </summary>
 	[Collection(DataFolderCollection.Name)]
-	public class DeviceManagerTests : DataFolderTestBase, IDisposable
+	public class DeviceManagerTests : MoTestDeviceTestBase
 	{
-		public new void Dispose()
-		{
-			MoTestDevice.CleanUp(() => base.Dispose());
-		}
-
 		private Device NewDevice(string name)
 		{
 			var folder = Path.Combine(Folder, name);

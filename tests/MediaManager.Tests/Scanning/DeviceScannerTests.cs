@@ -19,14 +19,9 @@ namespace MediaManager.Tests.Scanning
 	/// MoManager.Instance, so these tests use the module's instance.
 	/// </summary>
 	[Collection(DataFolderCollection.Name)]
-	public class DeviceScannerTests : DataFolderTestBase, IDisposable
+	public class DeviceScannerTests : MoTestDeviceTestBase
 	{
 		private string Music => Path.Combine(Folder, "music");
-
-		public new void Dispose()
-		{
-			MoTestDevice.CleanUp(() => base.Dispose());
-		}
 
 		[Fact]
 		public async Task ARescanFindsNewChangedAndRemovedFiles()
@@ -121,6 +116,17 @@ namespace MediaManager.Tests.Scanning
 			Assert.IsType<OtherFile>(files["empty.mp3"]);
 			Assert.IsType<OtherFile>(files["notes.txt"]);
 			Assert.Equal("track01", Assert.IsType<MediaFile>(files["track01.mp3"]).Title);
+		}
+	}
+
+	/// <summary>
+	/// Tests that load devices through MoTestDevice clean them up before their folder is removed.
+	/// </summary>
+	public abstract class MoTestDeviceTestBase : DataFolderTestBase, IDisposable
+	{
+		public new void Dispose()
+		{
+			MoTestDevice.CleanUp(() => base.Dispose());
 		}
 	}
 

@@ -1,0 +1,94 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using MediaManager.Controls.TagDialog;
+using MediaManager.Model;
+using MediaManager.Tests.Config;
+using MediaManager.Tests.Scanning;
+using Xunit;
+
+namespace MediaManager.Tests
+{
+	/// <summary>
+	/// The music organizer the host program gets from MoManager.Instance, used on files of local
+	/// folder devices that were loaded and scanned as the module does it.
+	/// </summary>
+	[Collection(DataFolderCollection.Name)]
+	public class MusicOrganizerTests : MoTestDeviceTestBase
+	{
+		private async Task<Device> ScannedDeviceAsync(string name, params (string artist, string title)[] songs)
+		{
+			var folder = Path.Combine(Folder, name);
+			songs.ForEach(s => TestMp3.Write(Path.Combine(folder, s.title + ".mp3"), s.artist, s.title));
+			var device = await MoTestDevice.LoadAsync(folder, watch: false);
+			await MoTestDevice.ScanAsync(device);
+			return device;
+		}
+
+		[Fact]
+		public async Task TagsFromACaptureAreWrittenIntoTheFileWhichIsThenRenamedByTheDeviceRule()
+		{
+			var device = await ScannedDeviceAsync("capture", ("Alpha", "Take"));
+			device.MusicSimpleRuleName = "Artist - Title";
+			var file = (MediaFile)MoManager.Instance.Data.GetFiles(device.Collection).Single();
+
+			MoManager.Instance.MusicOrganizer.SaveTagsFromCapture(file, new TagsInformation { Artist = "Beta", Title = "New Song" });
+
+			Assert.Equal(Path.Combine(Folder, "capture", "Beta - New Song.mp3"), file.Path);
+			Assert.Equal("Beta", file.AlbumArtist);
+			using (var tagged = TagLib.File.Create(file.Path))
+			{
+				Assert.Equal("Beta", tagged.Tag.JoinedPerformers);
+				Assert.Equal("Beta", tagged.Tag.JoinedAlbumArtists);
+				Assert.Equal("New Song", tagged.Tag.Title);
+			}
+		}
+
+		[Fact]
+		public async Task DuplicatesMatchTheNormalizedArtistAndTitleOfTheSameMediaKind()
+		{
+			var one = await ScannedDeviceAsync("one", ("Alpha", "Song"), ("Alpha", "Other"));
+			var two = await ScannedDeviceAsync("two", ("alpha ", "SONG"));
+			var organizer = MoManager.Instance.MusicOrganizer;
+
+			var duplicates = organizer.GetDuplicates("ALPHA", "song", false);
+
+			Assert.Equal(new[] { one.Collection, two.Collection }, duplicates.Select(f => f.Collection).OrderBy(c => c == two.Collection));
+			Assert.Contains(organizer.GetBestDuplicate("Alpha", "Song", false), duplicates);
+			Assert.Empty(organizer.GetDuplicates("Alpha", "Song", true));
+			Assert.Null(organizer.GetBestDuplicate("Beta", "Song", false));
+		}
+
+		[Fact]
+		public async Task DeletedFilesLeaveTheLibraryAndAHardDeleteAlsoTheDisk()
+		{
+			var device = await ScannedDeviceAsync("delete", ("Alpha", "Kept"), ("Alpha", "Gone"));
+			var files = MoManager.Instance.Data.GetFiles(device.Collection).OrderBy(f => f.Path).ToArray();
+			var organizer = MoManager.Instance.MusicOrganizer;
+
+			organizer.DeleteFiles(new[] { files[1] }, hardDelete: false, inBackground: true);
+			organizer.DeleteFiles(new[] { files[0] }, hardDelete: true, inBackground: true);
+
+			await MoTestDevice.WaitUntil(() => !MoManager.Instance.Data.GetFiles(device.Collection).Any() && !File.Exists(files[0].Path));
+			Assert.Empty(MoManager.Instance.Data.GetFiles(device.Collection));
+			Assert.False(File.Exists(files[0].Path));
+			Assert.True(File.Exists(files[1].Path));
+		}
+
+		[Fact]
+		public void ASessionGetsAFallbackNameAndIsEndedByItsId()
+		{
+			var organizer = MoManager.Instance.MusicOrganizer;
+
+			var id = organizer.StartTormeraSession(SourceType.Mp3File, "");
+			organizer.EndTormeraSession(id);
+			organizer.EndTormeraSession(-1);
+
+			var session = MoManager.Instance.Data.GetSession(id);
+			Assert.Equal("Unknown Session", session.Name);
+			Assert.Equal(SourceType.Mp3File, session.SourceType);
+			Assert.True(session.EndTime >= session.StartTime);
+		}
+	}
+}
