@@ -297,13 +297,17 @@ namespace MediaManager.Data
 
 				itemsToUpdate.ExceptWith(itemsToAdd.Concat(itemsToRemove));
 
-				// Non-default additional infos follow their media file, both into the insert and
-				// into the delete.
+				// Non-default additional infos follow their media file into the insert, the delete
+				// and the update; an info that got its first value after its file was stored is inserted.
 				var additionalInfos = itemsToAdd.OfType<MediaFile>().ToList().SelectMany(f => f.AdditionalInfos).Where(i => !i.IsDefault).ToList();
 				itemsToAdd.UnionWith(additionalInfos);
 				
 				additionalInfos = itemsToRemove.OfType<MediaFile>().ToList().SelectMany(f => f.AdditionalInfos).Where(i => !i.IsDefault).ToList();
 				itemsToRemove.UnionWith(additionalInfos);
+
+				additionalInfos = itemsToUpdate.OfType<MediaFile>().ToList().SelectMany(f => f.AdditionalInfos).Where(i => !i.IsDefault).ToList();
+				itemsToAdd.UnionWith(additionalInfos.Where(i => i.Id == 0));
+				itemsToUpdate.UnionWith(additionalInfos.Where(i => i.Id != 0));
 
 				if (itemsToAdd.Count == 0 && itemsToRemove.Count == 0 && itemsToUpdate.Count == 0)
 				{

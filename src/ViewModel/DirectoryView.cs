@@ -21,7 +21,7 @@ namespace MediaManager.ViewModel
         }
 
         protected DirectoryView(IOutputCollection<FileVm> parent, string path, DeviceVm device, bool filterByPath)
-            : base(parent, true)
+            : base(parent, false)
         {
             this.device = device;
             Path = NormalizePath(path);
@@ -32,6 +32,8 @@ namespace MediaManager.ViewModel
                 (x, y) => string.Compare((x as DirectoryView)?.Name, (y as DirectoryView)?.Name, StringComparison.CurrentCultureIgnoreCase));
             if (filterByPath)
                 InputFilter = f => (this.device == null || f.Device == this.device) && IsBelow(f);
+            // Joined only now, so the parent sorts the view in by its name.
+            parent?.AddChild(this);
         }
 
         /// <summary>

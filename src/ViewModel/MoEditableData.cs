@@ -152,7 +152,10 @@ namespace MediaManager.ViewModel
                 }
             }
 
-            public bool IsEditable => owner.files.Count > 0;
+            /// <summary>
+            /// The subtitles are those of one video, so they are edited only with a single file.
+            /// </summary>
+            public bool IsEditable => owner.files.Count == 1;
 
             public void SetValueFrom(IMoEditableProperty source)
             {

@@ -21,7 +21,9 @@ namespace MediaManager.ViewModel
                 }
             }
 
-            // The root folders are listed at once, so one can be selected before any file arrives.
+            // The root folders got their full path as name after they joined, so they are sorted
+            // again; they are listed at once, so one can be selected before any file arrives.
+            children.Sort();
             children.UpdateObservableList();
         }
 

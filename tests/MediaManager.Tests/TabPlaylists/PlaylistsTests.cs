@@ -1,12 +1,17 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
+using GalaSoft.MvvmLight.Messaging;
 using MediaManager.Data;
 using MediaManager.DeviceConfig;
 using MediaManager.Model;
 using MediaManager.TabPlaylists;
 using MediaManager.Tests.Config;
 using MediaManager.ViewModel;
+using TormeraComponents.TormeraAccess;
 using Xunit;
 
 namespace MediaManager.Tests.TabPlaylists
@@ -16,6 +21,8 @@ namespace MediaManager.Tests.TabPlaylists
 	/// initialized, then their business logic loads the stored playlists. A restart is a new tab,
 	/// mini player and business logic on the same data folder. (Playlist view models name the
 	/// business logic of MoManager.Instance, so that instance is created, but not initialized.)
+	/// The host's change of account is raised on the host's login manager for the handlers that
+	/// the started business logic subscribed.
 	/// </summary>
 	[Collection(DataFolderCollection.Name)]
 	public class PlaylistsTests : DataFolderTestBase
@@ -69,6 +76,12 @@ namespace MediaManager.Tests.TabPlaylists
 		private static UserPlaylist User(PlaylistsTabBusinessLogic logic, string name)
 		{
 			return (UserPlaylist)logic.Vm.UserPlaylists.Single(p => p.Name == name).Playlist;
+		}
+
+		private static Delegate[] AccountChangedHandlers()
+		{
+			var field = typeof(TormeraLoginManager).GetField(nameof(TormeraLoginManager.TormeraAccountChanged), BindingFlags.Instance | BindingFlags.NonPublic);
+			return ((Delegate)field.GetValue(TormeraLoginManager.Instance))?.GetInvocationList() ?? new Delegate[0];
 		}
 
 		private static string[] Titles(PlaylistVm playlist)
@@ -243,6 +256,90 @@ namespace MediaManager.Tests.TabPlaylists
 			logic.Vm.Filter.IsVisible = true;
 			logic.Vm.Filter.IsVisible = false;
 			Assert.Equal(3, list.MediaTracks.Count());
+		}
+
+		[Fact]
+		public async Task AChangeOfAccountLoadsTheStoredPlaylistsAgainAndDropsEntriesWhoseFileAndDeviceAreGone()
+		{
+			var a = NewFile(1, "Abba", "Waterloo");
+			var gone = NewFile(2, "Abba", "SOS");
+			Add(a, gone);
+			var before = AccountChangedHandlers();
+			var logic = await Start();
+			var handlers = AccountChangedHandlers().Except(before).ToList();
+			logic.AddToPlaylist(logic.CreateNewPlaylist("List"), new[] { a, gone });
+			data.Remove(gone, false);
+			data.Wait();
+
+			// Another writer of the same store adds a playlist that the account change brings in.
+			(await Start()).CreateNewPlaylist("Other");
+			handlers.ForEach(h => h.DynamicInvoke(true));
+
+			Assert.Equal(new[] { "List", "Other" }, logic.Vm.UserPlaylists.Select(p => p.Name).ToArray());
+			await AssertTitles(new[] { "Waterloo" }, logic.Vm.UserPlaylists.First());
+			await AssertTitles(new[] { "Waterloo" }, (await Start()).Vm.UserPlaylists.First());
+		}
+
+		[Fact]
+		public async Task RenamedAndClonedPlaylistsAreStoredAndAnUnreadableStoreGivesNone()
+		{
+			var a = NewFile(1, "Abba", "Waterloo");
+			var b = NewFile(2, "Beatles", "Help");
+			Add(a, b);
+			var logic = await Start();
+			logic.AddToPlaylist(logic.CreateNewPlaylist("List"), new[] { a, b });
+			var wrapper = logic.Vm.AllWrappers.First(w => w.PlaylistVm.IsUserPlaylist);
+			await AssertTitles(new[] { "Waterloo", "Help" }, wrapper.PlaylistVm);
+
+			// The screen answers the request for a name.
+			Messenger.Default.Register<NameMessage>(this, m => m.Execute("Road"));
+			logic.Vm.Commands.Rename.Execute(wrapper);
+			Messenger.Default.Unregister<NameMessage>(this);
+			logic.Vm.Commands.Clone.Execute(wrapper);
+
+			var again = await Start();
+			Assert.Equal(2, again.Vm.UserPlaylists.Count());
+			Assert.Equal("Road", again.Vm.UserPlaylists.First().Name);
+			var clone = again.Vm.UserPlaylists.Last();
+			Assert.NotEqual(wrapper.Playlist.Uid, clone.Playlist.Uid);
+			await AssertTitles(new[] { "Waterloo", "Help" }, clone);
+
+			File.WriteAllText(PlaylistsSynchronizer.FilePath, "<Playlists><Playlist>");
+			var broken = await Start();
+			Assert.Empty(broken.Vm.UserPlaylists);
+			broken.CreateNewPlaylist("New");
+			Assert.Equal(new[] { "New" }, (await Start()).Vm.UserPlaylists.Select(p => p.Name).ToArray());
+		}
+
+		[Fact]
+		public async Task GenerateAsksForAPlaylistOfFreeChoiceAndTheTrackMenuForOneAroundTheFirstTracksArtistOrGenre()
+		{
+			var a = NewFile(1, "Abba", "Waterloo");
+			var b = NewFile(2, "Cream", "Badge");
+			a.Genre = "Pop";
+			b.Genre = "Rock";
+			Add(a, b);
+			var logic = await Start();
+			logic.AddToPlaylist(logic.CreateNewPlaylist("List"), new[] { a, b });
+			var list = logic.Vm.UserPlaylists.Single();
+			await AssertTitles(new[] { "Waterloo", "Badge" }, list);
+			var tracks = list.MediaTracks.ToList();
+			var first = (MediaFileVm)tracks[0].MediaFile;
+
+			var requests = new List<GeneratePlaylistVm>();
+			Messenger.Default.Register<GeneratePlaylistVm>(this, requests.Add);
+			logic.Vm.Commands.Generate.Execute(null);
+			logic.Vm.Commands.PlaylistFromArtist.Execute(tracks);
+			logic.Vm.Commands.PlaylistFromGenre.Execute(tracks);
+			Messenger.Default.Unregister<GeneratePlaylistVm>(this);
+
+			Assert.Equal(3, requests.Count);
+			Assert.Null(requests[0].Artist);
+			Assert.Null(requests[0].Genre);
+			Assert.Same(first.ArtistToUse, requests[1].Artist);
+			Assert.Null(requests[1].Genre);
+			Assert.Null(requests[2].Artist);
+			Assert.Same(first.Genre, requests[2].Genre);
 		}
 	}
 }

@@ -1,0 +1,76 @@
+using System.Linq;
+using System.Security;
+using MediaManager.DeviceConfig;
+using MediaManager.IO;
+using MediaManager.Reorganize;
+using MediaManager.Tests.Config;
+using Xunit;
+
+namespace MediaManager.Tests.DeviceConfig
+{
+	/// <summary>
+	/// The device editor of the module's view models (MoManager.Instance.MainVm.DeviceEditorVm), to
+	/// which the module hands its naming rules. Setting a device builds the rule view models on a
+	/// WPF collection view, which the WPF stand-in can't fill, so the steps are driven without one.
+	/// </summary>
+	[Collection(DataFolderCollection.Name)]
+	public class DeviceEditorVmTests : DataFolderTestBase
+	{
+		private readonly DeviceEditorVm editor = MoManager.Instance.MainVm.DeviceEditorVm;
+
+		[Fact]
+		public void TheEditorOffersTheVisibleNamingRulesOfTheModuleAndAnEntryToAddOne()
+		{
+			var rules = MoManager.Instance.ReorganizeManager.Rules;
+			var mine = new Rule(RuleTypes.Music, "Editor test rule");
+
+			Assert.Contains(rules["Artist - Title"], DeviceEditorVm.Rules);
+			rules.Add(mine);
+			try
+			{
+				Assert.Contains(mine, DeviceEditorVm.Rules);
+				Assert.IsType<DeviceEditorVm.AddEditItem>(DeviceEditorVm.Rules.Last());
+				rules.Hide(mine);
+				Assert.DoesNotContain(mine, DeviceEditorVm.Rules);
+				Assert.IsType<DeviceEditorVm.AddEditItem>(DeviceEditorVm.Rules.Last());
+			}
+			finally
+			{
+				rules.Remove(mine);
+			}
+		}
+
+		[Fact]
+		public void OnlyADriveThatIsNotConfiguredYetLeadsOnAndBackReturnsToTheStepLeft()
+		{
+			editor.Initialize(DeviceEditorVm.States.RemovableDevice);
+			editor.IsNewDevice = false;
+			Assert.False(editor.OkCommand.CanExecute(null));
+			editor.SelectedRemovableDevice = new RemovabeDeviceInfo("usb-1", RemovableDeviceTypes.Usb, "E", "Stick", 0, 0) { IsConfigured = true };
+			Assert.False(editor.OkCommand.CanExecute(null));
+			editor.SelectedRemovableDevice.IsConfigured = false;
+
+			editor.OkCommand.Execute(null);
+
+			Assert.Equal(DeviceEditorVm.States.Storage, editor.CurrentState);
+			editor.BackCommand.Execute(null);
+			Assert.Equal(DeviceEditorVm.States.RemovableDevice, editor.CurrentState);
+			Assert.False(editor.BackCommand.CanExecute(null));
+		}
+
+		[Fact]
+		public void ALoginWithoutItsPluginFailsAndStaysOnTheAccountStep()
+		{
+			editor.Initialize(DeviceEditorVm.States.Account);
+			editor.Login.Username = "me";
+			editor.Login.Password = new SecureString();
+			editor.Login.Password.AppendChar('x');
+
+			editor.OkCommand.Execute(null);
+
+			Assert.Equal("PluginAccountConfig_LoginFailed_MissingPlugin", editor.Login.Error);
+			Assert.Equal(DeviceEditorVm.States.Account, editor.CurrentState);
+			Assert.False(editor.IsBusy);
+		}
+	}
+}
