@@ -41,6 +41,20 @@ namespace BelsaTra.ArtistBrowser
         /// The data the player and the properties use; the derived tiles supply it.
         /// </summary>
         public abstract TormeraItems.ItemDisplayData getDisplayItem();
+
+        /// <summary>
+        /// Tiles of one kind are equal when they show the same object, so a tile made again for it
+        /// finds the one shown.
+        /// </summary>
+        public override bool Equals(object obj)
+        {
+            return obj is OverviewItem other && other.GetType() == GetType() && Equals(other.Source, Source);
+        }
+
+        public override int GetHashCode()
+        {
+            return Source?.GetHashCode() ?? 0;
+        }
     }
 
     public abstract class OverviewTrackItem : OverviewItem

@@ -23,6 +23,7 @@ namespace BelsaTra.Utils
         private readonly ReaderWriterLockSlim lockSlim = new ReaderWriterLockSlim(LockRecursionPolicy.SupportsRecursion);
         private readonly SortedList<T> items = new SortedList<T>();
         private volatile bool cancellationRequested;
+        private readonly ThreadLocal<int?> addPosition = new ThreadLocal<int?>();
 
         /// <summary>
         /// The bindable copy of the items, brought up to date by UpdateObservableList.
@@ -74,11 +75,31 @@ namespace BelsaTra.Utils
             Write(() => items.Comparer = comparer);
         }
 
+        /// <summary>
+        /// Every add goes through this method, also those of AddNoSorting, Insert and SetAll, so a
+        /// derived collection that passes its adds on sees them all.
+        /// </summary>
         public virtual void Add(params T[] newItems)
         {
+            int? position = addPosition.Value;
+            addPosition.Value = null;
             if (newItems.Length > 0)
             {
-                Write(() => items.AddRange(newItems));
+                Write(() =>
+                {
+                    if (position == null)
+                    {
+                        items.AddRange(newItems);
+                    }
+                    else if (position < 0)
+                    {
+                        items.AddUnsorted(newItems);
+                    }
+                    else
+                    {
+                        items.InsertAt(position.Value, newItems);
+                    }
+                });
             }
         }
 
@@ -87,10 +108,7 @@ namespace BelsaTra.Utils
         /// </summary>
         protected void AddNoSorting(params T[] newItems)
         {
-            if (newItems.Length > 0)
-            {
-                Write(() => items.AddUnsorted(newItems));
-            }
+            AddAt(-1, newItems);
         }
 
         /// <summary>
@@ -98,9 +116,22 @@ namespace BelsaTra.Utils
         /// </summary>
         public virtual void Insert(int index, params T[] newItems)
         {
-            if (newItems.Length > 0)
+            AddAt(index, newItems);
+        }
+
+        /// <summary>
+        /// Has the next Add of this thread put the items at the position (below 0: at the end).
+        /// </summary>
+        private void AddAt(int position, T[] newItems)
+        {
+            addPosition.Value = position;
+            try
             {
-                Write(() => items.InsertAt(index, newItems));
+                Add(newItems);
+            }
+            finally
+            {
+                addPosition.Value = null;
             }
         }
 
@@ -141,8 +172,9 @@ namespace BelsaTra.Utils
         /// </summary>
         public void SetAll(IEnumerable<T> newItems)
         {
-            var list = newItems.ToList();
-            Write(() => items.SetAll(list));
+            var list = newItems.ToArray();
+            Clear();
+            Add(list);
         }
 
         public virtual void Clear()
@@ -228,6 +260,15 @@ namespace BelsaTra.Utils
         /// published as a reset.
         /// </summary>
         public virtual void UpdateObservableList()
+        {
+            // One update at a time, as on the one UI thread of the host.
+            lock (ObservableList)
+            {
+                UpdateObservableListCore();
+            }
+        }
+
+        private void UpdateObservableListCore()
         {
             var current = Read(() => items.ToArray());
             var list = ObservableList;

@@ -31,7 +31,12 @@ public static class Program
                 body.ExceptionHandlers.Clear();
                 body.Variables.Clear();
                 var il = body.GetILProcessor();
-                if (method.ReturnType.MetadataType != MetadataType.Void)
+                var collection = method.IsGetter ? NewCollection(method) : null;
+                if (collection != null)
+                {
+                    il.Emit(OpCodes.Newobj, collection);
+                }
+                else if (method.ReturnType.MetadataType != MetadataType.Void)
                 {
                     var result = new VariableDefinition(method.ReturnType);
                     body.Variables.Add(result);
@@ -42,5 +47,29 @@ public static class Program
             }
             assembly.Write(Path.Combine(args[1], name + ".dll"));
         }
+    }
+
+    /// <summary>
+    /// A property that gives a collection class with a public parameterless constructor gives a
+    /// new, empty one (such as the group descriptions of a collection view), so callers can add to it.
+    /// </summary>
+    private static MethodReference NewCollection(MethodDefinition getter)
+    {
+        var type = getter.ReturnType.Resolve();
+        if (type == null || !type.IsClass || type.IsAbstract || type.IsValueType || !IsCollection(type))
+        {
+            return null;
+        }
+        if (!type.Methods.Any(m => m.IsConstructor && !m.IsStatic && m.IsPublic && !m.HasParameters))
+        {
+            return null;
+        }
+        var constructor = new MethodReference(".ctor", getter.Module.TypeSystem.Void, getter.ReturnType) { HasThis = true };
+        return getter.Module.ImportReference(constructor);
+    }
+
+    private static bool IsCollection(TypeDefinition type)
+    {
+        return type != null && (type.Interfaces.Any(i => i.InterfaceType.FullName == "System.Collections.ICollection") || IsCollection(type.BaseType?.Resolve()));
     }
 }

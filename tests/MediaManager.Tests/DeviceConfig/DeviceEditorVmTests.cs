@@ -1,17 +1,21 @@
+using System.IO;
 using System.Linq;
 using System.Security;
+using System.Threading.Tasks;
+using GalaSoft.MvvmLight.Messaging;
 using MediaManager.DeviceConfig;
 using MediaManager.IO;
 using MediaManager.Reorganize;
 using MediaManager.Tests.Config;
+using MediaManager.Tests.Scanning;
 using Xunit;
 
 namespace MediaManager.Tests.DeviceConfig
 {
 	/// <summary>
 	/// The device editor of the module's view models (MoManager.Instance.MainVm.DeviceEditorVm), to
-	/// which the module hands its naming rules. Setting a device builds the rule view models on a
-	/// WPF collection view, which the WPF stand-in can't fill, so the steps are driven without one.
+	/// which the module hands its naming rules and whose end the device manager follows. The steps
+	/// are driven as the screen drives them.
 	/// </summary>
 	[Collection(DataFolderCollection.Name)]
 	public class DeviceEditorVmTests : DataFolderTestBase
@@ -38,6 +42,28 @@ namespace MediaManager.Tests.DeviceConfig
 			{
 				rules.Remove(mine);
 			}
+		}
+
+		[Fact]
+		public async Task ANewLocalCollectionGetsItsFoldersInTheEditorAndIsAddedNamedAfterItsMusicFolder()
+		{
+			var music = Path.Combine(Folder, "My Music");
+			var videos = Path.Combine(Folder, "My Videos");
+			Directory.CreateDirectory(music);
+			Directory.CreateDirectory(videos);
+
+			Messenger.Default.Send(NewDeviceType.LocalCollection);
+			Assert.Equal(DeviceEditorVm.States.Storage, editor.CurrentState);
+			var device = editor.Device;
+			Assert.False(editor.OkCommand.CanExecute(null));
+			editor.AudioRules.BaseFolder = music;
+			editor.VideoRules.BaseFolder = videos;
+			editor.OkCommand.Execute(null);
+
+			await MoTestDevice.WaitUntil(() => editor.CurrentState == DeviceEditorVm.States.None);
+			Assert.Contains(device, MoManager.Instance.DeviceManager.AllDevices);
+			Assert.Equal("My Music", device.Name);
+			Assert.Contains(music, File.ReadAllText(DeviceManager.LocalDevicesXmlFile));
 		}
 
 		[Fact]

@@ -71,5 +71,23 @@ namespace MediaManager.Tests.TabMae
 			Assert.Equal(new[] { new[] { "Spielberg", "Jaws" } }, Groups(movies));
 			Assert.Empty(videos);
 		}
+
+		[Fact]
+		public async Task ATabStartedAfterTheFilesAreLoadedGroupsThemToo()
+		{
+			var data = new MoData();
+			var deviceConfig = new DeviceConfigVm();
+			var tab = new MaeTabVm(new DataVm(data, deviceConfig), deviceConfig);
+			var collection = new Collection { DeviceId = "maeLateTest" };
+			data.Add(collection);
+			data.Add(new MediaFile { Collection = collection, Path = @"C:\Videos\1.mp4", Artist = "Nolan", PureTitle = "Memento", MediaType = MediaTypes.VideoWmv });
+			data.Wait();
+
+			tab.Initialize();
+
+			Func<GroupedCategoriesCollection> videos = () => tab.AllLeftItems.OfType<GroupedCategoriesCollection>().SingleOrDefault(c => c.Category.MediaType == MediaTypes.VideoWmv);
+			await Until(() => videos()?.Any() == true);
+			Assert.Equal(new[] { new[] { "Nolan", "Memento" } }, Groups(videos()));
+		}
 	}
 }
