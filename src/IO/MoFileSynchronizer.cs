@@ -56,7 +56,7 @@ namespace MediaManager.IO
         /// </summary>
         public double Progress => (double)SynchronizedBytes / TotalSize;
 
-        public bool IsRunning => synchronizingTask?.Status == TaskStatus.Running;
+        public bool IsRunning => synchronizingTask?.IsCompleted == false;
 
         public void Start()
         {

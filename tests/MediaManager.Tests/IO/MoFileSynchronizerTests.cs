@@ -103,6 +103,24 @@ namespace MediaManager.Tests.IO
 			Assert.Same(downloader, file.GetDownloader());
 		}
 
+		[Fact]
+		public void ADownloadStillRunningIsHandedOutAgain()
+		{
+			var file = PlayerFile("c.mp3", 9);
+			// The player reports more bytes than it holds yet, so the copy waits for the rest.
+			file.Size += 1000;
+			var downloader = file.GetDownloader();
+
+			downloader.Start();
+			for (int i = 0; i < 20 && !downloader.IsRunning; i++)
+			{
+				Thread.Sleep(10);
+			}
+
+			Assert.True(downloader.IsRunning);
+			Assert.Same(downloader, file.GetDownloader());
+		}
+
 		private class PlayerIOFactory : IDeviceIOFactory
 		{
 			public DeviceIO CreateNew(Device device) => new PlayerIO(device);
