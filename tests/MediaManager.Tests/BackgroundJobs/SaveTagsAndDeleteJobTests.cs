@@ -11,8 +11,9 @@ using Xunit;
 namespace MediaManager.Tests.BackgroundJobs
 {
 	/// <summary>
-	/// The background jobs behind the music organizer's saving of tags and deleting of files, run
-	/// on a local device. The jobs reach the module's tags analyzer and data through MoManager.
+	/// The background jobs behind the music organizer's saving of tags and deleting of files, and
+	/// the subtitle sync job, run on a local device. The jobs reach the module's tags analyzer and
+	/// data through MoManager; the host's sync tool is not installed here.
 	/// </summary>
 	[Collection(DataFolderCollection.Name)]
 	public class SaveTagsAndDeleteJobTests : DataFolderTestBase
@@ -118,6 +119,24 @@ namespace MediaManager.Tests.BackgroundJobs
 				Assert.Equal(FileStates.Success, job.GetFileItem(f).State);
 				Assert.False(f.TemporaryStates.HasFlag(TemporaryStates.ToBeDeleted));
 			});
+		}
+
+		[Fact]
+		public void ASubtitleTheSyncToolLeavesUnsyncedStaysMarkedAndTheJobFailsTheFile()
+		{
+			var srt = Path.Combine(music, "a.srt");
+			File.WriteAllText(srt, "1\n00:00:01,000 --> 00:00:02,000\nHello\n");
+			var mediaFile = new MediaFile { Collection = collection, Path = WriteMp3("a.mp3"), TemporaryStates = TemporaryStates.ToBeSynced };
+			mediaFile.Video.Subtitles = RapidSolution.Utils.XmlSerializerHelper.SerializeAsText(new List<SubtitleFile> { new SubtitleFile { FilePath = srt, ToBeSynchronized = true } }, null);
+			var job = new SyncSubtitleJob(device);
+
+			Run(job, mediaFile);
+
+			Assert.Equal(FileStates.Failed, job.GetFileItem(mediaFile).State);
+			Assert.True(File.Exists(srt));
+			var subtitle = Assert.Single(RapidSolution.Utils.XmlSerializerHelper.DeserializeFromText<List<SubtitleFile>>(mediaFile.Video.Subtitles));
+			Assert.Equal(srt, subtitle.FilePath);
+			Assert.True(subtitle.ToBeSynchronized);
 		}
 	}
 }
