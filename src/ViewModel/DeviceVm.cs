@@ -30,7 +30,7 @@ namespace MediaManager.ViewModel
 
         public DeviceTypes Type => Device.Type;
 
-        public bool IsSearchResults => Device.Type == DeviceTypes.SearchResults;
+        public bool IsSearchResults => Device is Mbs.SearchResultsDevice;
 
         /// <summary>
         /// Enabling or disabling the device is announced with <see cref="DeviceEnabledToken"/>, so

@@ -89,5 +89,21 @@ namespace MediaManager.Tests.TabMae
 			await Until(() => videos()?.Any() == true);
 			Assert.Equal(new[] { new[] { "Nolan", "Memento" } }, Groups(videos()));
 		}
+
+		[Fact]
+		public void InCopyModeEachVisibleDeviceButTheSearchResultsGetsItsOwnList()
+		{
+			MediaManager.IO.DeviceIO.Factory = new MediaManager.IO.DeviceIOFactory();
+			var deviceConfig = new DeviceConfigVm { IsCopyMode = true };
+			var local = new DeviceVm(new Device { Id = "maeLocal", Name = "Local", Type = DeviceTypes.Fix, AudioBaseFolder = new RootDirectory(System.IO.Path.GetTempPath()) });
+			deviceConfig.AllDevices.Add(new DeviceVm(new MediaManager.Mbs.SearchResultsDevice()));
+			deviceConfig.AllDevices.Add(local);
+			var tab = new MaeTabVm(new DataVm(new MoData(), deviceConfig), deviceConfig);
+
+			tab.Initialize();
+
+			Assert.Equal(2, deviceConfig.VisibleDevices.Count());
+			Assert.Equal(new[] { local }, tab.DeviceCollectionWrappers.Select(w => w.Device));
+		}
 	}
 }
