@@ -1,6 +1,7 @@
 // Stand-in for the WPF runtime, which Mono does not have: makes loadable copies of the WPF
-// reference assemblies in which every method does nothing and returns its type's default value.
-// The module's view models then load and run; nothing is drawn.
+// reference assemblies in which every method does nothing and returns its type's default value
+// (a collection property a new, empty collection). The module's view models then load and run;
+// nothing is drawn.
 using System;
 using System.IO;
 using System.Linq;
