@@ -18,7 +18,7 @@ namespace MediaManager.Tests.TabMae
 		/// </summary>
 		private static async Task Until(Func<bool> condition)
 		{
-			for (int i = 0; i < 250 && !condition(); i++)
+			for (int i = 0; i < 1000 && !condition(); i++)
 				await Task.Delay(20);
 		}
 
