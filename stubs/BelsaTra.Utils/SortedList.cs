@@ -44,9 +44,10 @@ namespace BelsaTra.Utils
         }
 
         /// <summary>
-        /// When false, adding an item that is already in the list does nothing.
+        /// Off unless set: adding an item that is already in the list does nothing, so an item
+        /// that reaches a view twice (by a reset and by the add itself) is held once.
         /// </summary>
-        public bool AllowDuplicates { get; set; } = true;
+        public bool AllowDuplicates { get; set; }
 
         public int Count => items.Count;
 

@@ -12,7 +12,7 @@ namespace MediaManager.SpecializedCollections.Grouping
 	public class GroupItem<TValue, TKey> : BindableObject, IGroupItem
 	{
 		public event EventHandler Updated;
-		private readonly SortedCollectionTs<TValue> internalItems = new SortedCollectionTs<TValue> { AllowDuplicates = false };
+		private readonly SortedCollectionTs<TValue> internalItems = new SortedCollectionTs<TValue>();
 		private bool changed;
 
 		public GroupItem(GroupItemType type, TKey key)
