@@ -39,6 +39,10 @@ namespace MediaManager.Example
 			{
 				Console.WriteLine($"{file.Entity.Artist} - {file.Entity.Title} ({file.Entity.Path})");
 			}
+			// Ends the process at once: the module's background work is still running, and Mono
+			// aborts such threads when Main returns, which can fail inside its own timer thread.
+			Console.Out.Flush();
+			Environment.Exit(0);
 			return 0;
 		}
 
