@@ -1,9 +1,6 @@
 // Stand-in for the maker's limited observable collection: an ObservableCollection that holds no more than Limit items.
 using System;
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
-using System.Collections.Specialized;
-using System.ComponentModel;
 using System.Linq;
 
 namespace BelsaTra.Utils
@@ -12,7 +9,7 @@ namespace BelsaTra.Utils
     /// Keeps at most <see cref="Limit"/> items: an item inserted at or beyond the limit is dropped,
     /// and items pushed beyond it by an insert fall off the end.
     /// </summary>
-    public class ObservableCollectionWithLimit<T> : ObservableCollection<T>
+    public class ObservableCollectionWithLimit<T> : ObservableList<T>
     {
         private int limit = int.MaxValue;
 
@@ -52,20 +49,11 @@ namespace BelsaTra.Utils
         /// <summary>
         /// Replaces all items by the first Limit of the given ones (none when null is given).
         /// </summary>
-        public void SetAll(IEnumerable<T> items)
+        public new void SetAll(IEnumerable<T> items)
         {
-            CheckReentrancy();
             var all = (items ?? Enumerable.Empty<T>()).ToList();
             HasMoreItems = all.Count > limit;
-            var list = all.Take(limit).ToList();
-            Items.Clear();
-            foreach (var item in list)
-            {
-                Items.Add(item);
-            }
-            OnPropertyChanged(new PropertyChangedEventArgs(nameof(Count)));
-            OnPropertyChanged(new PropertyChangedEventArgs("Item[]"));
-            OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+            base.SetAll(all.Take(limit));
         }
 
         private void TrimToLimit()

@@ -64,6 +64,14 @@ namespace BelsaTra.Utils
             {
                 Items.Add(item);
             }
+            OnReset();
+        }
+
+        /// <summary>
+        /// Tells the bindings that the whole list changed.
+        /// </summary>
+        protected void OnReset()
+        {
             OnPropertyChanged(new PropertyChangedEventArgs(nameof(Count)));
             OnPropertyChanged(new PropertyChangedEventArgs("Item[]"));
             OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));

@@ -2,39 +2,14 @@
 using System;
 using System.Collections;
 using System.Linq;
-using System.Windows.Input;
 
 namespace BelsaTra.WPF.Utils
 {
-    public class RelayArrayCommand<T> : ICommand
+    public class RelayArrayCommand<T> : ManagedInterfaces.RelayCommand<object>
     {
-        private readonly Action<T[]> execute;
-        private readonly Func<T[], bool> canExecute;
-
         public RelayArrayCommand(Action<T[]> execute, Func<T[], bool> canExecute = null)
+            : base(execute == null ? null : new Action<object>(p => execute(ToArray(p))), canExecute == null ? null : new Func<object, bool>(p => canExecute(ToArray(p))))
         {
-            this.execute = execute ?? throw new ArgumentNullException(nameof(execute));
-            this.canExecute = canExecute;
-        }
-
-        public event EventHandler CanExecuteChanged
-        {
-            add { CommandManager.RequerySuggested += value; }
-            remove { CommandManager.RequerySuggested -= value; }
-        }
-
-        public bool CanExecute(object parameter)
-        {
-            return canExecute == null || canExecute(ToArray(parameter));
-        }
-
-        public void Execute(object parameter)
-        {
-            var items = ToArray(parameter);
-            if (canExecute == null || canExecute(items))
-            {
-                execute(items);
-            }
         }
 
         /// <summary>

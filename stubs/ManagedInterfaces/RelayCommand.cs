@@ -4,37 +4,11 @@ using System.Windows.Input;
 
 namespace ManagedInterfaces
 {
-    public class RelayCommand : ICommand
+    public class RelayCommand : RelayCommand<object>
     {
-        private readonly Action execute;
-        private readonly Func<bool> canExecute;
-
         public RelayCommand(Action execute, Func<bool> canExecute = null)
+            : base(execute == null ? null : new Action<object>(_ => execute()), canExecute == null ? null : new Func<object, bool>(_ => canExecute()))
         {
-            this.execute = execute ?? throw new ArgumentNullException(nameof(execute));
-            this.canExecute = canExecute;
-        }
-
-        /// <summary>
-        /// WPF asks again whenever its command manager suggests it.
-        /// </summary>
-        public event EventHandler CanExecuteChanged
-        {
-            add { CommandManager.RequerySuggested += value; }
-            remove { CommandManager.RequerySuggested -= value; }
-        }
-
-        public bool CanExecute(object parameter)
-        {
-            return canExecute == null || canExecute();
-        }
-
-        public void Execute(object parameter)
-        {
-            if (CanExecute(parameter))
-            {
-                execute();
-            }
         }
     }
 
@@ -49,6 +23,9 @@ namespace ManagedInterfaces
             this.canExecute = canExecute;
         }
 
+        /// <summary>
+        /// WPF asks again whenever its command manager suggests it.
+        /// </summary>
         public event EventHandler CanExecuteChanged
         {
             add { CommandManager.RequerySuggested += value; }
