@@ -297,8 +297,8 @@ namespace MediaManager.Data
 
 				itemsToUpdate.ExceptWith(itemsToAdd.Concat(itemsToRemove));
 
-				// Non-default additional infos follow their media file into the insert, the delete
-				// and the update; an info that got its first value after its file was stored is inserted.
+				// Non-default additional infos follow their media file into the insert, the delete and
+				// the update; an info that got its first value after its file was stored is inserted.
 				var additionalInfos = itemsToAdd.OfType<MediaFile>().ToList().SelectMany(f => f.AdditionalInfos).Where(i => !i.IsDefault).ToList();
 				itemsToAdd.UnionWith(additionalInfos);
 				
