@@ -33,12 +33,6 @@ namespace MediaManager.Tests
 			return new Device { Id = deviceId, Name = deviceId, Type = type, IsEnabled = isEnabled, AudioBaseFolder = new RootDirectory(folder) };
 		}
 
-		private static async Task Until(Func<bool> condition)
-		{
-			for (int i = 0; i < 100 && !condition(); i++)
-				await Task.Delay(100);
-		}
-
 		[Fact]
 		public void ThePrimaryDeviceIsThePcElseAFixedDeviceAndDisabledDevicesAreNotEnabled()
 		{
@@ -100,7 +94,7 @@ namespace MediaManager.Tests
 				// DBT_DEVICEREMOVECOMPLETE: no removable device is found here.
 				Host.UsbMediaDetector.deviceChanged((IntPtr)0x8004, IntPtr.Zero);
 
-				await Until(() => info.IsConfigured && info.IsOffline);
+				await MoTestDevice.WaitUntil(() => info.IsConfigured && info.IsOffline);
 				Assert.True(info.IsConfigured);
 				Assert.True(info.IsOffline);
 			}
@@ -121,14 +115,14 @@ namespace MediaManager.Tests
 			MoManager.Instance.Data.Add(entity);
 			MoManager.Instance.Data.Wait();
 			Func<MediaFileVm> fileVm = () => MoManager.Instance.DataVm.AllFiles.ToArray().OfType<MediaFileVm>().FirstOrDefault(f => f.Entity == entity);
-			await Until(() => tab.AllLeftItems.OfType<CategoryGroup>().Any(g => g.Key == fileVm()?.Category));
+			await MoTestDevice.WaitUntil(() => tab.AllLeftItems.OfType<CategoryGroup>().Any(g => g.Key == fileVm()?.Category));
 			var file = fileVm();
 
 			Host.MaeTabBusinessLogic.BrowseToFile(file);
 
 			var group = Assert.IsType<CategoryGroup>(Assert.Single(tab.SelectionManager.SelectedCategories));
 			Assert.Same(file.Category, group.Key);
-			await Until(() => tab.SelectionManager.SelectedItems.ToArray().Contains(file));
+			await MoTestDevice.WaitUntil(() => tab.SelectionManager.SelectedItems.ToArray().Contains(file));
 			Assert.Equal(new object[] { file }, tab.SelectionManager.SelectedItems.ToArray());
 
 			Host.MaeTabBusinessLogic.BrowseToCategory(file.MainCategory);

@@ -168,11 +168,23 @@ namespace MediaManager.Tests.Scanning
 			return MoManager.Instance.Data.GetFiles(device.Collection).OfType<MediaFile>().Select(f => f.Title).OrderBy(t => t).ToArray();
 		}
 
+		/// <summary>
+		/// Waits up to 30 s for what a job or a view signals. Lists that the module changes from
+		/// another thread while the test reads them can throw, so a failed read counts as not yet.
+		/// </summary>
 		public static async Task WaitUntil(Func<bool> condition)
 		{
-			for (int i = 0; i < 300 && !condition(); i++)
+			for (int i = 0; i < 1500; i++)
 			{
-				await Task.Delay(100);
+				try
+				{
+					if (condition())
+						return;
+				}
+				catch (Exception)
+				{
+				}
+				await Task.Delay(20);
 			}
 		}
 

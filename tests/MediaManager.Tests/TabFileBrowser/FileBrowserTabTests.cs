@@ -7,6 +7,7 @@ using MediaManager.ItemDisplay;
 using MediaManager.Model;
 using MediaManager.TabFileBrowser;
 using MediaManager.Tests.Config;
+using MediaManager.Tests.Scanning;
 using MediaManager.ViewModel;
 using Xunit;
 
@@ -56,16 +57,6 @@ namespace MediaManager.Tests.TabFileBrowser
 
 		private static string[] Folders(FbDeviceCollectionWrapper browser) => browser.RootDirectories.Cast<DirectoryView>().Select(d => d.Name).ToArray();
 
-		/// <summary>
-		/// The views are filled in the background, partly through the test's own context, so the
-		/// test waits without blocking it.
-		/// </summary>
-		private static async Task Until(Func<bool> condition)
-		{
-			for (int i = 0; i < 250 && !condition(); i++)
-				await Task.Delay(20);
-		}
-
 		[Fact]
 		public async Task TheBrowserShowsTheFilesOfTheChosenFolderAndKeepsItWhileFilesComeAndGo()
 		{
@@ -78,18 +69,18 @@ namespace MediaManager.Tests.TabFileBrowser
 			Assert.Equal(new[] { @"C:\Music", @"C:\Videos" }, Folders(browser));
 			var music = (DirectoryView)browser.RootDirectories[0];
 			Assert.Same(music, browser.SelectionManager.SelectedDirectory);
-			await Until(() => Shown(browser).Length == 1);
+			await MoTestDevice.WaitUntil(() => Shown(browser).Length == 1);
 			Assert.Equal(new[] { @"C:\Music\a.mp3" }, Shown(browser));
 
 			var abba = music.SubDirectories.Single();
 			browser.SelectionManager.SelectDirectoryCommand.Execute(abba);
-			await Until(() => Shown(browser).Length == 1 && Shown(browser)[0].EndsWith("b.mp3"));
+			await MoTestDevice.WaitUntil(() => Shown(browser).Length == 1 && Shown(browser)[0].EndsWith("b.mp3"));
 			Assert.Equal(new[] { @"C:\Music\Abba\b.mp3" }, Shown(browser));
 
 			AddFiles(pc, @"C:\Music\Abba\d.mp3", @"C:\Music\e.mp3");
 			data.Remove(files[1], false);
 			data.Wait();
-			await Until(() => Shown(browser).Length == 1 && Shown(browser)[0].EndsWith("d.mp3"));
+			await MoTestDevice.WaitUntil(() => Shown(browser).Length == 1 && Shown(browser)[0].EndsWith("d.mp3"));
 			Assert.Equal(new[] { @"C:\Music\Abba\d.mp3" }, Shown(browser));
 			Assert.Same(abba, browser.SelectionManager.SelectedDirectory);
 			Assert.Equal(4, music.Count);
@@ -109,7 +100,7 @@ namespace MediaManager.Tests.TabFileBrowser
 			Assert.Empty(Browsers());
 
 			deviceConfig.IsCopyMode = true;
-			await Until(() => Browsers().Length == 2 && Browsers().All(b => Shown(b).Length == 1));
+			await MoTestDevice.WaitUntil(() => Browsers().Length == 2 && Browsers().All(b => Shown(b).Length == 1));
 			Assert.Equal(new[] { new[] { @"C:\Music" }, new[] { @"E:\Music" } }, Browsers().Select(Folders));
 			Assert.Equal(new[] { new[] { @"C:\Music\a.mp3" }, new[] { @"E:\Music\b.mp3" } }, Browsers().Select(Shown));
 
@@ -117,14 +108,14 @@ namespace MediaManager.Tests.TabFileBrowser
 			try
 			{
 				viewOptions.SetDetailsViewCommand.Execute(null);
-				await Until(() => Browsers().Length == 0);
+				await MoTestDevice.WaitUntil(() => Browsers().Length == 0);
 				Assert.Empty(Browsers());
 			}
 			finally
 			{
 				viewOptions.SetSimpleViewCommand.Execute(null);
 			}
-			await Until(() => Browsers().Length == 2);
+			await MoTestDevice.WaitUntil(() => Browsers().Length == 2);
 			Assert.Equal(2, Browsers().Length);
 		}
 
@@ -135,7 +126,7 @@ namespace MediaManager.Tests.TabFileBrowser
 			tab.Initialize();
 			var file = AddFiles(pc, @"C:\Music\Abba\b.mp3", @"C:\Music\Cream\c.mp3")[0];
 			var music = (DirectoryView)tab.DefaultWrapper.RootDirectories[0];
-			await Until(() => music.Count == 2 && music.SubDirectories.Count() == 2);
+			await MoTestDevice.WaitUntil(() => music.Count == 2 && music.SubDirectories.Count() == 2);
 			Assert.Equal(new[] { "Abba", "Cream" }, music.SubDirectories.Select(d => d.Name));
 			var display = ItemDisplayFactory.New(new[] { (FileVm)dataVm.GetVm(file) });
 

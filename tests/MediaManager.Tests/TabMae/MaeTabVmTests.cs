@@ -5,6 +5,7 @@ using MediaManager.Data;
 using MediaManager.DeviceConfig;
 using MediaManager.Model;
 using MediaManager.TabMae;
+using MediaManager.Tests.Scanning;
 using MediaManager.ViewModel;
 using Xunit;
 
@@ -12,16 +13,6 @@ namespace MediaManager.Tests.TabMae
 {
 	public class MaeTabVmTests
 	{
-		/// <summary>
-		/// The views are filled in the background, partly through the test's own context, so the
-		/// test waits without blocking it.
-		/// </summary>
-		private static async Task Until(Func<bool> condition)
-		{
-			for (int i = 0; i < 1000 && !condition(); i++)
-				await Task.Delay(20);
-		}
-
 		private static string[][] Groups(GroupedCategoriesCollection grouped)
 		{
 			return grouped.Select(g => new[] { g.Key.Name }.Concat(g.Items.Select(f => f.Entity.PureTitle).OrderBy(t => t)).ToArray()).ToArray();
@@ -61,13 +52,13 @@ namespace MediaManager.Tests.TabMae
 			Assert.DoesNotContain(collections, c => c.Category.MediaType == MediaTypes.AudioBook);
 			var movies = collections.Single(c => c.Category.MediaType == MediaTypes.MoeMaeMovies);
 			var videos = collections.Single(c => c.Category.MediaType == MediaTypes.VideoWmv);
-			await Until(() => Groups(movies).Length == 2 && videos.Any());
+			await MoTestDevice.WaitUntil(() => Groups(movies).Length == 2 && videos.Any());
 			Assert.Equal(new[] { new[] { "Lucas", "Star Wars" }, new[] { "Spielberg", "E.T.", "Jaws" } }, Groups(movies));
 			Assert.Equal(new[] { new[] { "Nolan", "Memento" } }, Groups(videos));
 			Assert.Equal(4, tab.FilteredFiles.Count());
 
 			tab.Filter.Text = "jaws";
-			await Until(() => Groups(movies).Length == 1 && !videos.Any());
+			await MoTestDevice.WaitUntil(() => Groups(movies).Length == 1 && !videos.Any());
 			Assert.Equal(new[] { new[] { "Spielberg", "Jaws" } }, Groups(movies));
 			Assert.Empty(videos);
 		}
@@ -86,7 +77,7 @@ namespace MediaManager.Tests.TabMae
 			tab.Initialize();
 
 			Func<GroupedCategoriesCollection> videos = () => tab.AllLeftItems.OfType<GroupedCategoriesCollection>().SingleOrDefault(c => c.Category.MediaType == MediaTypes.VideoWmv);
-			await Until(() => videos()?.Any() == true);
+			await MoTestDevice.WaitUntil(() => videos()?.Any() == true);
 			Assert.Equal(new[] { new[] { "Nolan", "Memento" } }, Groups(videos()));
 		}
 

@@ -52,26 +52,6 @@ namespace MediaManager.Tests.TabMusic
 		}
 
 		/// <summary>
-		/// The page's lists are changed from the UI context while the test reads them, so a failed
-		/// read counts as not yet.
-		/// </summary>
-		private static async Task Until(Func<bool> condition)
-		{
-			for (int i = 0; i < 300; i++)
-			{
-				try
-				{
-					if (condition())
-						return;
-				}
-				catch (Exception)
-				{
-				}
-				await Task.Delay(100);
-			}
-		}
-
-		/// <summary>
 		/// Zulu has two tracks on "First", Alpha one on "Second"; the whole library is the main item.
 		/// </summary>
 		private async Task<Device> StartAsync()
@@ -86,7 +66,7 @@ namespace MediaManager.Tests.TabMusic
 			await MoTestDevice.ScanAsync(device);
 
 			Overview.IsVisible = true;
-			await Until(() => Artists.Length == 2 && Albums.Length == 2 && Tracks.SequenceEqual(new[] { "A One", "Z One", "Z Two" }));
+			await MoTestDevice.WaitUntil(() => Artists.Length == 2 && Albums.Length == 2 && Tracks.SequenceEqual(new[] { "A One", "Z One", "Z Two" }));
 			Overview.PopulateOverviewData();
 			return device;
 		}
@@ -103,7 +83,7 @@ namespace MediaManager.Tests.TabMusic
 			Write("g1.mp3", "Gamma", "Third", "G One");
 			await MoTestDevice.ScanAsync(device);
 
-			await Until(() => Artists.Length == 3 && Albums.Length == 3);
+			await MoTestDevice.WaitUntil(() => Artists.Length == 3 && Albums.Length == 3);
 			Assert.Equal(new[] { "Zulu", "Alpha", "Gamma" }, Artists);
 			Assert.Equal(new[] { "First", "Second", "Third" }, Albums);
 		}
@@ -116,11 +96,11 @@ namespace MediaManager.Tests.TabMusic
 
 			Overview.Vm.ExpandedTile = first;
 			Overview.SetTileTracks(first, 10);
-			await Until(() => first.Children.Count == 2);
+			await MoTestDevice.WaitUntil(() => first.Children.Count == 2);
 			Assert.Equal(new[] { "Z One", "Z Two" }, first.Children.Select(t => t.Title).OrderBy(t => t));
 
 			MoManager.Instance.MusicTabBusinessLogic.BrowseToArtist("Zulu " + id);
-			await Until(() => Tracks.SequenceEqual(new[] { "Z One", "Z Two" }) && Albums.SequenceEqual(new[] { "First" }));
+			await MoTestDevice.WaitUntil(() => Tracks.SequenceEqual(new[] { "Z One", "Z Two" }) && Albums.SequenceEqual(new[] { "First" }));
 			Assert.Equal(new[] { "Z One", "Z Two" }, Tracks);
 			Assert.Equal(new[] { "First" }, Albums);
 

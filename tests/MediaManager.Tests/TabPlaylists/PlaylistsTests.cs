@@ -10,6 +10,7 @@ using MediaManager.DeviceConfig;
 using MediaManager.Model;
 using MediaManager.TabPlaylists;
 using MediaManager.Tests.Config;
+using MediaManager.Tests.Scanning;
 using MediaManager.ViewModel;
 using TormeraComponents.TormeraAccess;
 using Xunit;
@@ -46,7 +47,7 @@ namespace MediaManager.Tests.TabPlaylists
 
 			// The playlists are loaded once the tabs have taken the files that are there already.
 			var files = dataVm.AllFiles.OfType<MediaFileVm>().Count(f => !f.Entity.TemporaryStates.HasFlag(TemporaryStates.RecordingInProgress));
-			await Until(() => tab.MediaFilesView.Count() == files && miniPlayer.MediaFilesView.Count() == files);
+			await MoTestDevice.WaitUntil(() => tab.MediaFilesView.Count() == files && miniPlayer.MediaFilesView.Count() == files);
 			var logic = new PlaylistsTabBusinessLogic(tab, miniPlayer);
 			logic.Initialize();
 			return logic;
@@ -89,19 +90,9 @@ namespace MediaManager.Tests.TabPlaylists
 			return playlist.MediaTracks.Select(t => t.MediaFile?.Entity.PureTitle).ToArray();
 		}
 
-		/// <summary>
-		/// The track views are filled in the background, partly through the test's own context,
-		/// so the test waits without blocking it.
-		/// </summary>
-		private static async Task Until(Func<bool> condition)
-		{
-			for (int i = 0; i < 250 && !condition(); i++)
-				await Task.Delay(20);
-		}
-
 		private static async Task AssertTitles(string[] expected, PlaylistVm playlist)
 		{
-			await Until(() => Titles(playlist).SequenceEqual(expected));
+			await MoTestDevice.WaitUntil(() => Titles(playlist).SequenceEqual(expected));
 			Assert.Equal(expected, Titles(playlist));
 		}
 
@@ -226,7 +217,7 @@ namespace MediaManager.Tests.TabPlaylists
 
 			var top100 = logic.Vm.AllPlaylists.Single(p => p.Playlist is SmartPlaylist s && s.Limit == 100);
 			var top1000 = logic.Vm.AllPlaylists.Single(p => p.Playlist is SmartPlaylist s && s.Limit == 1000);
-			await Until(() => top1000.MediaTracks.Count() == 101);
+			await MoTestDevice.WaitUntil(() => top1000.MediaTracks.Count() == 101);
 			Assert.Equal(101, top1000.MediaTracks.Count());
 			Assert.Equal(100, top100.MediaTracks.Count());
 			Assert.DoesNotContain(top100.MediaTracks, t => t.MediaFile.Entity == files[0]);
@@ -244,7 +235,7 @@ namespace MediaManager.Tests.TabPlaylists
 			data.Remove(gone, false);
 			data.Wait();
 			var list = logic.Vm.UserPlaylists.Single();
-			await Until(() => list.MediaTracks.Count() == 3);
+			await MoTestDevice.WaitUntil(() => list.MediaTracks.Count() == 3);
 			Assert.Equal(3, list.MediaTracks.Count());
 
 			logic.Vm.Filter.Text = " abba";
