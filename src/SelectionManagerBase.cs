@@ -29,14 +29,6 @@ namespace MediaManager
         /// </summary>
         public ObservableList<object> SelectedItems { get; } = new ObservableList<object>();
 
-        /// <summary>
-        /// Selects the list items of the given files.
-        /// </summary>
-        public void SelectFiles(IEnumerable<FileVm> files)
-        {
-            this.TrySelectFiles(files.ToArray());
-        }
-
         #endregion
 
         #region Internal

@@ -9,13 +9,12 @@ namespace MediaManager.Progress
 {
 	/// <summary>
 	/// One step of a longer operation. Its value is 0 until it is finished and 1 afterwards;
-	/// subclasses report the values in between. A stop or pause requested on the item or on any
-	/// collection above it is seen by CheckStopOrPaused.
+	/// subclasses report the values in between. A stop requested on the item or on any collection
+	/// above it is seen by CheckStopOrPaused.
 	/// </summary>
 	public class ProgressItem : IMoProgressItem
 	{
 		private readonly object syncRoot = new object();
-		private readonly ManualResetEventSlim notPaused = new ManualResetEventSlim(true);
 		private readonly Stopwatch stopwatch = new Stopwatch();
 		private CancellationTokenSource cancellationTokenSource = new CancellationTokenSource();
 		private CancellationTokenSource linkedTokenSource;
@@ -97,14 +96,6 @@ namespace MediaManager.Progress
 		}
 
 		/// <summary>
-		/// True while this item or a collection above it is paused.
-		/// </summary>
-		public bool IsPaused
-		{
-			get { return !notPaused.IsSet || (Parent?.IsPaused ?? false); }
-		}
-
-		/// <summary>
 		/// Whether the user may skip the rest of this step.
 		/// </summary>
 		public bool CanSkip { get; set; }
@@ -177,16 +168,6 @@ namespace MediaManager.Progress
 			}
 		}
 
-		public void Pause()
-		{
-			notPaused.Reset();
-		}
-
-		public void Resume()
-		{
-			notPaused.Set();
-		}
-
 		public void Skip()
 		{
 			if (CanSkip)
@@ -196,31 +177,20 @@ namespace MediaManager.Progress
 		}
 
 		/// <summary>
-		/// Throws OperationCanceledException when a stop was requested and blocks while paused.
+		/// Throws OperationCanceledException when a stop was requested.
 		/// </summary>
 		public void CheckStopOrPaused()
 		{
-			var token = CancellationToken;
-			token.ThrowIfCancellationRequested();
-
-			for (var item = this; item != null; item = item.Parent)
-			{
-				item.notPaused.Wait(token);
-			}
+			CancellationToken.ThrowIfCancellationRequested();
 		}
 
 		/// <summary>
-		/// As CheckStopOrPaused, but waits for the end of a pause without blocking the thread.
+		/// As CheckStopOrPaused, for callers that await it.
 		/// </summary>
-		public async Task CheckStopOrPausedAsync()
+		public Task CheckStopOrPausedAsync()
 		{
-			var token = CancellationToken;
-			token.ThrowIfCancellationRequested();
-
-			while (IsPaused)
-			{
-				await Task.Delay(100, token);
-			}
+			CheckStopOrPaused();
+			return Task.CompletedTask;
 		}
 	}
 }

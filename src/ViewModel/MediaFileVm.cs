@@ -55,8 +55,6 @@ namespace MediaManager.ViewModel
         /// </summary>
         public CategoryVm Category => category;
 
-        internal CategoryVm MainCategory => mainCategory;
-
         /// <summary>
         /// The media type the file is sorted by: the target media type when one is set.
         /// </summary>

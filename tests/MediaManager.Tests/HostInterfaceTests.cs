@@ -125,10 +125,11 @@ namespace MediaManager.Tests
 			await MoTestDevice.WaitUntil(() => tab.SelectionManager.SelectedItems.ToArray().Contains(file));
 			Assert.Equal(new object[] { file }, tab.SelectionManager.SelectedItems.ToArray());
 
-			Host.MaeTabBusinessLogic.BrowseToCategory(file.MainCategory);
+			var mainCategory = MoManager.Instance.DataVm.GetMainCategoryVm(file.MediaType);
+			Host.MaeTabBusinessLogic.BrowseToCategory(mainCategory);
 
 			var main = Assert.IsType<GroupedCategoriesCollection>(Assert.Single(tab.SelectionManager.SelectedCategories));
-			Assert.Same(file.MainCategory, main.Category);
+			Assert.Same(mainCategory, main.Category);
 		}
 	}
 }

@@ -111,12 +111,15 @@ namespace MediaManager.Tests.BackgroundJobs
 		public async Task WorkForADisabledDeviceIsStoredAndDoneOnceTheDeviceIsEnabled()
 		{
 			var device = await ScannedDeviceAsync("music", "Song");
+			var enabled = await ScannedDeviceAsync("enabled", "Other");
 			var file = Files(device).Single();
 			device.IsEnabled = false;
 
-			MoManager.Instance.BackgroundJobs.DeleteFiles(file);
-			await Task.Delay(2500);
+			// The pass that leaves the disabled device's file has run once the other file is gone.
+			MoManager.Instance.BackgroundJobs.DeleteFiles(file, Files(enabled).Single());
+			await MoTestDevice.WaitUntil(() => Files(enabled).Length == 0);
 
+			Assert.Empty(Files(enabled));
 			Assert.True(File.Exists(file.Path));
 			using (var store = new MoDb())
 			{

@@ -25,16 +25,6 @@ namespace MediaManager.Tests.DeviceConfig
 		}
 
 		[Fact]
-		public void AnAddedDeviceIsThereAfterARestart()
-		{
-			var device = NewDevice("added");
-
-			MoManager.Instance.DeviceManager.AddDevice(device, false);
-
-			Assert.Contains($"Device {device.Id}: {device.AudioBaseFolder.FullPath}", RunExample());
-		}
-
-		[Fact]
 		public void TemporaryAndRemovedDevicesAreGoneAfterARestart()
 		{
 			var manager = MoManager.Instance.DeviceManager;

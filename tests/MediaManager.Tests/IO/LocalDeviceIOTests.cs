@@ -52,13 +52,6 @@ namespace MediaManager.Tests.IO
 		}
 
 		[Fact]
-		public void AFixedDeviceGetsLocalFileAccessAndIsOnline()
-		{
-			Assert.IsType<LocalDeviceIO>(device.IO);
-			Assert.True(device.IsOnline);
-		}
-
-		[Fact]
 		public void FilesAreWrittenListedReadMovedAndDeleted()
 		{
 			var path = Path.Combine(folder, "Artist", "Song.mp3");

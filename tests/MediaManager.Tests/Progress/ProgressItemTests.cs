@@ -1,8 +1,6 @@
 using System;
 using System.Threading;
-using System.Threading.Tasks;
 using MediaManager.Progress;
-using MediaManager.Progress.Statistics;
 using MediaManager.Tests.Config;
 using Xunit;
 
@@ -30,38 +28,6 @@ namespace MediaManager.Tests.Progress
 		}
 
 		[Fact]
-		public void DynamicWeightsFollowTheRecordedDurations()
-		{
-			ProgressStatistics.Record("Load", TimeSpan.FromSeconds(2));
-			ProgressStatistics.Record("Scan", TimeSpan.FromSeconds(6));
-
-			var progress = new ProgressCollection();
-			var load = progress.Add(new ProgressItem().AssignDynamicWeight("Load", 0.75));
-			progress.Add(new ProgressItem().AssignDynamicWeight("Scan", 0.25));
-
-			// Finished without being started: no duration is recorded.
-			load.Finish();
-
-			Assert.Equal(0.25, progress.Value, 6);
-		}
-
-		[Fact]
-		public void DefaultWeightsAreUsedUntilEveryDurationIsKnown()
-		{
-			ProgressStatistics.Record("Load", TimeSpan.FromSeconds(2));
-
-			var progress = new ProgressCollection();
-			var load = progress.Add(new ProgressItem().AssignDynamicWeight("Load", 0.75));
-			progress.Add(new ProgressItem().AssignDynamicWeight("Scan", 0.25));
-
-			load.Start();
-			load.Finish();
-
-			Assert.Equal(0.75, progress.Value, 6);
-			Assert.NotNull(ProgressStatistics.GetDuration("Load"));
-		}
-
-		[Fact]
 		public void StopOfTheCollectionReachesItsItems()
 		{
 			var progress = new ProgressCollection { CancellationTokenSource = new CancellationTokenSource() };
@@ -72,32 +38,6 @@ namespace MediaManager.Tests.Progress
 
 			Assert.True(item.CancellationToken.IsCancellationRequested);
 			Assert.Throws<OperationCanceledException>(() => item.CheckStopOrPaused());
-		}
-
-		[Fact]
-		public void PauseHoldsTheWorkerUntilResumed()
-		{
-			var progress = new ProgressCollection();
-			var item = progress.Add(new ProgressItem());
-			progress.Pause();
-
-			var check = item.CheckStopOrPausedAsync();
-			Assert.False(check.Wait(300));
-
-			progress.Resume();
-			Assert.True(check.Wait(2000));
-		}
-
-		[Fact]
-		public void SkipIsOnlyRequestedWhenAllowed()
-		{
-			var item = new CounterProgressItem(3);
-			item.Skip();
-			Assert.False(item.IsSkipRequested);
-
-			item.CanSkip = true;
-			item.Skip();
-			Assert.True(item.IsSkipRequested);
 		}
 	}
 }

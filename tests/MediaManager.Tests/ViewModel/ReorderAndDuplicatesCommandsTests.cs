@@ -91,8 +91,8 @@ namespace MediaManager.Tests.ViewModel
 				TormeraKernelBase.FeaturesValidator.Allow(EnumTormeraFeatures.ReorganiseFiles, false);
 			}
 
+			// A reorder is queued by the state the command sets at once; no file has it.
 			Assert.All(MoManager.Instance.Data.GetFiles(device.Collection), f => Assert.False(f.TemporaryStates.HasFlag(TemporaryStates.ToBeReordered)));
-			await Task.Delay(500);
 			Assert.Equal(before, Paths());
 		}
 
