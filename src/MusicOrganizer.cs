@@ -29,8 +29,6 @@ namespace MediaManager
 
     using SpecializedCollections;
 
-    using Tagging;
-
     using TabPlaylists;
 
     using Utils;
@@ -77,7 +75,7 @@ namespace MediaManager
         /// <param name="file">File to cut.</param>
         public void CutTrack(MediaFile file)
         {
-            this.moManager.MusicTabVm.Commands.AudioCutter.Execute(file);
+            TormeraComponents.Utils.AudioCutterHelper.CutFile(file);
         }
 
         /// <summary>
@@ -144,7 +142,7 @@ namespace MediaManager
 
             // Tags are saved before reorganizing so the file is renamed or moved using the new
             // values.
-            this.moManager.TagsAnalyzer.SaveTags(mediaFile, new TagsCollection(tags));
+            this.moManager.TagsAnalyzer.SaveTags(mediaFile, SaveTagsJob.GetTags(mediaFile));
             this.moManager.ReorganizeManager.Reorganize(mediaFile);
         }
 
@@ -265,7 +263,7 @@ namespace MediaManager
             if (session != null)
             {
                 session.EndTime = DateTime.Now;
-                this.moManager.Data.SaveChanges();
+                MoData.SaveChanges(session);
             }
         }
     }

@@ -49,7 +49,7 @@ namespace MediaManager.BackgroundJobs
         /// <summary>
         /// The tags of the file as the library holds them.
         /// </summary>
-        private static TagsCollection GetTags(MediaFile mediaFile)
+        internal static TagsCollection GetTags(MediaFile mediaFile)
         {
             return new TagsCollection
             {

@@ -925,6 +925,12 @@ namespace MediaManager.Data
 			// the merge.
 			if (OnAdd(mediaFiles, file))
 			{
+				// A new file gets its quality score as a loaded one does.
+				if (!file.IsSearchResult && file.QualityScore == 0)
+				{
+					file.QualityScore = QualityScoreHelper.ComputeQualityScore(file);
+				}
+
 				var infosToAdd = new MediaFileInfo[] { file.Autorip, file.Autorip.FpCutInfo, file.Convert, file.Convert.ConvertQuality, file.MusicSearch, file.Video }
 					.Where(i => !i.IsDefault).ToArray();
 				itemsToAddInDatabase.AddRange(infosToAdd);

@@ -45,6 +45,9 @@ namespace MediaManager.Player
     {
       switch (device.Type)
       {
+        case DeviceTypes.Fix:
+        case DeviceTypes.Removable:
+        case DeviceTypes.Usb:
         case DeviceTypes.OfflineCd:
         case DeviceTypes.OfflineDvd:
         case DeviceTypes.WMP:
@@ -54,7 +57,7 @@ namespace MediaManager.Player
         case DeviceTypes.Charger:
           return new DevicePlayer();
 
-        case DeviceTypes.SearchResults:
+        case DeviceTypes.Mtp when device is Mbs.SearchResultsDevice:
           return new SearchResultsPlayer();
       }
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using MediaManager.Config;
-using MediaManager.Controls.TagDialog;
 using MediaManager.Model;
 
 namespace MediaManager.Tagging
@@ -28,23 +27,6 @@ namespace MediaManager.Tagging
 
 		public TagsCollection()
 		{
-		}
-
-		/// <summary>
-		/// Tags given with a captured recording: the artist is also the album artist, and the
-		/// whole title is the pure title.
-		/// </summary>
-		public TagsCollection(TagsInformation tags)
-		{
-			if (tags == null)
-			{
-				return;
-			}
-
-			Artist = tags.Artist;
-			AlbumArtist = tags.Artist;
-			Album = tags.Album;
-			PureTitle = tags.Title;
 		}
 
 		public string Artist { get; set; }

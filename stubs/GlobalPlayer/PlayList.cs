@@ -1,4 +1,6 @@
-// Stand-in for the host program's player: it plays nothing, so every request to play reports false.
+// Stand-in for the host program's player: it plays nothing; it takes a local file that exists, as the
+// player would, and reports false for any other request.
+using System.IO;
 using ManagedInterfaces;
 
 namespace GlobalPlayer
@@ -12,7 +14,7 @@ namespace GlobalPlayer
     {
         public bool PlayFile(string filePath)
         {
-            return false;
+            return File.Exists(filePath);
         }
 
         public bool PlayStream(IMoFileSynchronizer fileDownloader)

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using MediaManager.Controls.TagDialog;
+using MediaManager.EF;
 using MediaManager.Model;
 using MediaManager.Tests.Config;
 using MediaManager.Tests.Scanning;
@@ -27,9 +28,18 @@ namespace MediaManager.Tests
 		}
 
 		[Fact]
-		public async Task TagsFromACaptureAreWrittenIntoTheFileWhichIsThenRenamedByTheDeviceRule()
+		public async Task TagsFromACaptureReplaceTheirFieldsInTheFileWhichIsThenRenamedByTheDeviceRule()
 		{
-			var device = await ScannedDeviceAsync("capture", ("Alpha", "Take"));
+			TestMp3.Write(Path.Combine(Folder, "capture", "Take.mp3"), tag =>
+			{
+				tag.Performers = new[] { "Alpha" };
+				tag.Title = "Take";
+				tag.Album = "Record";
+				tag.Genres = new[] { "Jazz" };
+				tag.Track = 3;
+				tag.Year = 1999;
+			});
+			var device = await ScannedDeviceAsync("capture");
 			device.MusicSimpleRuleName = "Artist - Title";
 			var file = (MediaFile)MoManager.Instance.Data.GetFiles(device.Collection).Single();
 
@@ -42,6 +52,10 @@ namespace MediaManager.Tests
 				Assert.Equal("Beta", tagged.Tag.JoinedPerformers);
 				Assert.Equal("Beta", tagged.Tag.JoinedAlbumArtists);
 				Assert.Equal("New Song", tagged.Tag.Title);
+				Assert.Equal("Record", tagged.Tag.Album);
+				Assert.Equal("Jazz", tagged.Tag.JoinedGenres);
+				Assert.Equal(3u, tagged.Tag.Track);
+				Assert.Equal(1999u, tagged.Tag.Year);
 			}
 		}
 
@@ -61,6 +75,20 @@ namespace MediaManager.Tests
 		}
 
 		[Fact]
+		public async Task TheBestDuplicateIsTheLongerCopyAsSoonAsItIsScanned()
+		{
+			await ScannedDeviceAsync("short", ("Gamma", "Tune"));
+			TestMp3.Write(Path.Combine(Folder, "long", "Tune.mp3"), "Gamma", "Tune", frames: 3000);
+			var longCopy = await ScannedDeviceAsync("long");
+			var organizer = MoManager.Instance.MusicOrganizer;
+
+			var best = organizer.GetBestDuplicate("Gamma", "Tune", false);
+
+			Assert.Equal(longCopy.Collection, best.Collection);
+			Assert.True(best.QualityScore > organizer.GetDuplicates("Gamma", "Tune", false).Last().QualityScore);
+		}
+
+		[Fact]
 		public async Task DeletedFilesLeaveTheLibraryAndAHardDeleteAlsoTheDisk()
 		{
 			var device = await ScannedDeviceAsync("delete", ("Alpha", "Kept"), ("Alpha", "Gone"));
@@ -77,7 +105,7 @@ namespace MediaManager.Tests
 		}
 
 		[Fact]
-		public void ASessionGetsAFallbackNameAndIsEndedByItsId()
+		public async Task ASessionGetsAFallbackNameAndItsEndIsStoredByItsId()
 		{
 			var organizer = MoManager.Instance.MusicOrganizer;
 
@@ -85,10 +113,33 @@ namespace MediaManager.Tests
 			organizer.EndTormeraSession(id);
 			organizer.EndTormeraSession(-1);
 
-			var session = MoManager.Instance.Data.GetSession(id);
-			Assert.Equal("Unknown Session", session.Name);
-			Assert.Equal(SourceType.Mp3File, session.SourceType);
-			Assert.True(session.EndTime >= session.StartTime);
+			using (var store = new MoDb())
+			{
+				var session = (await store.Sessions.ToListAsync()).Single(s => s.Id == id);
+				Assert.Equal("Unknown Session", session.Name);
+				Assert.Equal(SourceType.Mp3File, session.SourceType);
+				Assert.True(session.EndTime >= session.StartTime);
+			}
+		}
+
+		[Fact]
+		public async Task ATrackToCutIsHandedOnWithoutError()
+		{
+			var device = await ScannedDeviceAsync("cut", ("Alpha", "Cut"));
+
+			MoManager.Instance.MusicOrganizer.CutTrack((MediaFile)MoManager.Instance.Data.GetFiles(device.Collection).Single());
+		}
+
+		[Fact]
+		public async Task APcFileIsPlayedWhileItIsOnDisk()
+		{
+			var device = await ScannedDeviceAsync("play", ("Alpha", "Played"));
+			var file = (MediaFile)MoManager.Instance.Data.GetFiles(device.Collection).Single();
+			var organizer = MoManager.Instance.MusicOrganizer;
+
+			Assert.True(organizer.Play(file));
+			File.Delete(file.Path);
+			Assert.False(organizer.Play(file));
 		}
 	}
 }

@@ -6,9 +6,9 @@ namespace MediaManager.Tests
 	internal static class TestMp3
 	{
 		/// <summary>
-		/// A few silent MPEG-1 layer III frames, tagged through TagLib.
+		/// Silent MPEG-1 layer III frames of 26 ms (40 by default), tagged through TagLib.
 		/// </summary>
-		public static void Write(string path, Action<TagLib.Tag> tag)
+		public static void Write(string path, Action<TagLib.Tag> tag, int frames = 40)
 		{
 			Directory.CreateDirectory(Path.GetDirectoryName(path));
 			var frame = new byte[417];
@@ -18,7 +18,7 @@ namespace MediaManager.Tests
 			frame[3] = 0x64;
 			using (var stream = File.Create(path))
 			{
-				for (int i = 0; i < 40; i++)
+				for (int i = 0; i < frames; i++)
 				{
 					stream.Write(frame, 0, frame.Length);
 				}
@@ -30,13 +30,13 @@ namespace MediaManager.Tests
 			}
 		}
 
-		public static void Write(string path, string artist, string title)
+		public static void Write(string path, string artist, string title, int frames = 40)
 		{
 			Write(path, tag =>
 			{
 				tag.Performers = new[] { artist };
 				tag.Title = title;
-			});
+			}, frames);
 		}
 	}
 }
