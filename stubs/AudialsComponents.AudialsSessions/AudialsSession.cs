@@ -1,4 +1,6 @@
-// Stand-in for the host program's server session: always the anonymous account, and nothing ever changes it.
+// Stand-in for the host program's server session: always the signed-in stand-in account of
+// TormeraComponents.TormeraSessions.TormeraSession, and nothing ever changes it. Its server requests go to the server
+// stand-in (AudialsServerBaseAPI) and fail there the way the calling code handles.
 namespace AudialsComponents.AudialsSessions
 {
     public class AudialsSession
@@ -9,10 +11,10 @@ namespace AudialsComponents.AudialsSessions
     }
 
     /// <summary>
-    /// The anonymous account.
+    /// The signed-in stand-in account.
     /// </summary>
     public class Account
     {
-        public bool IsAnonymous => true;
+        public bool IsAnonymous => false;
     }
 }

@@ -10,9 +10,10 @@ namespace ManagedConfig
         public bool IsMultipleSelectionEnabled { get; set; } = true;
 
         /// <summary>
-        /// The id this computer's collection is shared under; null until one is known.
+        /// The id this computer's collection is shared under: the share id of the session stand-in's signed-in
+        /// account, the same on every start.
         /// </summary>
-        public string ShareId { get; set; }
+        public string ShareId { get; set; } = "standin-share";
 
         public bool DontShowRemovedFromPlaylistDialog { get; set; }
 

@@ -1,4 +1,4 @@
-// Stand-in for the host's favorites module: the user's lists of favorite artists; the anonymous user here has none.
+// Stand-in for the host's favorites module: the user's lists of favorite artists; the stand-in account here has none.
 using System.Collections.Generic;
 
 namespace TormeraComponents.Favorites

@@ -1,4 +1,5 @@
-// Stand-in for the host program's licence/feature validator: it allows no feature. Only a test's own call to Allow may allow one.
+// Stand-in for the host program's licence/feature validator: it allows no feature, though the session stand-in is signed in.
+// Only a test's own call to Allow may allow one.
 using System.Collections.Generic;
 
 namespace TormeraComponents.TormeraKernelBase

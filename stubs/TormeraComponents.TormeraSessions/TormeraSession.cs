@@ -1,4 +1,5 @@
-// Stand-in for the host program's sign-in session: always the anonymous account, and nothing ever changes it.
+// Stand-in for the host program's sign-in session: always the same signed-in stand-in account, whose share id the
+// config stand-in (ManagedConfig.MediaManagerConfig.ShareId) holds; nothing signs in or out, so it never changes.
 using System;
 
 namespace TormeraComponents.TormeraSessions
@@ -17,12 +18,12 @@ namespace TormeraComponents.TormeraSessions
     }
 
     /// <summary>
-    /// The anonymous account: no user name.
+    /// The signed-in stand-in account.
     /// </summary>
     public class Account
     {
-        public bool IsAnonymous => true;
+        public bool IsAnonymous => false;
 
-        public string Username => string.Empty;
+        public string Username => "standin";
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the host program's synchronisation with the user's account; with the anonymous account nothing is synchronised.
+// Stand-in for the host program's synchronisation with the user's account; no account server is reached here, so nothing is synchronised.
 namespace TormeraComponents.TormeraSync
 {
     public class TormeraSync
