@@ -7,6 +7,7 @@ using ManagedInterfaces;
 using MediaManager.Config;
 using MediaManager.Mbs;
 using MediaManager.Model;
+using MediaManager.Utils;
 using MediaManager.ViewModel;
 using MediaManager.Xml;
 using BelsaTra.Utils;
@@ -16,7 +17,8 @@ namespace MediaManager.DeviceConfig
 	/// <summary>
 	/// Keeps the configured devices. They are stored in devices.xml in the module's data folder and
 	/// read again at the next start; on a new data folder the PC device is created with the music
-	/// and video folders of this machine. Devices the module creates itself at every start
+	/// and video folders of this machine, and the PC device gets the collection id (MbsId) of this
+	/// computer's share when it has none. Devices the module creates itself at every start
 	/// (temporary ones, such as the search results) are not stored.
 	/// </summary>
 	public class DeviceManager : IDeviceManager
@@ -123,11 +125,11 @@ namespace MediaManager.DeviceConfig
 
 			// Only a data folder without a device list gets the PC device; a stored list is kept as
 			// the user left it.
-			bool created = false;
+			bool changed = false;
 			if (records.Count == 0)
 			{
 				devices.Insert(0, CreatePcDevice());
-				created = true;
+				changed = true;
 			}
 
 			lock (syncRoot)
@@ -141,7 +143,15 @@ namespace MediaManager.DeviceConfig
 				}
 			}
 
-			if (created || !File.Exists(LocalDevicesXmlFile))
+			// The PC device without a collection id gets the one of this computer's share, and keeps it.
+			var pcDevice = PcDevice;
+			if (pcDevice != null && string.IsNullOrEmpty(pcDevice.MbsId))
+			{
+				pcDevice.MbsId = MbsIdUtils.GetMyDeviceMbsId(Share.TormeraShare.ShareId);
+				changed = true;
+			}
+
+			if (changed || !File.Exists(LocalDevicesXmlFile))
 			{
 				if (records.Count == 0 && File.Exists(LocalDevicesXmlFile))
 				{

@@ -50,7 +50,7 @@ namespace MediaManager.Tests
 			Assert.Equal("PC", pc.DeviceName);
 			Assert.Equal(@"Artist\Artist - Title", pc.MusicSimpleRuleName);
 			Assert.Equal("Series (s_no x e_no) - Title", pc.MoviesSimpleRuleName);
-			Assert.Equal(@"Genre\Artist - Title", pc.AdvancedRules.Single().Rule);
+			Assert.Equal(@"Genre\Artist - Title", pc.AdvancedRules.Single(r => r.MediaType == MediaTypes.Music).Rule);
 			var player = devices.Single(d => d.DeviceId == "player-1");
 			Assert.Equal("player-1", player.DeviceName);
 			Assert.Equal(@"share\Podcasts", player.OtherInputFolders.Single().Path);

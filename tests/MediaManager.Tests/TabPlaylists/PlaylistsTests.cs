@@ -53,12 +53,12 @@ namespace MediaManager.Tests.TabPlaylists
 			return logic;
 		}
 
-		private MediaFile NewFile(int id, string artist, string title, SourceType source = SourceType.Unknown, int addedMinute = 0)
+		private MediaFile NewFile(int id, string artist, string title, SourceType source = SourceType.Unknown, int addedMinute = 0, Collection of = null)
 		{
 			return new MediaFile
 			{
 				Id = id,
-				Collection = collection,
+				Collection = of ?? collection,
 				Path = $@"C:\Music\{id}.mp3",
 				Artist = artist,
 				PureTitle = title,
@@ -97,22 +97,33 @@ namespace MediaManager.Tests.TabPlaylists
 		}
 
 		[Fact]
-		public async Task UserPlaylistsAndTheirTracksAreKeptAcrossARestart()
+		public async Task APlaylistOfPcFilesIsKeptAcrossARestart()
 		{
-			var a = NewFile(1, "Abba", "Waterloo");
-			var b = NewFile(2, "Beatles", "Help");
-			Add(a, b);
-			var logic = await Start();
+			// The PC device as the device manager makes it at the start on a new data folder.
+			var manager = MoManager.Instance.DeviceManager;
+			manager.Initialize();
+			var pc = new Collection { Device = manager.PcDevice };
+			try
+			{
+				data.Add(pc);
+				var files = new[] { "Waterloo", "Help", "Badge" }.Select((title, i) => NewFile(i + 1, "Abba", title, of: pc)).ToArray();
+				Add(files);
+				var logic = await Start();
 
-			var road = logic.CreateNewPlaylist("Road");
-			logic.AddToPlaylist(road, new[] { a, b });
+				var road = logic.CreateNewPlaylist("Road");
+				logic.AddToPlaylist(road, files);
 
-			var again = await Start();
-			var loaded = again.Vm.UserPlaylists.Single();
-			Assert.Equal("Road", loaded.Name);
-			Assert.Equal(road.Uid, loaded.Playlist.Uid);
-			await AssertTitles(new[] { "Waterloo", "Help" }, loaded);
-			Assert.Contains(again.MiniPlayerVm.UserPlaylists, p => p.Playlist.Uid == road.Uid);
+				var again = await Start();
+				var loaded = again.Vm.UserPlaylists.Single();
+				Assert.Equal("Road", loaded.Name);
+				Assert.Equal(road.Uid, loaded.Playlist.Uid);
+				await AssertTitles(new[] { "Waterloo", "Help", "Badge" }, loaded);
+				Assert.Contains(again.MiniPlayerVm.UserPlaylists, p => p.Playlist.Uid == road.Uid);
+			}
+			finally
+			{
+				manager.RemoveDevicesLocally(pc.Device);
+			}
 		}
 
 		[Fact]
