@@ -1,3 +1,5 @@
+using System.Linq;
+using System.Windows.Input;
 using ManagedInterfaces;
 using MediaManager.ViewModel;
 
@@ -8,6 +10,10 @@ namespace MediaManager.TabPlaylists {
   /// is generated around the given artist or genre; with neither the user chooses.
   /// </summary>
   public class GeneratePlaylistVm : BindableObject {
+
+    public GeneratePlaylistVm() {
+      Generate = new RelayCommand(OnGenerate, () => Artist != null || Genre != null);
+    }
 
     #region Artist
     ArtistVm artist;
@@ -24,5 +30,19 @@ namespace MediaManager.TabPlaylists {
       set { SetAndNotify(ref genre, value, nameof(Genre)); }
     }
     #endregion
+
+    /// <summary>
+    /// Makes a user playlist named after the artist, else the genre, holding the collection's
+    /// tracks of it; it can't run with neither chosen.
+    /// </summary>
+    public ICommand Generate { get; }
+
+    void OnGenerate() {
+      EntityGroupVm group = (EntityGroupVm)Artist ?? Genre;
+      var businessLogic = MoManager.Instance.PlaylistsTabBusinessLogic;
+      var playlist = businessLogic.CreateNewPlaylist(Artist?.Name ?? Genre.Name);
+      if (playlist != null)
+        businessLogic.AddToPlaylist(playlist, group.Files.OrderBy(f => f, MediaFileVm.DefaultComparer).Select(f => f.Entity));
+    }
   }
 }

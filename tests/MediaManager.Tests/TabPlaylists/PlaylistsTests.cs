@@ -314,13 +314,14 @@ namespace MediaManager.Tests.TabPlaylists
 		}
 
 		[Fact]
-		public async Task GenerateAsksForAPlaylistOfFreeChoiceAndTheTrackMenuForOneAroundTheFirstTracksArtistOrGenre()
+		public async Task GenerateAsksForAPlaylistAndAListGeneratedFromTheFirstTracksArtistHoldsJustThatArtistsTracks()
 		{
 			var a = NewFile(1, "Abba", "Waterloo");
 			var b = NewFile(2, "Cream", "Badge");
+			var c = NewFile(3, "Abba", "SOS");
 			a.Genre = "Pop";
 			b.Genre = "Rock";
-			Add(a, b);
+			Add(a, b, c);
 			var logic = await Start();
 			logic.AddToPlaylist(logic.CreateNewPlaylist("List"), new[] { a, b });
 			var list = logic.Vm.UserPlaylists.Single();
@@ -336,12 +337,14 @@ namespace MediaManager.Tests.TabPlaylists
 			Messenger.Default.Unregister<GeneratePlaylistVm>(this);
 
 			Assert.Equal(3, requests.Count);
-			Assert.Null(requests[0].Artist);
-			Assert.Null(requests[0].Genre);
-			Assert.Same(first.ArtistToUse, requests[1].Artist);
+			Assert.False(requests[0].Generate.CanExecute(null));
 			Assert.Null(requests[1].Genre);
 			Assert.Null(requests[2].Artist);
 			Assert.Same(first.Genre, requests[2].Genre);
+
+			// The list is made by the module's playlists business logic, into the same store.
+			requests[1].Generate.Execute(null);
+			await AssertTitles(new[] { "SOS", "Waterloo" }, (await Start()).Vm.UserPlaylists.Single(p => p.Name == "Abba"));
 		}
 	}
 }
