@@ -53,12 +53,12 @@ namespace MediaManager.Tests.TabPlaylists
 			return logic;
 		}
 
-		private MediaFile NewFile(int id, string artist, string title, SourceType source = SourceType.Unknown, int addedMinute = 0)
+		private MediaFile NewFile(int id, string artist, string title, SourceType source = SourceType.Unknown, int addedMinute = 0, Collection of = null)
 		{
 			return new MediaFile
 			{
 				Id = id,
-				Collection = collection,
+				Collection = of ?? collection,
 				Path = $@"C:\Music\{id}.mp3",
 				Artist = artist,
 				PureTitle = title,
@@ -97,22 +97,33 @@ namespace MediaManager.Tests.TabPlaylists
 		}
 
 		[Fact]
-		public async Task UserPlaylistsAndTheirTracksAreKeptAcrossARestart()
+		public async Task APlaylistOfPcFilesIsKeptAcrossARestart()
 		{
-			var a = NewFile(1, "Abba", "Waterloo");
-			var b = NewFile(2, "Beatles", "Help");
-			Add(a, b);
-			var logic = await Start();
+			// The PC device as the device manager makes it at the start on a new data folder.
+			var manager = MoManager.Instance.DeviceManager;
+			manager.Initialize();
+			var pc = new Collection { Device = manager.PcDevice };
+			try
+			{
+				data.Add(pc);
+				var files = new[] { "Waterloo", "Help", "Badge" }.Select((title, i) => NewFile(i + 1, "Abba", title, of: pc)).ToArray();
+				Add(files);
+				var logic = await Start();
 
-			var road = logic.CreateNewPlaylist("Road");
-			logic.AddToPlaylist(road, new[] { a, b });
+				var road = logic.CreateNewPlaylist("Road");
+				logic.AddToPlaylist(road, files);
 
-			var again = await Start();
-			var loaded = again.Vm.UserPlaylists.Single();
-			Assert.Equal("Road", loaded.Name);
-			Assert.Equal(road.Uid, loaded.Playlist.Uid);
-			await AssertTitles(new[] { "Waterloo", "Help" }, loaded);
-			Assert.Contains(again.MiniPlayerVm.UserPlaylists, p => p.Playlist.Uid == road.Uid);
+				var again = await Start();
+				var loaded = again.Vm.UserPlaylists.Single();
+				Assert.Equal("Road", loaded.Name);
+				Assert.Equal(road.Uid, loaded.Playlist.Uid);
+				await AssertTitles(new[] { "Waterloo", "Help", "Badge" }, loaded);
+				Assert.Contains(again.MiniPlayerVm.UserPlaylists, p => p.Playlist.Uid == road.Uid);
+			}
+			finally
+			{
+				manager.RemoveDevicesLocally(pc.Device);
+			}
 		}
 
 		[Fact]
@@ -303,13 +314,14 @@ namespace MediaManager.Tests.TabPlaylists
 		}
 
 		[Fact]
-		public async Task GenerateAsksForAPlaylistOfFreeChoiceAndTheTrackMenuForOneAroundTheFirstTracksArtistOrGenre()
+		public async Task GenerateAsksForAPlaylistAndAListGeneratedFromTheFirstTracksArtistHoldsJustThatArtistsTracks()
 		{
 			var a = NewFile(1, "Abba", "Waterloo");
 			var b = NewFile(2, "Cream", "Badge");
+			var c = NewFile(3, "Abba", "SOS");
 			a.Genre = "Pop";
 			b.Genre = "Rock";
-			Add(a, b);
+			Add(a, b, c);
 			var logic = await Start();
 			logic.AddToPlaylist(logic.CreateNewPlaylist("List"), new[] { a, b });
 			var list = logic.Vm.UserPlaylists.Single();
@@ -325,12 +337,14 @@ namespace MediaManager.Tests.TabPlaylists
 			Messenger.Default.Unregister<GeneratePlaylistVm>(this);
 
 			Assert.Equal(3, requests.Count);
-			Assert.Null(requests[0].Artist);
-			Assert.Null(requests[0].Genre);
-			Assert.Same(first.ArtistToUse, requests[1].Artist);
+			Assert.False(requests[0].Generate.CanExecute(null));
 			Assert.Null(requests[1].Genre);
 			Assert.Null(requests[2].Artist);
 			Assert.Same(first.Genre, requests[2].Genre);
+
+			// The list is made by the module's playlists business logic, into the same store.
+			requests[1].Generate.Execute(null);
+			await AssertTitles(new[] { "SOS", "Waterloo" }, (await Start()).Vm.UserPlaylists.Single(p => p.Name == "Abba"));
 		}
 	}
 }
