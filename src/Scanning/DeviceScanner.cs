@@ -98,8 +98,9 @@ namespace MediaManager.Scanning
             file.Notify();
         }
 
+        // A root folder that can't be found is not walked, and its stored files are kept.
         private IEnumerable<RootDirectory> RootDirectoriesToIgnore => ScanAllRootFolders
-            ? new List<RootDirectory>()
+            ? RootDirectory.GetCleanedRootDirectories(device.AllRootDirectories).Where(d => !device.IO.GetDirectory(d.FullPath).Exists)
             : device.AllRootDirectories.Intersect(device.AllRootDirectories);
 
         public ProgressItem Progress => progress ?? (progress = new DeviceProgressItem(this));

@@ -21,8 +21,9 @@ namespace MediaManager.Scanning
         public Node Root { get; }
 
         /// <summary>
-        /// Walks the whole tree on a worker thread. Folders that cannot be read, and a root that does
-        /// not exist, stay empty; a stop request on the progress ends the walk by throwing.
+        /// Walks the whole tree on a worker thread. Folders that cannot be read stay empty; a stop
+        /// request on the progress ends the walk by throwing. A missing root throws, so a folder
+        /// that is away for a while does not make all its files look removed.
         /// </summary>
         public Task BuildAsync(ProgressCollection progress)
         {
@@ -32,7 +33,7 @@ namespace MediaManager.Scanning
                 try
                 {
                     if (!Root.DirectoryInfo.Exists)
-                        return;
+                        throw new DirectoryNotFoundException($"The folder '{Root.DirectoryInfo.Path}' does not exist");
 
                     var pending = new Stack<Node>();
                     pending.Push(Root);

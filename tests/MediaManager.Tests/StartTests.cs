@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Xml.Linq;
 using Xunit;
 
 namespace MediaManager.Tests
@@ -12,27 +14,51 @@ namespace MediaManager.Tests
 	public class StartTests : IDisposable
 	{
 		private readonly string folder = Path.Combine(Path.GetTempPath(), "mm-start-" + Guid.NewGuid().ToString("N"));
+		private string Data => Path.Combine(folder, "data");
+		private string Music => Path.Combine(folder, "music");
+
+		public StartTests()
+		{
+			TestMp3.Write(Path.Combine(Music, "a.mp3"), "Alpha", "First Song");
+			TestMp3.Write(Path.Combine(Music, "b.mp3"), "Beta", "Second Song");
+		}
 
 		[Fact]
 		public void StartFindsTheTaggedFilesAndASecondStartLoadsThemFromTheStore()
 		{
-			var data = Path.Combine(folder, "data");
-			var music = Path.Combine(folder, "music");
-			TestMp3.Write(Path.Combine(music, "a.mp3"), "Alpha", "First Song");
-			TestMp3.Write(Path.Combine(music, "b.mp3"), "Beta", "Second Song");
-
-			var first = RunExample(data, music);
+			var first = RunExample(Data, Music);
 			Assert.Contains("Files: 2,", first);
 			Assert.Contains("Alpha - First Song", first);
 			Assert.Contains("Beta - Second Song", first);
 
-			var stored = File.ReadAllText(Path.Combine(data, "Database", "MediaFiles.xml"));
+			var stored = File.ReadAllText(Path.Combine(Data, "Database", "MediaFiles.xml"));
 			Assert.Contains("First Song", stored);
 			Assert.Contains("Second Song", stored);
 
-			var second = RunExample(data, music);
+			var second = RunExample(Data, Music);
 			Assert.Contains("Alpha - First Song", second);
 			Assert.Contains("Beta - Second Song", second);
+		}
+
+		[Fact]
+		public void AMusicFolderThatIsAwayKeepsItsStoredFilesAndTheirIds()
+		{
+			RunExample(Data, Music);
+			var ids = StoredIds();
+			Assert.Equal(2, ids.Length);
+
+			Directory.Move(Music, Music + "-away");
+			RunExample(Data, Music);
+			Assert.Equal(ids, StoredIds());
+
+			Directory.Move(Music + "-away", Music);
+			Assert.Contains("Files: 2,", RunExample(Data, Music));
+			Assert.Equal(ids, StoredIds());
+		}
+
+		private string[] StoredIds()
+		{
+			return XDocument.Load(Path.Combine(Data, "Database", "MediaFiles.xml")).Root.Elements("Item").Select(i => i.Element("Id").Value).OrderBy(i => i).ToArray();
 		}
 
 		/// <summary>

@@ -123,13 +123,11 @@ namespace MediaManager.Tests.IO
 		}
 
 		[Fact]
-		public async Task AMissingRootFolderGivesAnEmptyFileTree()
+		public async Task AMissingRootFolderStopsTheFileTree()
 		{
 			var tree = new FileTree(device.IO.GetDirectory(Path.Combine(folder, "missing")));
 
-			await tree.BuildAsync(null);
-
-			Assert.Empty(tree.Root.GetAllChildren(true).SelectMany(n => n.Files));
+			await Assert.ThrowsAsync<DirectoryNotFoundException>(() => tree.BuildAsync(null));
 		}
 
 		[Fact]
