@@ -127,7 +127,7 @@ namespace MediaManager
                         System.IO.File.Copy(businessLogic.OutputPath, filePath, true);
                         RescanJob.RescanFile(file);
 
-                        MoManager.Instance.BackgroundJobs.AddTempState(file, TemporaryStates.Rescanning);
+                        MoManager.Instance.BackgroundJobs.AddTempState(file, TemporaryStates.ToBeRescanned);
 
                         if (shouldCutSubtitles)
                         {

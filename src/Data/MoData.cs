@@ -1349,6 +1349,15 @@ namespace MediaManager.Data
 						}
 					}
 
+					// An edit waiting for its save and a rescan under way end with the process that
+					// ran them, so a loaded file loses their states; the next save stores that.
+					const TemporaryStates ended = TemporaryStates.ToBeEdited | TemporaryStates.Rescanning;
+					foreach (var file in loadedItems.OfType<FileBase>().Where(f => (f.TemporaryStates & ended) != 0))
+					{
+						file.TemporaryStates &= ~ended;
+						itemsToUpdateInDatabase.Add(file);
+					}
+
 					if (!collectionChangedNotifier.IsEmpty)
 					{
 						// The load's own context is passed in, so the SaveItem uses it and does

@@ -1,6 +1,8 @@
-// Stand-in for the host's video editor logic: no editor can be shown here, so every editing session ends as cancelled, without output.
+// Stand-in for the host's video editor logic: no editor can be shown here, so every editing session ends as a save that
+// replaces the file with its video unchanged: nothing is cut, and the output is a copy of the input.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using MediaManager.Model;
@@ -37,35 +39,59 @@ namespace BelsaTra.Utils
             public bool CanCut { get; set; }
         }
 
+        private readonly string filePath;
         private readonly List<FragmentToSkip> intervals;
+        private EventHandler saved;
 
         public VideoEditorBusinessLogic(string filePath, List<FragmentToSkip> initialIntervals)
         {
+            this.filePath = filePath;
             intervals = initialIntervals ?? new List<FragmentToSkip>();
         }
 
         /// <summary>
-        /// Raised when the editor has written its output; never, since nothing is edited here.
+        /// Raised when the editor has written its output. A handler added after the save is
+        /// called at once, as the callers follow the save only after stopping the editor.
         /// </summary>
-        public event EventHandler Saved;
+        public event EventHandler Saved
+        {
+            add
+            {
+                saved += value;
+                if (OutputPath != null)
+                {
+                    value(this, EventArgs.Empty);
+                }
+            }
+            remove { saved -= value; }
+        }
 
         /// <summary>
-        /// The file the editor wrote; null, since nothing is edited here.
+        /// The file the editor wrote; null until it has saved.
         /// </summary>
-        public string OutputPath { get; }
+        public string OutputPath { get; private set; }
 
         public EditorVm Vm { get; } = new EditorVm();
 
         /// <summary>
-        /// Waits until the user closes the editor; without an editor that is at once, cancelled.
+        /// Waits until the user closes the editor; without an editor that is at once, with the
+        /// choice to replace the file.
         /// </summary>
         public Task<Results> WaitForFinishAsync()
         {
-            return Task.FromResult(Results.Cancelled);
+            return Task.FromResult(Results.ReplaceSameFiles);
         }
 
+        /// <summary>
+        /// Stops the editor, which then saves: the output is a copy of the video in the temp
+        /// folder.
+        /// </summary>
         public void Stop()
         {
+            var outputPath = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + Path.GetExtension(filePath));
+            File.Copy(filePath, outputPath);
+            OutputPath = outputPath;
+            saved?.Invoke(this, EventArgs.Empty);
         }
 
         /// <summary>

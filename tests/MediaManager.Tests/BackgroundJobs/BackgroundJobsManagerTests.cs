@@ -2,9 +2,12 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using BelsaTra.Utils;
 using MediaManager.BackgroundJobs;
+using MediaManager.Data;
 using MediaManager.EF;
 using MediaManager.Model;
+using MediaManager.Progress;
 using MediaManager.Tests.Config;
 using MediaManager.Tests.Scanning;
 using Xunit;
@@ -12,9 +15,10 @@ using Xunit;
 namespace MediaManager.Tests.BackgroundJobs
 {
 	/// <summary>
-	/// Copy and delete jobs run by the module's background jobs (MoManager.Instance.BackgroundJobs,
-	/// whose jobs read and change MoManager.Instance.Data) on local folder devices that were loaded
-	/// and scanned as the module does it.
+	/// Copy, delete, tag and video edit jobs run by the module's background jobs
+	/// (MoManager.Instance.BackgroundJobs, whose jobs read and change MoManager.Instance.Data) on
+	/// local folder devices that were loaded and scanned as the module does it. A restart is a new
+	/// MoData that loads the device from the store.
 	/// </summary>
 	[Collection(DataFolderCollection.Name)]
 	public class BackgroundJobsManagerTests : MoTestDeviceTestBase
@@ -130,6 +134,61 @@ namespace MediaManager.Tests.BackgroundJobs
 			await MoTestDevice.WaitUntil(() => Files(device).Length == 0);
 			Assert.Empty(Files(device));
 			Assert.False(File.Exists(file.Path));
+		}
+
+		[Fact]
+		public async Task TheVideoEditorCommandReplacesTheFileWithTheSavedVideoAndRescansIt()
+		{
+			var clip = (MediaFile)Files(await ScannedDeviceAsync("videos", "Clip")).Single();
+			var content = File.ReadAllBytes(clip.Path);
+			var scanned = clip.ScanTime;
+			VideoEditorHelper.Initialize(editor => { }, () => { });
+			await MoTestDevice.WaitUntil(() => MoManager.Instance.DataVm.GetVm(clip) != null);
+
+			MoManager.Instance.MusicTabVm.Commands.VideoEditor.Execute(MoManager.Instance.DataVm.GetVm(clip));
+
+			await MoTestDevice.WaitUntil(() => clip.ScanTime > scanned && clip.TemporaryStates == TemporaryStates.None);
+			Assert.True(clip.ScanTime > scanned);
+			Assert.Equal(TemporaryStates.None, clip.TemporaryStates);
+			Assert.Equal(content, File.ReadAllBytes(clip.Path));
+		}
+
+		[Fact]
+		public async Task ATagJobRunsWhileAnEditWaitsForItsSaveAndTheEditEndsWithTheSave()
+		{
+			var files = Files(await ScannedDeviceAsync("music", "Clip", "Song")).Cast<MediaFile>().OrderBy(f => f.Title).ToArray();
+			var editor = new VideoEditorBusinessLogic(files[0].Path, null);
+			MoManager.Instance.BackgroundJobs.EditVideo(files[0], editor);
+			await MoTestDevice.WaitUntil(() => MoManager.Instance.BackgroundJobs.GetFileItem(files[0]) != null);
+
+			MoManager.Instance.BackgroundJobs.SaveTags(files[1]);
+
+			await MoTestDevice.WaitUntil(() => files[1].TemporaryStates == TemporaryStates.None);
+			Assert.Equal(FileStates.Success, MoManager.Instance.BackgroundJobs.GetFileItem(files[1]).State);
+			editor.Stop();
+			await MoTestDevice.WaitUntil(() => files[0].TemporaryStates == TemporaryStates.None);
+			Assert.Equal(FileStates.Success, MoManager.Instance.BackgroundJobs.GetFileItem(files[0]).State);
+		}
+
+		[Fact]
+		public async Task EditAndRescanStatesLeftByAnEndedProcessAreGoneAfterARestart()
+		{
+			var device = await ScannedDeviceAsync("music", "Clip");
+			var file = Files(device).Single();
+			MoManager.Instance.BackgroundJobs.AddTempState(file, TemporaryStates.ToBeEdited | TemporaryStates.Rescanning);
+			MoManager.Instance.Data.SaveChangesAndWait();
+
+			var restarted = new Device { Id = device.Id, Name = device.Name, Type = device.Type, AudioBaseFolder = device.AudioBaseFolder };
+			var data = new MoData();
+			await data.LoadBasicAsync(new[] { restarted });
+			await data.LoadAsync(new[] { restarted }, new ProgressCollection());
+			data.SaveChangesAndWait();
+
+			Assert.Equal(TemporaryStates.None, data.GetFiles(restarted.Collection).Single().TemporaryStates);
+			using (var store = new MoDb())
+			{
+				Assert.Equal(TemporaryStates.None, (await store.MediaFiles.ToListAsync()).Single(f => f.Id == file.Id).TemporaryStates);
+			}
 		}
 	}
 }
