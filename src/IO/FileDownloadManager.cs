@@ -199,7 +199,9 @@ namespace MediaManager.IO
 
     private void SaveXml()
     {
-      XmlSerializerHelper.Serialize(Path.Combine(tempFolder, "TempFiles.xml"), tempFiles.Values.ToList(), null);
+      // Downloads, their ends and the cleanup write the index from several threads, one at a time.
+      lock (tempFiles)
+        XmlSerializerHelper.Serialize(Path.Combine(tempFolder, "TempFiles.xml"), tempFiles.Values.ToList(), null);
     }
 
     [XmlRoot("TempFile")]

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using MediaManager.Config;
 using MediaManager.IO;
 using MediaManager.Model;
@@ -23,16 +25,6 @@ namespace MediaManager.Tests.IO
 
 		public MoFileSynchronizerTests()
 		{
-			// The download manager is made on first use and then clears its temp folder in the
-			// background; that clearing must not meet a download of the test. A manager made by an
-			// earlier test clears nothing here.
-			var index = Path.Combine(MoSettings.Instance.TempFilesFolder, "TempFiles.xml");
-			var manager = FileDownloadManager.Instance;
-			for (int i = 0; i < 20 && !File.Exists(index); i++)
-			{
-				Thread.Sleep(100);
-			}
-
 			var device = new Device { Id = "Player-" + Guid.NewGuid().ToString("N"), Name = "Player", Type = DeviceTypes.Wpd };
 			var factory = DeviceIO.Factory;
 			DeviceIO.Factory = new PlayerIOFactory();
@@ -119,6 +111,21 @@ namespace MediaManager.Tests.IO
 
 			Assert.True(downloader.IsRunning);
 			Assert.Same(downloader, file.GetDownloader());
+		}
+
+		[Fact]
+		public async Task TwoDownloadsStartedAtOnceBothSucceed()
+		{
+			var files = new[] { PlayerFile("d.mp3", 10), PlayerFile("e.mp3", 11) };
+
+			var downloaders = await Task.WhenAll(files.Select(f => Task.Run(() =>
+			{
+				var downloader = f.GetDownloader();
+				downloader.SynchronizeNow();
+				return downloader;
+			})));
+
+			Assert.All(downloaders, d => Assert.Equal(1d, d.Progress));
 		}
 
 		private class PlayerIOFactory : IDeviceIOFactory
