@@ -76,9 +76,8 @@ namespace MediaManager.Mbs
 		}
 
 		/// <summary>
-		/// Reverse of ConvertToMediaFile, though some fields differ: bitrate is divided by 1000
-		/// (e.g. 320000 becomes 320), duration is truncated to whole seconds, and ctime is filled
-		/// from ModifiedTime as well.
+		/// Reverse of ConvertToMediaFile, though some fields differ: duration is truncated to whole
+		/// seconds, and ctime is filled from ModifiedTime as well.
 		/// </summary>
 		public static MediaAPIFullTrackData ConvertToMediaAPIFullTrackData(MediaFile mediaFile)
 		{
@@ -98,7 +97,7 @@ namespace MediaManager.Mbs
 				fileSize = mediaFile.Size,
 				duration = (int)mediaFile.Duration.TotalSeconds,
 				flags = (int)mediaFile.MediaType.GetFlags(mediaFile.Flags),
-				bitrate = mediaFile.Bitrate / 1000,
+				bitrate = mediaFile.Bitrate,
 				ctime = (long)UnixTimeUtils.DateTimeToUnixTime(mediaFile.ModifiedTime),
 				hash = mediaFile.Hash,
 				tormeraId = mediaFile.TormeraId,
