@@ -1,13 +1,13 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using System.Threading.Tasks;
 using MediaManager.Config;
 using MediaManager.IO;
 using MediaManager.Model;
 using MediaManager.Tagging;
 using MediaManager.Tests.Config;
+using MediaManager.Tests.Scanning;
 using MediaManager.Utils;
 using Xunit;
 
@@ -96,7 +96,7 @@ namespace MediaManager.Tests.IO
 		}
 
 		[Fact]
-		public void ADownloadStillRunningIsHandedOutAgain()
+		public async Task ADownloadStillRunningIsHandedOutAgain()
 		{
 			var file = PlayerFile("c.mp3", 9);
 			// The player reports more bytes than it holds yet, so the copy waits for the rest.
@@ -104,10 +104,7 @@ namespace MediaManager.Tests.IO
 			var downloader = file.GetDownloader();
 
 			downloader.Start();
-			for (int i = 0; i < 20 && !downloader.IsRunning; i++)
-			{
-				Thread.Sleep(10);
-			}
+			await MoTestDevice.WaitUntil(() => downloader.IsRunning);
 
 			Assert.True(downloader.IsRunning);
 			Assert.Same(downloader, file.GetDownloader());
