@@ -1,6 +1,4 @@
-// Stand-in for the host's music search module: no search plugins are installed, searches find nothing and nothing is played.
-using System.Collections.Generic;
-using System.Linq;
+// Stand-in for the host's music search module: the plugin a search result names is installed, searches find nothing and nothing is played.
 using System.Threading.Tasks;
 using AudialsComponents;
 using BelsaTra.ArtistBrowser;
@@ -58,15 +56,14 @@ namespace SearchMusic
     }
 
     /// <summary>
-    /// The installed search plugins; none are installed here.
+    /// The installed search plugins. The host hands in only results of plugins it has, so the
+    /// plugin a result names is known here.
     /// </summary>
     public class SearchPluginsStore
     {
-        private readonly List<SearchPluginInfo> plugins = new List<SearchPluginInfo>();
-
         public SearchPluginInfo FindSearchPluginByName(string name)
         {
-            return plugins.FirstOrDefault(p => p.Name == name);
+            return FindSearchPlugin(name);
         }
 
         /// <summary>
@@ -74,7 +71,7 @@ namespace SearchMusic
         /// </summary>
         public SearchPluginInfo FindSearchPlugin(string source)
         {
-            return plugins.FirstOrDefault(p => p.Name == source || p.PluginId == source);
+            return string.IsNullOrEmpty(source) ? null : new SearchPluginInfo { Name = source, PluginId = source };
         }
     }
 }

@@ -1,6 +1,8 @@
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using jData.media;
+using MediaManager.EF;
 using MediaManager.Model;
 using MediaManager.Progress;
 using MediaManager.Tests.Config;
@@ -34,7 +36,8 @@ namespace MediaManager.Tests.Mbs
 
 		private static SearchResultData Result(string artist, string title)
 		{
-			return new SearchResultData(new TrackSearchResult { artist = artist, title = title, duration = 200, source = "Test" }, null, null);
+			var resolving = new ResolvingInformation { uniqueIdInSource = artist + title };
+			return new SearchResultData(new TrackSearchResult { artist = artist, title = title, duration = 200, source = "Test", resolvingInformation = resolving }, null, null);
 		}
 
 		[Fact]
@@ -53,6 +56,25 @@ namespace MediaManager.Tests.Mbs
 
 			MoManager.Instance.Data.Wait();
 			Assert.Empty(MoManager.Instance.Data.GetFiles(device.Collection));
+		}
+
+		[Fact]
+		public async Task TwoResultsAreStoredWithTheirOwnPathsAndSearchInfoAndAResultHandedInAgainIsTheStoredOne()
+		{
+			var device = await SearchResultsDeviceAsync();
+
+			var added = MoManager.Instance.AddSearchResults(new[] { Result("Alpha", "First"), Result("Beta", "Second") }, true);
+
+			MoManager.Instance.Data.Wait();
+			Assert.Equal(new[] { "First", "Second" }, added.Select(f => f.Title));
+			Assert.All(added, f => Assert.Contains(f, MoManager.Instance.Data.GetFiles(device.Collection)));
+			Assert.Equal(2, added.Select(f => f.Path).Where(p => p != null).Distinct().Count());
+			using (var store = new MoDb())
+			{
+				var stored = await store.MusicSearchInfos.ToListAsync();
+				Assert.All(added, f => Assert.Contains(stored, i => i.MediaFileId == f.Id && i.PluginName == "Test"));
+			}
+			Assert.Same(added[1], MoManager.Instance.AddSearchResults(new[] { Result("Beta", "Second") }, true).Single());
 		}
 
 		[Fact]
