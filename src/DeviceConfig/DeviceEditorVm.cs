@@ -444,7 +444,7 @@ namespace MediaManager.DeviceConfig
 					{
 						device.Id = selDev.DeviceId;
 						device.Name = selDev.ModelName;
-						device.Type = selDev.Type == RemovableDeviceTypes.Usb ? DeviceTypes.Usb : DeviceTypes.SDCard;
+						device.Type = selDev.Type == RemovableDeviceTypes.Usb ? DeviceTypes.Usb : DeviceTypes.Wpd;
 						device.Reset();
 					}
 					CurrentState = States.Storage;

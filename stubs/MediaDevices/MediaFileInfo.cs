@@ -1,4 +1,4 @@
-// Stand-in for the portable-device library's file entry and track type: no portable device exists here, so no entry is ever handed out.
+// Stand-in for the portable-device library's file entry and track type: an entry is a file in the folder that a stand-in device presents.
 using System;
 using System.IO;
 
@@ -14,7 +14,7 @@ namespace MediaDevices
 
         public Stream OpenRead()
         {
-            throw new IOException($"'{FullName}' is on a portable device that is not connected");
+            return File.OpenRead(FullName);
         }
     }
 

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Security;
@@ -5,6 +6,7 @@ using System.Threading.Tasks;
 using GalaSoft.MvvmLight.Messaging;
 using MediaManager.DeviceConfig;
 using MediaManager.IO;
+using MediaManager.Model;
 using MediaManager.Reorganize;
 using MediaManager.Tests.Config;
 using MediaManager.Tests.Scanning;
@@ -18,7 +20,7 @@ namespace MediaManager.Tests.DeviceConfig
 	/// are driven as the screen drives them.
 	/// </summary>
 	[Collection(DataFolderCollection.Name)]
-	public class DeviceEditorVmTests : DataFolderTestBase
+	public class DeviceEditorVmTests : MoTestDeviceTestBase
 	{
 		private readonly DeviceEditorVm editor = MoManager.Instance.MainVm.DeviceEditorVm;
 
@@ -64,6 +66,53 @@ namespace MediaManager.Tests.DeviceConfig
 			Assert.Contains(device, MoManager.Instance.DeviceManager.AllDevices);
 			Assert.Equal("My Music", device.Name);
 			Assert.Contains(music, File.ReadAllText(DeviceManager.LocalDevicesXmlFile));
+		}
+
+		[Fact]
+		public async Task AConnectedPortableDeviceIsAddedScannedAndTakesACopyByItsRule()
+		{
+			var phone = Path.Combine(Folder, "Phone");
+			TestMp3.Write(Path.Combine(phone, "Music", "a.mp3"), "Alpha", "First");
+			TestMp3.Write(Path.Combine(phone, "Music", "b.mp3"), "Beta", "Second");
+			Directory.CreateDirectory(Path.Combine(phone, "Videos"));
+			Environment.SetEnvironmentVariable("MEDIA_DEVICE_FOLDERS", phone);
+			try
+			{
+				Messenger.Default.Send(NewDeviceType.Android);
+				editor.RefreshUsbDevicesCommand.Execute(null);
+				await MoTestDevice.WaitUntil(() => UsbMediaDetector.Instance.AllRemovableDevices.Any(d => d.DeviceId == phone && !d.IsOffline));
+				editor.SelectedRemovableDevice = UsbMediaDetector.Instance.AllRemovableDevices.Single(d => d.DeviceId == phone);
+				editor.OkCommand.Execute(null);
+				var device = editor.Device;
+				editor.AudioRules.BaseFolder = Path.Combine(phone, "Music");
+				editor.VideoRules.BaseFolder = Path.Combine(phone, "Videos");
+				editor.AudioRules.SimpleRule = @"Artist\Artist - Title";
+				await MoTestDevice.WaitUntil(() => editor.OkCommand.CanExecute(null));
+				editor.OkCommand.Execute(null);
+
+				await MoTestDevice.WaitUntil(() => editor.CurrentState == DeviceEditorVm.States.None);
+				Assert.Contains(device, MoManager.Instance.DeviceManager.AllDevices);
+				Assert.Equal(DeviceTypes.Wpd, device.Type);
+
+				// The module was not started here, so the added device is loaded and scanned as its start does it.
+				await MoTestDevice.ScanAsync(await MoTestDevice.LoadAsync(device, watch: false));
+				Assert.Equal(new[] { "First", "Second" }, MoTestDevice.Titles(device));
+
+				var pc = await MoTestDevice.LoadAsync(Path.Combine(Folder, "pc"), watch: false);
+				TestMp3.Write(Path.Combine(Folder, "pc", "c.mp3"), "Gamma", "Third");
+				await MoTestDevice.ScanAsync(pc);
+				MoManager.Instance.BackgroundJobs.CopyFiles(MoManager.Instance.Data.GetFiles(pc.Collection), device);
+
+				var copy = Path.Combine(phone, "Music", "Gamma", "Gamma - Third.mp3");
+				await MoTestDevice.WaitUntil(() => MoManager.Instance.Data.GetFiles(device.Collection).Any(f => f.Path == copy && f.TemporaryStates == TemporaryStates.None));
+				Assert.True(File.Exists(copy));
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("MEDIA_DEVICE_FOLDERS", null);
+				editor.SelectedRemovableDevice = null;
+				MoManager.Instance.DeviceManager.RemoveDevicesLocally(MoManager.Instance.DeviceManager.AllDevices.Where(d => d.Id == phone).ToArray());
+			}
 		}
 
 		[Fact]

@@ -138,14 +138,21 @@ namespace MediaManager.Tests.Scanning
 		private static readonly List<Device> devices = new List<Device>();
 
 		/// <summary>
-		/// Loads a new device on the folder as MoManager.LoadAndScanDevicesCoreAsync does, which
-		/// also starts the background jobs. Without watch the device's scanner starts no watcher.
+		/// Loads a new device on the folder.
 		/// </summary>
-		public static async Task<Device> LoadAsync(string folder, bool watch = true, bool removeOldFiles = true)
+		public static Task<Device> LoadAsync(string folder, bool watch = true, bool removeOldFiles = true)
 		{
 			Directory.CreateDirectory(folder);
 			var id = "Test-" + Guid.NewGuid().ToString("N");
-			var device = new Device { Id = id, Name = id, Type = DeviceTypes.Fix, AudioBaseFolder = new RootDirectory(folder), RemoveOldFiles = removeOldFiles };
+			return LoadAsync(new Device { Id = id, Name = id, Type = DeviceTypes.Fix, AudioBaseFolder = new RootDirectory(folder), RemoveOldFiles = removeOldFiles }, watch);
+		}
+
+		/// <summary>
+		/// Loads the device as MoManager.LoadAndScanDevicesCoreAsync does, which also starts the
+		/// background jobs. Without watch the device's scanner starts no watcher.
+		/// </summary>
+		public static async Task<Device> LoadAsync(Device device, bool watch)
+		{
 			var mo = MoManager.Instance;
 			await mo.Data.LoadBasicAsync(new[] { device });
 			await mo.Data.LoadAsync(new[] { device }, new ProgressCollection());
