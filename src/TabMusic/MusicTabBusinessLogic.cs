@@ -367,23 +367,24 @@ namespace MediaManager.TabMusic {
 
         /// <summary>
         /// Not allowed while Vab is visible. Otherwise valid only if at least one selected genre
-        /// and at least one selected artist would be valid.
+        /// and at least one selected artist would be valid; an empty list means no restriction
+        /// and counts as valid.
         /// </summary>
         private ApplyConceptResult CanApplyMultipleSelection(TormeraConcept_MultipleSelection multipleSelectionConcept) {
             if (Vm.ViewOptions.IsVabVisible)
                 return ApplyConceptResult.InvalidResult;
 
+            // A list without a valid entry gives the default struct, which is the invalid result.
             var genreResult = multipleSelectionConcept.Genres
                 .Select(g => CanApplyGenre(new TormeraConcept_Genre(g.Name, g.Uid)))
+                .DefaultIfEmpty(ApplyConceptResult.ValidResult)
                 .FirstOrDefault(r => r.IsValid);
 
             var artistResult = multipleSelectionConcept.Artists
                 .Select(a => CanApplyArtist(new TormeraConcept_Artist(a.Name, a.Uid)))
+                .DefaultIfEmpty(ApplyConceptResult.ValidResult)
                 .FirstOrDefault(r => r.IsValid);
 
-
-            // genreResult or artistResult is null when no entry was valid, and that includes an
-            // empty list. Reading .IsValid then throws.
             return new ApplyConceptResult {
                 IsValid = genreResult.IsValid && artistResult.IsValid,
                 IsGenreColumnRequested = genreResult.IsGenreColumnRequested,
