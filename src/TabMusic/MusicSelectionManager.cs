@@ -31,11 +31,12 @@ namespace MediaManager.TabMusic
 
         /// <summary>
         /// A new genre choice widens artists and albums to All, since older picks may not exist in
-        /// the new genre.
+        /// the new genre. All genres keep the artists, which are all in them.
         /// </summary>
         private void OnGenresSelectionChangedByUser()
         {
-            ArtistsColumn.TargetAllItem();
+            if (!GenresColumn.IsAllItemTargeted)
+                ArtistsColumn.TargetAllItem();
             AlbumsColumn.TargetAllItem();
             CheckIfAllMusicSelected();
         }

@@ -712,13 +712,16 @@ namespace MediaManager.TabMusic {
             MusicDataModel.IsMainItemValid = true;
         }
 
+        /// <summary>
+        /// A genre change can retarget the artists column to All before its view resets, so the
+        /// artists column's target is read here and not its still old selected items.
+        /// </summary>
         private void SetMultipleSelectionProposal() {
             var selectedGenres = Vm.SelectionManager.GenresColumn.SelectedItems;
-            var selectedArtists = Vm.SelectionManager.ArtistsColumn.SelectedItems;
             var viewOptions = Vm.ViewOptions;
             // When every shown column is on All, or a column is hidden, the item becomes MyMusic
             // instead of a multiple selection.
-            if ((!viewOptions.ShowGenres || selectedGenres.Any(g => g.IsAllItem)) && (!viewOptions.ShowArtists || selectedArtists.Any(a => a.IsAllItem))) {
+            if ((!viewOptions.ShowGenres || selectedGenres.Any(g => g.IsAllItem)) && (!viewOptions.ShowArtists || Vm.SelectionManager.ArtistsColumn.IsAllItemTargeted)) {
                 MusicBusinessLogic.SetMainItem(new SpecialProposal_MyMusic(), false);
                 return;
             }
@@ -744,7 +747,7 @@ namespace MediaManager.TabMusic {
                 ? selectedGenres.Select(g => new TormeraConcept_MultipleSelection.ItemInfo("genre_xyz", g.Key?.Name)).ToList()
                 : new List<TormeraConcept_MultipleSelection.ItemInfo>();
 
-            var artists = selectedArtists.All(a => !a.IsAllItem)
+            var artists = !Vm.SelectionManager.ArtistsColumn.IsAllItemTargeted
                 ? selectedArtists.Select(a => new TormeraConcept_MultipleSelection.ItemInfo(a.Key.Uid, a.Key?.Name)).ToList()
                 : new List<TormeraConcept_MultipleSelection.ItemInfo>();
 
