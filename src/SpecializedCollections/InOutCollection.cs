@@ -56,7 +56,9 @@ namespace MediaManager.SpecializedCollections
 			IsReadOnly = false;
 			try
 			{
-				Remove(GetOutItems(items));
+				// The output filter reads the items' current state: an item that changed so that it
+				// no longer passes must still leave.
+				Remove(OnConvertItems(OnFilterInputItems(items)).ToArrayIfNeeded());
 			}
 			finally
 			{
