@@ -94,8 +94,8 @@ namespace MediaManager.SpecializedCollections
 		}
 
 		/// <summary>
-		/// The counter is changed only on the UI dispatcher, so plain ++ and -- are used without
-		/// Interlocked.
+		/// The dispatcher may run updates of several collections at the same time on different
+		/// threads, so the counter is changed with Interlocked.
 		/// </summary>
 		private static int updatingObservableLists;
 		public static bool IsUpdatingObservableLists => updatingObservableLists > 0;
@@ -106,14 +106,14 @@ namespace MediaManager.SpecializedCollections
 			{
 				using (new ScopedTraceMediaManager($"UpdateObservableList: {collection}"))
 				{
-					updatingObservableLists++;
+					Interlocked.Increment(ref updatingObservableLists);
 					try
 					{
 						collection.UpdateObservableList();
 					}
 					finally
 					{
-						updatingObservableLists--;
+						Interlocked.Decrement(ref updatingObservableLists);
 					}
 				}
 			});

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using MediaManager.ViewModel;
 using MediaManager.ViewModel.FilesView;
 
@@ -121,7 +122,8 @@ namespace MediaManager.TabMusic
 
         /// <summary>
         /// A counter, not a flag, so nested ChangeSelection calls stay marked until the outermost
-        /// one ends.
+        /// one ends. The columns also resync from the threads that update their views, so it is
+        /// changed with Interlocked.
         /// </summary>
         private int changingSelectionCounter;
 
@@ -129,7 +131,7 @@ namespace MediaManager.TabMusic
 
         internal void ChangeSelection(Action action)
         {
-            changingSelectionCounter++;
+            Interlocked.Increment(ref changingSelectionCounter);
 
             try
             {
@@ -137,7 +139,7 @@ namespace MediaManager.TabMusic
             }
             finally
             {
-                changingSelectionCounter--;
+                Interlocked.Decrement(ref changingSelectionCounter);
             }
         }
 
