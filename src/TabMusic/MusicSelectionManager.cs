@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using MediaManager.ViewModel;
 using MediaManager.ViewModel.FilesView;
 
@@ -31,11 +32,12 @@ namespace MediaManager.TabMusic
 
         /// <summary>
         /// A new genre choice widens artists and albums to All, since older picks may not exist in
-        /// the new genre.
+        /// the new genre. All genres keep the artists, which are all in them.
         /// </summary>
         private void OnGenresSelectionChangedByUser()
         {
-            ArtistsColumn.TargetAllItem();
+            if (!GenresColumn.IsAllItemTargeted)
+                ArtistsColumn.TargetAllItem();
             AlbumsColumn.TargetAllItem();
             CheckIfAllMusicSelected();
         }
@@ -120,7 +122,8 @@ namespace MediaManager.TabMusic
 
         /// <summary>
         /// A counter, not a flag, so nested ChangeSelection calls stay marked until the outermost
-        /// one ends.
+        /// one ends. The columns also resync from the threads that update their views, so it is
+        /// changed with Interlocked.
         /// </summary>
         private int changingSelectionCounter;
 
@@ -128,7 +131,7 @@ namespace MediaManager.TabMusic
 
         internal void ChangeSelection(Action action)
         {
-            changingSelectionCounter++;
+            Interlocked.Increment(ref changingSelectionCounter);
 
             try
             {
@@ -136,7 +139,7 @@ namespace MediaManager.TabMusic
             }
             finally
             {
-                changingSelectionCounter--;
+                Interlocked.Decrement(ref changingSelectionCounter);
             }
         }
 
