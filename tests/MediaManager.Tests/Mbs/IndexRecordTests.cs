@@ -19,11 +19,7 @@ namespace MediaManager.Tests.Mbs
 		[Fact]
 		public async Task A128KbpsFileIs128KbpsInTheIndexAndBack()
 		{
-			var folder = Path.Combine(Folder, "music");
-			TestMp3.Write(Path.Combine(folder, "Song.mp3"), "Alpha", "Song");
-			var device = await MoTestDevice.LoadAsync(folder, watch: false);
-			await MoTestDevice.ScanAsync(device);
-			var file = (MediaFile)MoManager.Instance.Data.GetFiles(device.Collection).Single();
+			var file = await MoTestDevice.ScannedSongAsync(Path.Combine(Folder, "music"));
 
 			var record = MbsUtils.ConvertToMediaAPIFullTrackData(file);
 

@@ -170,6 +170,17 @@ namespace MediaManager.Tests.Scanning
 			return MoManager.Instance.ScanningManager.ScanDevicesCoreAsync(new[] { device }, false, scanAllFiles, new ProgressCollection());
 		}
 
+		/// <summary>
+		/// A device on the folder with one song of Alpha, loaded and scanned; gives the song's file.
+		/// </summary>
+		public static async Task<MediaFile> ScannedSongAsync(string folder)
+		{
+			TestMp3.Write(Path.Combine(folder, "Song.mp3"), "Alpha", "Song");
+			var device = await LoadAsync(folder, watch: false);
+			await ScanAsync(device);
+			return (MediaFile)MoManager.Instance.Data.GetFiles(device.Collection).Single();
+		}
+
 		public static string[] Titles(Device device)
 		{
 			return MoManager.Instance.Data.GetFiles(device.Collection).OfType<MediaFile>().Select(f => f.Title).OrderBy(t => t).ToArray();

@@ -28,11 +28,7 @@ namespace MediaManager.Tests.ViewModel
 		[Fact]
 		public async Task ANewGenreIsWrittenIntoTheFileAndSendingToMaeChangesOnlyTheMediaType()
 		{
-			var folder = Path.Combine(Folder, "music");
-			TestMp3.Write(Path.Combine(folder, "Song.mp3"), "Alpha", "Song");
-			var device = await MoTestDevice.LoadAsync(folder, watch: false);
-			await MoTestDevice.ScanAsync(device);
-			var file = (MediaFile)MoManager.Instance.Data.GetFiles(device.Collection).Single();
+			var file = await MoTestDevice.ScannedSongAsync(Path.Combine(Folder, "music"));
 			await MoTestDevice.WaitUntil(() => MoManager.Instance.DataVm.GetVm(file) != null);
 			var fileVm = MoManager.Instance.DataVm.GetVm(file);
 			var commands = MoManager.Instance.MusicTabVm.Commands;
