@@ -62,7 +62,9 @@ namespace MediaManager.Tests.DeviceConfig
 			editor.VideoRules.BaseFolder = videos;
 			editor.OkCommand.Execute(null);
 
-			await MoTestDevice.WaitUntil(() => editor.CurrentState == DeviceEditorVm.States.None);
+			// The device manager adds and stores the device when the editor's state turns None.
+			await MoTestDevice.WaitUntil(() => File.ReadAllText(DeviceManager.LocalDevicesXmlFile).Contains(music));
+			Assert.Equal(DeviceEditorVm.States.None, editor.CurrentState);
 			Assert.Contains(device, MoManager.Instance.DeviceManager.AllDevices);
 			Assert.Equal("My Music", device.Name);
 			Assert.Contains(music, File.ReadAllText(DeviceManager.LocalDevicesXmlFile));
@@ -90,8 +92,8 @@ namespace MediaManager.Tests.DeviceConfig
 				await MoTestDevice.WaitUntil(() => editor.OkCommand.CanExecute(null));
 				editor.OkCommand.Execute(null);
 
-				await MoTestDevice.WaitUntil(() => editor.CurrentState == DeviceEditorVm.States.None);
-				Assert.Contains(device, MoManager.Instance.DeviceManager.AllDevices);
+				await MoTestDevice.WaitUntil(() => MoManager.Instance.DeviceManager.AllDevices.Contains(device));
+				Assert.Equal(DeviceEditorVm.States.None, editor.CurrentState);
 				Assert.Equal(DeviceTypes.Wpd, device.Type);
 
 				// The module was not started here, so the added device is loaded and scanned as its start does it.
