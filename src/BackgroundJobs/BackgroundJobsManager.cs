@@ -212,7 +212,13 @@ namespace MediaManager.BackgroundJobs
                 var st = Stopwatch.StartNew();
 
                 // An edit waits for the editor's save, so it runs beside the other jobs.
-                currentJobs.ToArray().ForEach(j => { if (j is EditVideoJob) Task.Run(() => j.Run()); else j.Run(); });
+                currentJobs.ToArray().ForEach(j =>
+                {
+                    if (j is EditVideoJob)
+                        Task.Run(() => j.Run());
+                    else
+                        j.Run();
+                });
 
                 // Cleanup happens only once all jobs are done. While the panel is visible it also
                 // waits until every file succeeded and the last pass took at least two seconds, so
