@@ -312,6 +312,7 @@ namespace MediaManager.Data
 				if (itemsToAdd.Count == 0 && itemsToRemove.Count == 0 && itemsToUpdate.Count == 0)
 				{
 					Console.WriteLine("Nothing to save");
+					progress?.Finish();
 					return;
 				}
 
@@ -319,8 +320,8 @@ namespace MediaManager.Data
 
 				try
 				{
-					// The pending lists are cleared before the write starts. Entries from a save
-					// that throws or is cancelled are not queued again.
+					// The pending lists are cleared before the write starts. What a save that
+					// throws did not write is queued again; entries of a cancelled save are not.
 					data.itemsToAddInDatabase.Clear();
 					data.itemsToRemoveFromDatabase.Clear();
 					data.itemsToUpdateInDatabase.Clear();
@@ -364,6 +365,10 @@ namespace MediaManager.Data
 				}
 				catch (Exception e)
 				{
+					// An add that was written has its Id; removes and updates can be written again.
+					data.itemsToAddInDatabase.AddRange(itemsToAdd.Where(i => i.Id == 0));
+					data.itemsToRemoveFromDatabase.AddRange(itemsToRemove);
+					data.itemsToUpdateInDatabase.AddRange(itemsToUpdate);
 					MoManager.Logger.Error("Cannot save changes to the database", e);
 				}
 				finally
@@ -426,6 +431,25 @@ namespace MediaManager.Data
 			public override void OnConsumed()
 			{
 				semaphore.Release();
+			}
+		}
+
+		private class ActionItem : QueueItemBase
+		{
+			private readonly Action action;
+
+			public ActionItem(Action action)
+				: base(new EntityBase[0])
+			{
+				this.action = action;
+			}
+
+			/// <summary>
+			/// Runs the action on the worker thread.
+			/// </summary>
+			public override void OnConsumed()
+			{
+				action();
 			}
 		}
 
@@ -1250,136 +1274,147 @@ namespace MediaManager.Data
 			}
 
 			// Identifier change messages are switched off while entities are filled in bulk and
-			// switched back on at the end of the load.
+			// switched back on when the load ends, also when it is stopped or fails.
 			EntityBase.TrackIdentifierChanges = false;
-			await MoDb.AwaitInitialization();
-
-			// Groups are loaded only on the first call, so later calls give that part no weight.
-			// For example, with 40 groups and 900 files the first load weighs 40 and 900, and
-			// later loads weigh 0 and 900.
-			var loadGroupsProgress = progress.Add(new CounterProgressItem(BasicInfo.TotalGroupsCount) { Weight = isLoaded ? 0 : BasicInfo.TotalGroupsCount });
-			var loadFilesProgress = progress.Add(new CounterProgressItem(BasicInfo.TotalFilesCount) { Weight = BasicInfo.TotalFilesCount });
-
-			using (var modb = new MoDb())
+			try
 			{
-				modb.Collections.AttachRange(collections);
+				await MoDb.AwaitInitialization();
 
-				var loadedItems = new List<EntityBase>();
+				// Groups are loaded only on the first call, so later calls give that part no weight.
+				// For example, with 40 groups and 900 files the first load weighs 40 and 900, and
+				// later loads weigh 0 and 900.
+				var loadGroupsProgress = progress.Add(new CounterProgressItem(BasicInfo.TotalGroupsCount) { Weight = isLoaded ? 0 : BasicInfo.TotalGroupsCount });
+				var loadFilesProgress = progress.Add(new CounterProgressItem(BasicInfo.TotalFilesCount) { Weight = BasicInfo.TotalFilesCount });
 
-				async Task<List<T>> LoadAsync<T>(DataDictionary<T> target, DbSimpleQuery<T> source, CounterProgressItem p) where T : EntityBase
+				using (var modb = new MoDb())
 				{
-					await p.CheckStopOrPausedAsync();
+					modb.Collections.AttachRange(collections);
 
-					var itemsList = await source.ToListAsync(p.CancellationToken);
-					p.Increment(itemsList.Count);
+					var loadedItems = new List<EntityBase>();
 
-					loadedItems.AddRange(itemsList.Where(i => target.TryAdd(i)));
-
-					return itemsList;
-				}
-
-				if (!isLoaded)
-				{
-					// Sessions must be in memory before the files, because each file looks up its
-					// session by Session_Id. The indexer gives null when none matches.
-					await LoadAsync(sessions, modb.Sessions, loadGroupsProgress);
-
-					await LoadAsync(genres, modb.Genres, loadGroupsProgress);
-					await LoadAsync(artists, modb.Artists, loadGroupsProgress);
-					await LoadAsync(albums, modb.Albums, loadGroupsProgress);
-
-					await LoadAsync(autoripInfos, modb.AutoripInfos, loadGroupsProgress);
-					await LoadAsync(fpCutInfos, modb.FpCutInfos, loadGroupsProgress);
-					await LoadAsync(convertInfos, modb.ConvertInfos, loadGroupsProgress);
-					await LoadAsync(convertQualityInfos, modb.ConvertQualityInfos, loadGroupsProgress);
-					await LoadAsync(musicSearchInfos, modb.MusicSearchInfos, loadGroupsProgress);
-					await LoadAsync(videoInfos, modb.VideoInfos, loadGroupsProgress);
-
-					autoripInfos.Join(fpCutInfos, a => a.MediaFileId, f => f.MediaFileId, (a, f) => a.FpCutInfo = f).ToList();
-					convertInfos.Join(convertQualityInfos, c => c.MediaFileId, q => q.MediaFileId, (c, q) => c.ConvertQuality = q).ToList();
-
-				    await LoadAsync(acStreamStorages, modb.ACStreamStorages, loadGroupsProgress);
-				    await LoadAsync(acTrackStorages, modb.ACTrackStorages, loadGroupsProgress);
-				    foreach (var acStreamStorage in acStreamStorages)
-				    {
-				        // Links tracks to their stream by ACStreamStorageId. This scans every
-				        // track for each stream.
-				        var tracks = acTrackStorages.Where(t => t.ACStreamStorageId == acStreamStorage.Id).ToList();
-				        tracks.ForEach(t => t.ACStreamStorage = acStreamStorage);
-				        acStreamStorage.Tracks.AddRange(tracks);
-				    }
-
-				    TormeraComponents.TormeraKernelBase.Features.getAudioCutter()?.LoadACStreams();
-                }
-
-				foreach (var collection in devices.Select(d => d.Collection))
-				{
-					var newMediaFiles = await modb.MediaFiles.WhereAsync(f => f.Collection_Id == collection.Id);
-					await loadFilesProgress.CheckStopOrPausedAsync();
-
-					newMediaFiles.ForEach(f => f.Collection = collection);
-					newMediaFiles.ForEach(f => f.Session = sessions[f.Session_Id]);
-					loadFilesProgress.Increment(newMediaFiles.Count);
-
-					// Files already in memory under the same identifier are skipped, not merged,
-					// so reloading a device keeps the in-memory state.
-					loadedItems.AddRange(newMediaFiles.Where(mediaFiles.TryAdd));
-
-					var newOtherFiles = await modb.OtherFiles.WhereAsync(f => f.Collection_Id == collection.Id);
-					await loadFilesProgress.CheckStopOrPausedAsync();
-
-					newOtherFiles.ForEach(f => f.Collection = collection);
-					loadFilesProgress.Increment(newOtherFiles.Count);
-
-					loadedItems.AddRange(newOtherFiles.Where(otherFiles.TryAdd));
-
-					LinkMediaFileInfos(collection, autoripInfos);
-					LinkMediaFileInfos(collection, convertInfos);
-					LinkMediaFileInfos(collection, musicSearchInfos);
-					LinkMediaFileInfos(collection, videoInfos);
-				}
-
-				using (collectionChangedNotifier.Start())
-				{
-					foreach (var file in loadedItems.OfType<MediaFile>())
+					async Task<List<T>> LoadAsync<T>(DataDictionary<T> target, DbSimpleQuery<T> source, CounterProgressItem p) where T : EntityBase
 					{
-						OnProcessMediaFile(file);
+						await p.CheckStopOrPausedAsync();
 
-						// The quality score is computed once, for non-search files that still have
-						// 0. When the notifier is empty nothing is saved here, and the score is
-						// written by the next save.
-						if (!file.IsSearchResult && file.QualityScore == 0)
+						var itemsList = await source.ToListAsync(p.CancellationToken);
+						p.Increment(itemsList.Count);
+
+						loadedItems.AddRange(itemsList.Where(i => target.TryAdd(i)));
+
+						return itemsList;
+					}
+
+					if (!isLoaded)
+					{
+						// Sessions must be in memory before the files, because each file looks up its
+						// session by Session_Id. The indexer gives null when none matches.
+						await LoadAsync(sessions, modb.Sessions, loadGroupsProgress);
+
+						await LoadAsync(genres, modb.Genres, loadGroupsProgress);
+						await LoadAsync(artists, modb.Artists, loadGroupsProgress);
+						await LoadAsync(albums, modb.Albums, loadGroupsProgress);
+
+						await LoadAsync(autoripInfos, modb.AutoripInfos, loadGroupsProgress);
+						await LoadAsync(fpCutInfos, modb.FpCutInfos, loadGroupsProgress);
+						await LoadAsync(convertInfos, modb.ConvertInfos, loadGroupsProgress);
+						await LoadAsync(convertQualityInfos, modb.ConvertQualityInfos, loadGroupsProgress);
+						await LoadAsync(musicSearchInfos, modb.MusicSearchInfos, loadGroupsProgress);
+						await LoadAsync(videoInfos, modb.VideoInfos, loadGroupsProgress);
+
+						autoripInfos.Join(fpCutInfos, a => a.MediaFileId, f => f.MediaFileId, (a, f) => a.FpCutInfo = f).ToList();
+						convertInfos.Join(convertQualityInfos, c => c.MediaFileId, q => q.MediaFileId, (c, q) => c.ConvertQuality = q).ToList();
+
+					    await LoadAsync(acStreamStorages, modb.ACStreamStorages, loadGroupsProgress);
+					    await LoadAsync(acTrackStorages, modb.ACTrackStorages, loadGroupsProgress);
+					    foreach (var acStreamStorage in acStreamStorages)
+					    {
+					        // Links tracks to their stream by ACStreamStorageId. This scans every
+					        // track for each stream.
+					        var tracks = acTrackStorages.Where(t => t.ACStreamStorageId == acStreamStorage.Id).ToList();
+					        tracks.ForEach(t => t.ACStreamStorage = acStreamStorage);
+					        acStreamStorage.Tracks.AddRange(tracks);
+					    }
+
+					    TormeraComponents.TormeraKernelBase.Features.getAudioCutter()?.LoadACStreams();
+	                }
+
+					foreach (var collection in devices.Select(d => d.Collection))
+					{
+						var newMediaFiles = await modb.MediaFiles.WhereAsync(f => f.Collection_Id == collection.Id);
+						await loadFilesProgress.CheckStopOrPausedAsync();
+
+						newMediaFiles.ForEach(f => f.Collection = collection);
+						newMediaFiles.ForEach(f => f.Session = sessions[f.Session_Id]);
+						loadFilesProgress.Increment(newMediaFiles.Count);
+
+						// Files already in memory under the same identifier are skipped, not merged,
+						// so reloading a device keeps the in-memory state.
+						loadedItems.AddRange(newMediaFiles.Where(mediaFiles.TryAdd));
+
+						var newOtherFiles = await modb.OtherFiles.WhereAsync(f => f.Collection_Id == collection.Id);
+						await loadFilesProgress.CheckStopOrPausedAsync();
+
+						newOtherFiles.ForEach(f => f.Collection = collection);
+						loadFilesProgress.Increment(newOtherFiles.Count);
+
+						loadedItems.AddRange(newOtherFiles.Where(otherFiles.TryAdd));
+
+						LinkMediaFileInfos(collection, autoripInfos);
+						LinkMediaFileInfos(collection, convertInfos);
+						LinkMediaFileInfos(collection, musicSearchInfos);
+						LinkMediaFileInfos(collection, videoInfos);
+					}
+
+					using (collectionChangedNotifier.Start())
+					{
+						// The worker, the only thread that touches the pending database lists,
+						// processes the loaded files; the wait lets it finish them.
+						queue.Enqueue(new ActionItem(() =>
 						{
-							file.QualityScore = QualityScoreHelper.ComputeQualityScore(file);
-							itemsToUpdateInDatabase.Add(file);
+							foreach (var file in loadedItems.OfType<MediaFile>())
+							{
+								OnProcessMediaFile(file);
+
+								// The quality score is computed once, for non-search files that still have
+								// 0. When the notifier is empty nothing is saved here, and the score is
+								// written by the next save.
+								if (!file.IsSearchResult && file.QualityScore == 0)
+								{
+									file.QualityScore = QualityScoreHelper.ComputeQualityScore(file);
+									itemsToUpdateInDatabase.Add(file);
+								}
+							}
+
+							// An edit waiting for its save and a rescan under way end with the process that
+							// ran them, so a loaded file loses their states; the next save stores that.
+							const TemporaryStates ended = TemporaryStates.ToBeEdited | TemporaryStates.Rescanning;
+							foreach (var file in loadedItems.OfType<FileBase>().Where(f => (f.TemporaryStates & ended) != 0))
+							{
+								file.TemporaryStates &= ~ended;
+								itemsToUpdateInDatabase.Add(file);
+							}
+						}));
+						await WaitAsync();
+
+						if (!collectionChangedNotifier.IsEmpty)
+						{
+							// The load's own context is passed in, so the SaveItem uses it and does
+							// not dispose it. The wait keeps it alive until the worker is done.
+							SaveChangesInternal(modb);
+							await WaitAsync();
 						}
 					}
 
-					// An edit waiting for its save and a rescan under way end with the process that
-					// ran them, so a loaded file loses their states; the next save stores that.
-					const TemporaryStates ended = TemporaryStates.ToBeEdited | TemporaryStates.Rescanning;
-					foreach (var file in loadedItems.OfType<FileBase>().Where(f => (f.TemporaryStates & ended) != 0))
-					{
-						file.TemporaryStates &= ~ended;
-						itemsToUpdateInDatabase.Add(file);
-					}
-
-					if (!collectionChangedNotifier.IsEmpty)
-					{
-						// The load's own context is passed in, so the SaveItem uses it and does
-						// not dispose it. The wait keeps it alive until the worker is done.
-						SaveChangesInternal(modb);
-						await WaitAsync();
-					}
+					NotifyItemsAdded(loadedItems);
 				}
 
-				NotifyItemsAdded(loadedItems);
+				loadGroupsProgress.Finish();
+				loadFilesProgress.Finish();
 			}
-
-			loadGroupsProgress.Finish();
-			loadFilesProgress.Finish();
-
-			EntityBase.TrackIdentifierChanges = true;
+			finally
+			{
+				EntityBase.TrackIdentifierChanges = true;
+			}
 
 			// Loaded is raised only once; later loads only add files.
 			if (!isLoaded)
@@ -1410,8 +1445,9 @@ namespace MediaManager.Data
 			// duplicates
 
 			var duplicates = AllFiles.GroupBy(f => f.Identifier).Where(g => g.Count() > 1);
-			// Every member of a duplicate group is removed, not only the extra copies.
-			var result = duplicates.SelectMany(g => g).ToList();
+			// The first of a duplicate group stays, a media file before an other file; the other
+			// copies are removed.
+			var result = duplicates.SelectMany(g => g.Skip(1)).ToList();
 			toRemove.AddRange(result);
 
 			toRemove.AddRange(AllEntities.OfType<FileBase>().Where(i => i.Collection == null));

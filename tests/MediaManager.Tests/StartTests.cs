@@ -56,6 +56,21 @@ namespace MediaManager.Tests
 			Assert.Equal(ids, StoredIds());
 		}
 
+		[Fact]
+		public void AStoredOtherFileOnTheSamePathAsAMediaFileIsRemovedAndTheMediaFileKept()
+		{
+			RunExample(Data, Music);
+			var ids = StoredIds();
+			var song = XDocument.Load(Path.Combine(Data, "Database", "MediaFiles.xml")).Root.Elements("Item").Single(i => i.Element("Path").Value.EndsWith("a.mp3"));
+			var otherFiles = Path.Combine(Data, "Database", "OtherFiles.xml");
+			new XElement("OtherFiles", new XElement("Item", song.Element("Collection_Id"), song.Element("Path"), new XElement("Id", 1))).Save(otherFiles);
+
+			RunExample(Data, Music);
+
+			Assert.Equal(ids, StoredIds());
+			Assert.Empty(XDocument.Load(otherFiles).Root.Elements("Item"));
+		}
+
 		private string[] StoredIds()
 		{
 			return XDocument.Load(Path.Combine(Data, "Database", "MediaFiles.xml")).Root.Elements("Item").Select(i => i.Element("Id").Value).OrderBy(i => i).ToArray();

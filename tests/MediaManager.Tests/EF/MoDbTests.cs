@@ -39,6 +39,25 @@ namespace MediaManager.Tests.EF
 		}
 
 		[Fact]
+		public void ChangesOfASaveThatCannotWriteAreWrittenByTheNextSave()
+		{
+			var data = MoManager.Instance.Data;
+			var session = new Session { Name = "kept-" + Guid.NewGuid().ToString("N") };
+			var blocker = Path.Combine(MoDb.DataFolder, "Sessions.xml.tmp");
+			Directory.CreateDirectory(blocker);
+			data.Add(session);
+			data.SaveChangesAndWait();
+			Directory.Delete(blocker);
+
+			data.SaveChangesAndWait();
+
+			using (var modb = new MoDb())
+			{
+				Assert.Contains(modb.Sessions.ToListAsync().Result, s => s.Name == session.Name);
+			}
+		}
+
+		[Fact]
 		public void RecreateDataBaseKeepsABackupAndStartsEmpty()
 		{
 			MoDb.InitializeEF();

@@ -117,6 +117,21 @@ namespace MediaManager.Tests.Scanning
 			Assert.IsType<OtherFile>(files["notes.txt"]);
 			Assert.Equal("track01", Assert.IsType<MediaFile>(files["track01.mp3"]).Title);
 		}
+
+		[Fact]
+		public async Task AfterAStoppedLoadAFileIsFoundUnderItsNewPath()
+		{
+			var song = await MoTestDevice.ScannedSongAsync(Music);
+			var stopped = new ProgressCollection();
+			stopped.CancellationTokenSource.Cancel();
+			await Assert.ThrowsAnyAsync<OperationCanceledException>(() => MoManager.Instance.Data.LoadAsync(new[] { song.Device }, stopped));
+
+			var newPath = Path.Combine(Music, "Renamed.mp3");
+			song.Path = newPath;
+
+			Assert.Same(song, MoManager.Instance.Data.GetFile(song.Collection, newPath));
+		}
+
 	}
 
 	/// <summary>
