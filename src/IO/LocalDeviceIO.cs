@@ -172,9 +172,8 @@ namespace MediaManager.IO
 
             public Stream OpenWrite()
             {
-                // OpenOrCreate does not truncate; writing fewer bytes than an existing file holds
-                // leaves its old tail in place.
-                return FileInfo.Open(FileMode.OpenOrCreate, FileAccess.ReadWrite);
+                // Create truncates an existing file, so no old tail stays behind shorter new content.
+                return FileInfo.Open(FileMode.Create, FileAccess.ReadWrite);
             }
 
             public void UploadStream(Stream stream)

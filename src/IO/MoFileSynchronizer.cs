@@ -103,6 +103,7 @@ namespace MediaManager.IO
             catch (Exception e)
             {
                 LogHelper.Logger.Error($"Synchronizer for '{path}' thrown an error", e);
+                throw;
             }
         }
 

@@ -64,7 +64,7 @@ namespace MediaManager.IO
       // Fetches data up to the target so the local stream can seek there and later reads find it.
       AssureLocalStream(position, 0);
 
-      return localStream.Seek(offset, origin);
+      return localStream.Seek(position, SeekOrigin.Begin);
     }
 
     public override void Close()

@@ -77,6 +77,20 @@ namespace MediaManager.Tests.IO
 		}
 
 		[Fact]
+		public void AnUploadOverALongerFileLeavesOnlyTheNewContent()
+		{
+			var path = Path.Combine(folder, "Song.mp3");
+			File.WriteAllText(path, "the old and longer content");
+			var source = Path.Combine(folder, "new.mp3");
+			File.WriteAllText(source, "new content");
+			var file = new MediaFile { Collection = new Collection { Device = device }, Path = path };
+
+			new MoFileUploader(source, file).SynchronizeNow();
+
+			Assert.Equal("new content", File.ReadAllText(path));
+		}
+
+		[Fact]
 		public void TheHashFollowsTheContent()
 		{
 			var a = device.IO.GetFile(Path.Combine(folder, "a.txt"));

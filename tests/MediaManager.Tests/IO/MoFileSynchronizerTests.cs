@@ -77,7 +77,7 @@ namespace MediaManager.Tests.IO
 			var finishedCount = 0;
 			failed.Finished += (s, e) => finishedCount++;
 
-			failed.SynchronizeNow();
+			Assert.ThrowsAny<Exception>(() => failed.SynchronizeNow());
 
 			Assert.Equal(0, finishedCount);
 			Assert.False(File.Exists(TempPath(file)));
