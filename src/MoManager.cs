@@ -269,7 +269,7 @@ namespace MediaManager
 
 			if(!anon)
 			{
-				await ScanningManager.GetDeviceScanner(deviceManager.SearchResultsDevice)?.ScanAsync();
+				await (ScanningManager.GetDeviceScanner(deviceManager.SearchResultsDevice)?.ScanAsync() ?? Task.CompletedTask);
 			}
 
 			if (anon && !keepSyncData)
@@ -528,7 +528,8 @@ namespace MediaManager
 				await ImportAsync(moDb.ConvertQualityInfos, convertQualityInfos, i => $"{i.MediaFileId}", convertQualityProgress);
 				await ImportAsync(moDb.VideoInfos, videoInfos, i => $"{i.MediaFileId}", videoProgress);
 
-				// Adds the items to the dbSet and saves them; validation errors are ignored.
+				// Adds the items to the dbSet and saves them; the items that are not valid are left
+				// out and returned, so what depends on them is left out too.
 				async Task<List<T>> ImportAsync<T>(DbSet<T> dbSet, List<T> items, Func<T, string> itemText, ProgressItem progressItem = null) where T : EntityBase
 				{
 					progressItem?.Start();
@@ -539,8 +540,10 @@ namespace MediaManager
 					{
 						await moDb.SaveChangesAsync();
 					}
-					catch(DbEntityValidationException)
+					catch(DbEntityValidationException e)
 					{
+						Logger.Error("Importing the old data left out items that are not valid", e);
+						removedItems.AddRange(e.Entities.OfType<T>());
 					}
 					finally
 					{

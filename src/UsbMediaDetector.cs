@@ -142,8 +142,8 @@ namespace MediaManager
                                 RemovableDeviceTypes.Usb,
                                 (path.GetPropertyValue("DriveLetter") as string)?.TrimEnd(":\\".ToCharArray()),
                                 model,
-                                Convert.ToInt64(path.GetPropertyValue("Capacity").ToString()),
-                                Convert.ToInt64(path.GetPropertyValue("FreeSpace").ToString()));
+                                Convert.ToInt64(path.GetPropertyValue("Capacity")),
+                                Convert.ToInt64(path.GetPropertyValue("FreeSpace")));
 
                             removableDevices.Add(rd);
                         }

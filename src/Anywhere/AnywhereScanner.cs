@@ -28,8 +28,8 @@ namespace MediaManager.Anywhere
 
                 // wait max 20 sec, for refreshing the index
                 var cts = new CancellationTokenSource(20000);
-                while (!Device.IsIndexUpToDate)
-                    await Task.Delay(100, cts.Token);
+                while (!Device.IsIndexUpToDate && !cts.IsCancellationRequested)
+                    await Task.Delay(100);
             }
 
             await base.OnScanAsync();

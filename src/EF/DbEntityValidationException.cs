@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace MediaManager.EF
 {
@@ -8,9 +9,15 @@ namespace MediaManager.EF
 	/// </summary>
 	public class DbEntityValidationException : Exception
 	{
-		public DbEntityValidationException(string message)
+		public DbEntityValidationException(string message, IReadOnlyList<object> entities)
 			: base(message)
 		{
+			Entities = entities;
 		}
+
+		/// <summary>
+		/// The inserted entities that were left out.
+		/// </summary>
+		public IReadOnlyList<object> Entities { get; }
 	}
 }

@@ -74,10 +74,11 @@ namespace MediaManager.EF
 		/// <summary>
 		/// Applies the pending changes to the records of the set's file and returns the new
 		/// document, or null when the set has no changes. Inserts that are not valid are left out
-		/// and described in <paramref name="validationErrors"/>. Nothing is written and no entity
-		/// is changed here. Call with MoDb.FileLock held.
+		/// and described in <paramref name="validationErrors"/> and added to
+		/// <paramref name="invalidEntities"/>. Nothing is written and no entity is changed here.
+		/// Call with MoDb.FileLock held.
 		/// </summary>
-		PendingSave IDbSet.PrepareSave(List<string> validationErrors)
+		PendingSave IDbSet.PrepareSave(List<string> validationErrors, List<object> invalidEntities)
 		{
 			List<T> adds, removes, updates;
 			lock (toAdd)
@@ -131,12 +132,14 @@ namespace MediaManager.EF
 					if (id < 1)
 					{
 						validationErrors.Add($"{Name}: the Id {id} of an inserted entity is not valid.");
+						invalidEntities.Add(entity);
 						continue;
 					}
 
 					if (recordsById.ContainsKey(id))
 					{
 						validationErrors.Add($"{Name}: the Id {id} of an inserted entity is already taken.");
+						invalidEntities.Add(entity);
 						continue;
 					}
 				}

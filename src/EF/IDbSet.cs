@@ -9,9 +9,10 @@ namespace MediaManager.EF
 	{
 		/// <summary>
 		/// Returns the set's file with the pending changes applied, or null without changes.
-		/// Validation errors are added to <paramref name="validationErrors"/>.
+		/// Validation errors are added to <paramref name="validationErrors"/>, the entities they
+		/// name to <paramref name="invalidEntities"/>.
 		/// </summary>
-		PendingSave PrepareSave(List<string> validationErrors);
+		PendingSave PrepareSave(List<string> validationErrors, List<object> invalidEntities);
 
 		void DiscardChanges();
 	}

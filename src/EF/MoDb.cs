@@ -150,9 +150,10 @@ namespace MediaManager.EF
 		public void SaveChanges()
 		{
 			var validationErrors = new List<string>();
+			var invalidEntities = new List<object>();
 			lock (FileLock)
 			{
-				var pendingSaves = Sets.Select(s => s.PrepareSave(validationErrors)).Where(s => s != null).ToList();
+				var pendingSaves = Sets.Select(s => s.PrepareSave(validationErrors, invalidEntities)).Where(s => s != null).ToList();
 				if (pendingSaves.Count > 0)
 				{
 					Directory.CreateDirectory(DataFolder);
@@ -167,7 +168,7 @@ namespace MediaManager.EF
 
 			if (validationErrors.Count > 0)
 			{
-				throw new DbEntityValidationException(string.Join(Environment.NewLine, validationErrors));
+				throw new DbEntityValidationException(string.Join(Environment.NewLine, validationErrors), invalidEntities);
 			}
 		}
 

@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using TormeraComponents;
 using MediaManager.Data;
@@ -488,16 +489,17 @@ namespace MediaManager.Scanning
 
             // The count builds up while a dialog is open. For example, 3 removals and then 2 more
             // show 5. It resets to 0 when the dialog is destroyed.
-            currentRemovedFiles += removedFiles;
-            var message = string.Format(GUIUtils.GetStringResource("DeleteFiles_RemoveFromCollection"), currentRemovedFiles, totalCount);
+            var removedCount = Interlocked.Add(ref currentRemovedFiles, removedFiles);
+            var message = string.Format(GUIUtils.GetStringResource("DeleteFiles_RemoveFromCollection"), removedCount, totalCount);
 
             // An open dialog is updated through the UI dispatcher rather than opening a second
             // one.
-            if (currentTaskDialog != null)
+            var taskDialog = currentTaskDialog;
+            if (taskDialog != null)
             {
                 try
                 {
-                    UIDispatcher.BeginInvokeIfNecessary_NoLog(() => { currentTaskDialog.SetMainInstruction(message); });
+                    UIDispatcher.BeginInvokeIfNecessary_NoLog(() => { taskDialog.SetMainInstruction(message); });
                 }
                 catch (Exception ex)
                 {
