@@ -172,14 +172,19 @@ namespace MediaManager.IO
 
             public Stream OpenWrite()
             {
-                // Create truncates an existing file, so no old tail stays behind shorter new content.
-                return FileInfo.Open(FileMode.Create, FileAccess.ReadWrite);
+                // OpenOrCreate does not truncate; writing fewer bytes than an existing file holds
+                // leaves its old tail in place.
+                return FileInfo.Open(FileMode.OpenOrCreate, FileAccess.ReadWrite);
             }
 
             public void UploadStream(Stream stream)
             {
                 using (Stream s = OpenWrite())
+                {
+                    // The upload replaces the whole content.
+                    s.SetLength(0);
                     stream.CopyTo(s);
+                }
             }
 
             public void CloseStream(Stream stream)

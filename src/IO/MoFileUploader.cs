@@ -25,7 +25,10 @@ namespace MediaManager.IO
         protected override Stream GetOutputStream()
         {
             fileInfo = base.file.FileInfo;
-            return outputStream = fileInfo.OpenWrite();
+            outputStream = fileInfo.OpenWrite();
+            // The upload replaces the whole content, so the old tail of a longer file goes too.
+            outputStream.SetLength(0);
+            return outputStream;
         }
 
         protected override async Task OnSynchronizeInternalOverride()
