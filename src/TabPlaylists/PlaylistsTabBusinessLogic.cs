@@ -402,7 +402,7 @@ namespace MediaManager.TabPlaylists
         string.Format(GUIUtils.GetStringResource("TabPlaylists_ProposedName_Clone_StringFormat"), wrapper.PlaylistVm.Name),
         Vm.AllPlaylists.Select(p => p.Name), true);
 
-      var playListEntries = wrapper.PlaylistVm.MediaTracks.Select(t => CreatePlaylistEntry(t.MediaFile.Entity)).NotNull().ToList();
+      var playListEntries = wrapper.PlaylistVm.MediaTracks.Select(t => CreatePlaylistEntry(t.MediaFile?.Entity)).NotNull().ToList();
 
       var newUUID = playlistsSynchronizer.AddNew(proposedName, playListEntries);
 

@@ -88,14 +88,19 @@ namespace MediaManager.TabPlaylists {
                 return;
             }
 
-            // Unlike the add path there are no DAP clip-id keys here, so entries matched only
-            // through a clip id keep their file on removal.
+            // The same keys as on the add path, so entries matched through a DAP clip id lose
+            // their file too.
             var fileMap = new Dictionary<object, MediaFileVm>(files.Length);
             files.ForEach(
                 f => {
                     fileMap[new Tuple<string, int>(f.Entity.Device.MbsId, f.Entity.Id)] = f;
                     fileMap[new Tuple<string, int>("a:", f.Entity.Id)]                  = f;
 
+                    if (f.Entity.Device.Type == DeviceTypes.Dap) {
+                        if (int.TryParse(f.Entity.ClipUid, out int clipId)) {
+                            fileMap[new Tuple<string, int>(f.Entity.Device.MbsId, clipId)] = f;
+                        }
+                    }
                     if (f.IsSearchResult) {
                         fileMap[new Tuple<string, string>(f.Entity.Device.MbsId, f.Entity.ClipUid)]        = f;
                         fileMap[new Tuple<string, string>(f.Entity.Device.MbsId, f.SearchResultUid)] = f;

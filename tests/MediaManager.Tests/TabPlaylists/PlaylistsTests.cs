@@ -8,6 +8,7 @@ using GalaSoft.MvvmLight.Messaging;
 using MediaManager.Data;
 using MediaManager.DeviceConfig;
 using MediaManager.Model;
+using MediaManager.SpecializedCollections;
 using MediaManager.TabPlaylists;
 using MediaManager.Tests.Config;
 using MediaManager.Tests.Scanning;
@@ -311,6 +312,43 @@ namespace MediaManager.Tests.TabPlaylists
 			Assert.Empty(broken.Vm.UserPlaylists);
 			broken.CreateNewPlaylist("New");
 			Assert.Equal(new[] { "New" }, (await Start()).Vm.UserPlaylists.Select(p => p.Name).ToArray());
+		}
+
+		[Fact]
+		public async Task AListWithAnEntryWhoseFileIsGoneIsClonedWithItsOtherEntries()
+		{
+			var a = NewFile(1, "Abba", "Waterloo");
+			var gone = NewFile(2, "Abba", "SOS");
+			Add(a, gone);
+			var logic = await Start();
+			logic.AddToPlaylist(logic.CreateNewPlaylist("List"), new[] { a, gone });
+			data.Remove(gone, false);
+			data.Wait();
+			var wrapper = logic.Vm.AllWrappers.First(w => w.PlaylistVm.IsUserPlaylist);
+			await MoTestDevice.WaitUntil(() => wrapper.PlaylistVm.MediaTracks.Count(t => t.MediaFile == null) == 1);
+
+			logic.Vm.Commands.Clone.Execute(wrapper);
+
+			await AssertTitles(new[] { "Waterloo" }, logic.Vm.UserPlaylists.Last());
+		}
+
+		[Fact]
+		public async Task AnEntryMatchedByThePlayersClipIdLosesItsFileWhenTheFileIsRemoved()
+		{
+			var player = new Collection { Device = new Device { Id = "playlistsDap", MbsId = "dap1", Name = "Player", Type = DeviceTypes.Dap } };
+			data.Add(player);
+			var file = NewFile(1, "Abba", "Waterloo", of: player);
+			file.ClipUid = "77";
+			var playlist = new UserPlaylist(new PlaylistDescription { Name = "List" }, new[] { new PlaylistEntry { DeviceId = "dap1", LocalId = 77 } });
+			var view = new TrackRichView_UserList(new InOutCollection<FileVm, MediaFileVm>(dataVm.AllFiles, true), playlist, new FilterVm());
+			Add(file);
+			await MoTestDevice.WaitUntil(() => view.MediaTracks.Single().MediaFile != null);
+
+			data.Remove(file, false);
+			data.Wait();
+
+			await MoTestDevice.WaitUntil(() => view.MediaTracks.Single().MediaFile == null);
+			Assert.Null(view.MediaTracks.Single().MediaFile);
 		}
 
 		[Fact]
