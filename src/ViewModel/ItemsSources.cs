@@ -87,8 +87,8 @@ namespace MediaManager.ViewModel
 			if (detailsViewSortDescription.MoColumn == MoColumns.SortIndex)
 				return DefaultComparer.Compare(x, y);
 
-			var xFile = x.Entity;
-			var yFile = y.Entity;
+			var xFile = x?.Entity;
+			var yFile = y?.Entity;
 			var xMediaFile = xFile as MediaFile;
 			var yMediaFile = yFile as MediaFile;
 			// A factor of -1 reverses every column comparison below. The default branch at the end
@@ -110,7 +110,7 @@ namespace MediaManager.ViewModel
 				case MoColumns.Subtitle:
 					return orientationFactor * ComparerHelper.CompareDefaultFirst(xMediaFile, yMediaFile, e => e?.NormalizedTitleSuffix);
 				case MoColumns.FileName:
-					return orientationFactor * ComparerHelper.CompareDefaultFirst(xFile, yFile, e => e.PathInfo.NameWithoutExtension);
+					return orientationFactor * ComparerHelper.CompareDefaultFirst(xFile, yFile, e => e?.PathInfo.NameWithoutExtension);
 				case MoColumns.TrackNumber:
 					// A null media file or a missing value counts as 0. So non-media entries and
 					// untagged files sort together with a real 0.
@@ -148,17 +148,17 @@ namespace MediaManager.ViewModel
 				case MoColumns.QualityScore:
 					return orientationFactor * ComparerHelper.CompareDefaultFirst(xMediaFile, yMediaFile, e => e?.QualityScore ?? 0);
 				case MoColumns.AddedTime:
-					return orientationFactor * ComparerHelper.CompareDefaultFirst(xFile, yFile, e => e.AddedTime);
+					return orientationFactor * ComparerHelper.CompareDefaultFirst(xFile, yFile, e => e?.AddedTime);
 				case MoColumns.Resolution:
 					return orientationFactor * ComparerHelper.CompareDefaultFirst(xMediaFile, yMediaFile, ItemDisplayHelper.GetVideoResolution);
 				case MoColumns.Bitrate:
 					return orientationFactor * ComparerHelper.CompareDefaultFirst(xMediaFile, yMediaFile, e => e?.Bitrate ?? 0);
 				case MoColumns.FileSize:
-					return orientationFactor * ComparerHelper.CompareDefaultFirst(xFile, yFile, e => e.Size);
+					return orientationFactor * ComparerHelper.CompareDefaultFirst(xFile, yFile, e => e?.Size);
 				case MoColumns.Path:
-					return orientationFactor * ComparerHelper.CompareDefaultFirst(xFile, yFile, e => e.NormalizedPath);
+					return orientationFactor * ComparerHelper.CompareDefaultFirst(xFile, yFile, e => e?.NormalizedPath);
 				case MoColumns.FileType:
-					return orientationFactor * ComparerHelper.CompareDefaultFirst(xFile, yFile, e => e.PathInfo.Extension);
+					return orientationFactor * ComparerHelper.CompareDefaultFirst(xFile, yFile, e => e?.PathInfo.Extension);
 				case MoColumns.InternetMediaSourceName:
 					return orientationFactor * ComparerHelper.CompareDefaultFirst(xMediaFile, yMediaFile, e => e?.SourceName);
 				case MoColumns.SongMatchPercentage:
@@ -184,7 +184,7 @@ namespace MediaManager.ViewModel
 			// and ties fall through to the file comparison with the same description.
 			if (detailsViewSortDescription.MoColumn == MoColumns.DuplicatesCount) {
 				var res = (detailsViewSortDescription.IsDescending ? -1 : 1) *
-					ComparerHelper.CompareDefaultFirst(x, y, t => t.DuplicatesInfo.DuplicatesCount);
+					ComparerHelper.CompareDefaultFirst(x, y, t => t?.DuplicatesInfo.DuplicatesCount ?? 0);
 				if (res != 0)
 					return res;
 			}

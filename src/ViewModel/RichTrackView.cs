@@ -333,7 +333,10 @@ namespace MediaManager.ViewModel
         private void ResetRichItems()
         {
             if (groups.Count == 0)
+            {
+                base.Clear();
                 return;
+            }
 
             // Capacity is one slot per group header plus every track.
             List<IRichViewItem> newCollection = new List<IRichViewItem>(groups.Count + groups.Sum(a => a.Tracks.Count));

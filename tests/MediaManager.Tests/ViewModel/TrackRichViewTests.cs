@@ -2,6 +2,7 @@ using System.Linq;
 using System.Threading;
 using MediaManager.Data;
 using MediaManager.DeviceConfig;
+using MediaManager.ItemDisplay;
 using MediaManager.Model;
 using MediaManager.SpecializedCollections;
 using MediaManager.ViewModel;
@@ -62,6 +63,47 @@ namespace MediaManager.Tests.ViewModel
 
 			Assert.Equal(4, view.Count);
 			Assert.Contains(view.OfType<MediaTrack>(), t => t.MediaFile.Entity == worse);
+		}
+
+		[Fact]
+		public void RemovingMoreThanTwentyTracksThatEmptyEveryGroupEmptiesTheView()
+		{
+			var data = new MoData();
+			var dataVm = new DataVm(data, new DeviceConfigVm());
+			var mediaFiles = new InOutCollection<FileVm, MediaFileVm>(dataVm.AllFiles, true);
+			var collection = new Collection { DeviceId = "trackRichViewRemoveTest" };
+			var files = Enumerable.Range(1, 21).Select(i => NewFile(collection, $@"C:\Music\{i}.mp3", "Abba", "Song " + i, 0)).ToArray();
+			data.Add(collection);
+			data.Add(files);
+			data.Wait();
+			var view = new TrackRichView(mediaFiles, DuplicatesConfig.MusicDuplicates) { GroupType = TrackGroup.Artist };
+			Assert.True(SpinWait.SpinUntil(() => view.Count == 22, 5000));
+
+			data.Remove(files, false);
+			data.Wait();
+
+			Assert.True(SpinWait.SpinUntil(() => view.Count == 0, 5000));
+		}
+
+		[Fact]
+		public void TheDetailsSortPutsATrackWithoutAFileFirst()
+		{
+			var data = new MoData();
+			var dataVm = new DataVm(data, new DeviceConfigVm());
+			var collection = new Collection { DeviceId = "trackRichViewSortTest" };
+			var file = NewFile(collection, @"C:\Music\1.mp3", "Abba", "SOS", 0);
+			data.Add(collection);
+			data.Add(file);
+			data.Wait();
+			var withFile = new MediaTrack { MediaFile = (MediaFileVm)dataVm.GetVm(file) };
+			var withoutFile = new MediaTrack();
+			var sort = new SortBaseVm();
+
+			foreach (var column in new[] { MoColumns.Artist, MoColumns.FileName })
+			{
+				sort.DetailsViewSortDescription = new SortBaseVm.SortDescription(false, column);
+				Assert.Equal(new[] { withoutFile, withFile }, new[] { withFile, withoutFile }.OrderBy(t => t, sort.DetailsViewRichComparer));
+			}
 		}
 	}
 }
