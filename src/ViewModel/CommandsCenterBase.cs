@@ -146,8 +146,8 @@ namespace MediaManager.ViewModel
             ShowStation = CreateSingleFileCommand<MediaFileVm>(f => MOP.RadioStationsManager.ShowStationInItemDisplay(f.Entity.Autorip.StreamUid));
 
             // Artist
-            GoogleArtist = CreateFileCommand<MediaFileVm>(files => BrowsingHelper.SearchOnGoogleForArtist(files?.FirstOrDefault()?.ArtistToUse.Name));
-            WikiArtist = CreateFileCommand<MediaFileVm>(files => BrowsingHelper.SearchOnWikipediaForArtist(files?.FirstOrDefault()?.ArtistToUse.Name));
+            GoogleArtist = CreateFileCommand<MediaFileVm>(files => BrowsingHelper.SearchOnGoogleForArtist(files?.FirstOrDefault()?.ArtistToUse?.Name));
+            WikiArtist = CreateFileCommand<MediaFileVm>(files => BrowsingHelper.SearchOnWikipediaForArtist(files?.FirstOrDefault()?.ArtistToUse?.Name));
 
             // Rescan files (like in Settings)
             Rescan = new RelayCommand<object>(obj => MoManager.Instance.BackgroundJobs.RescanFiles(GetFiles(obj).Select(f => f.Entity).ToArray()));

@@ -127,6 +127,16 @@ namespace MediaManager.Tests.ViewModel
 		}
 
 		[Fact]
+		public async Task TheWebSearchesForTheArtistTakeAFileWithoutArtist()
+		{
+			var files = await ScannedFilesAsync();
+			var commands = MoManager.Instance.MusicTabVm.Commands;
+
+			commands.GoogleArtist.Execute(files["Four"]);
+			commands.WikiArtist.Execute(files["Four"]);
+		}
+
+		[Fact]
 		public async Task ShowInCollectionBrowsesTheMusicTabToTheTrackAndTheOtherMediaTabToTheFileInItsCategory()
 		{
 			MoManager.Instance.MusicTabVm.Initialize();
