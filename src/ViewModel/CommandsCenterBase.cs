@@ -510,7 +510,7 @@ namespace MediaManager.ViewModel
 
             try
             {
-                Process process = new Process { StartInfo = { FileName = playerPath, Arguments = playlistPath ?? "" } };
+                Process process = new Process { StartInfo = { FileName = playerPath, Arguments = "\"" + playlistPath + "\"" } };
                 process.Start();
             }
             catch (Exception ex)
@@ -552,7 +552,7 @@ namespace MediaManager.ViewModel
 
             try
             {
-                Process process = new Process { StartInfo = { FileName = playerPath, Arguments = playlistPath ?? "" } };
+                Process process = new Process { StartInfo = { FileName = playerPath, Arguments = "\"" + playlistPath + "\"" } };
                 process.Start();
             }
             catch (Exception ex)
