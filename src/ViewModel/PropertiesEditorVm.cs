@@ -175,13 +175,12 @@ namespace MediaManager.ViewModel
 			EditableData = itemDisplayData.EditableData.Clone();
 			EditableData.IsInEditMode = true;
 			MediaFile singleMediaFile = SingleMediaFile;
-			// With several files or a non-media file, the subtitle list keeps its previous
-			// content.
+			// With several files or a non-media file, the subtitle list stays empty.
+			Subtitles.Clear();
 			if (singleMediaFile == null)
 			{
 				return;
 			}
-			Subtitles.Clear();
 			List<SubtitleFile> subtitleFiles = XmlSerializerHelper.DeserializeFromText<List<SubtitleFile>>(singleMediaFile.Video.Subtitles, false);
 			subtitleFiles.ForEach(delegate(SubtitleFile s)
 			{

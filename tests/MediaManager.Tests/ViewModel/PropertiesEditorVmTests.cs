@@ -104,6 +104,9 @@ namespace MediaManager.Tests.ViewModel
 
 			var editor = OpenEditor(files);
 			Assert.Null(editor.SingleMediaFile);
+			var reused = OpenEditor(files[0]);
+			reused.Initialize(editor.ItemDisplayData);
+			Assert.Empty(reused.Subtitles);
 			Assert.Null(editor.AddSubtitle(Path.Combine(Folder, "Two.srt")));
 			Assert.Null(editor.EditableData.Subtitles.Value);
 			editor.SaveCommand.Execute(null);
