@@ -509,7 +509,7 @@ namespace MediaManager.TabPlaylists
           // PLS numbering is 1-based. With three paths, the output is NumberOfEntries=3 followed
           // by File1, File2 and File3.
           content = realPathsAsciiOnly.Count <= 0 ? "" :
-            $"[playlist]\r\nNumberOfEntries={realPathsAsciiOnly.Count}\r\n{string.Join(Environment.NewLine, realPathsAsciiOnly.Select(p => $"File{realPathsAsciiOnly.IndexOf(p) + 1}={p}"))}";
+            $"[playlist]\r\nNumberOfEntries={realPathsAsciiOnly.Count}\r\n{string.Join(Environment.NewLine, realPathsAsciiOnly.Select((p, i) => $"File{i + 1}={p}"))}";
           skipped = realPathsAsciiOnly.Count < realPaths.Count;
           break;
         }

@@ -92,6 +92,7 @@ namespace MediaManager.TabPlaylists {
                 switch (playlist) {
                 case UserPlaylist user:
                     user.PlaylistDescription.GroupBy = (int)value;
+                    ((ISyncCollection)TormeraSync.Instance().Playlists).Synchronize();
                     break;
                 case SmartPlaylist _:
                     PlaylistConfig.Instance.SmartPlaylistGroupBy = (int)value;
