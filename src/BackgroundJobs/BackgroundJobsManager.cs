@@ -26,6 +26,7 @@ namespace MediaManager.BackgroundJobs
         /// </summary>
         bool isInitialized;
         bool addingNewFiles;
+        readonly object addingNewFilesLock = new object();
         readonly ConcurrentQueue<BackgroundJob> currentJobs = new ConcurrentQueue<BackgroundJob>();
 
         public BackgroundJobsVm Vm { get; } = new BackgroundJobsVm();
@@ -152,12 +153,17 @@ namespace MediaManager.BackgroundJobs
         void OnAddNewFiles(bool askUser)
         {
             // Blocks the worker thread, not the UI thread, until any earlier pass has finished, so
-            // two passes never build jobs from the same pending files at once.
-            WaitForAddingNewFiles();
+            // two passes never build jobs from the same pending files at once. The lock makes the
+            // wait and the setting of the flag one step, so two passes started together do not
+            // both get through.
+            lock (addingNewFilesLock)
+            {
+                WaitForAddingNewFiles();
 
-            // The flag stays set until the user has answered on the UI thread, so the run loop
-            // also waits and does not run jobs while the resume dialog is open.
-            addingNewFiles = true;
+                // The flag stays set until the user has answered on the UI thread, so the run loop
+                // also waits and does not run jobs while the resume dialog is open.
+                addingNewFiles = true;
+            }
 
             // Only files with a pending temporary state on an enabled, online device are taken.
             // Ordering by normalized path before building the dictionary gives each job its files
