@@ -19,7 +19,7 @@ namespace MediaManager.Model
                     break;
                 case RootDirectory.Types.Movies:
                     if (tagsMediaType.HasFlag(TagsCollection.MediaTypes.Video)) return MediaTypes.VideoWmv;
-                    if (tagsMediaType.HasFlag(TagsCollection.MediaTypes.Audio)) return MediaTypes.VideoMp4;
+                    if (tagsMediaType.HasFlag(TagsCollection.MediaTypes.Audio)) return MediaTypes.MusicMp3Cbr;
                     break;
                 case RootDirectory.Types.TvSeries:
                     if (tagsMediaType.HasFlag(TagsCollection.MediaTypes.Video)) return MediaTypes.VideoWmv;

@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using MediaManager.Model;
+using MediaManager.Tagging;
 using MediaManager.Utils;
 using Xunit;
 
@@ -57,6 +58,12 @@ namespace MediaManager.Tests.Model
 			device.GetRootDirectory(Path.Combine("audio", "x.mp3"), out mediaType);
 			Assert.Equal(MediaTypes.None, mediaType);
 			Assert.Null(device.GetRootDirectory(Path.Combine("elsewhere", "x.mp3"), out _));
+		}
+
+		[Fact]
+		public void AnAudioOnlyFileInAMoviesFolderIsAudio()
+		{
+			Assert.True(TagsCollection.MediaTypes.Audio.ComputeMediaType(RootDirectory.Types.Movies).IsAudio());
 		}
 
 		private static T RoundTrip<T>(T entity)
