@@ -251,9 +251,9 @@ namespace MediaManager.Reorganize
         {
             FindRule(device, mediaType, out string parentPath);
             relativePath = FileUtils.AssureValidPath(relativePath);
-            // A path that already starts with the parent folder is kept as it is, so it is not
-            // nested twice.
-            return relativePath.StartsWith(parentPath, StringComparison.OrdinalIgnoreCase)
+            // Without a parent folder the path stays as the rule gave it. A path that already
+            // starts with the parent folder is kept as it is, so it is not nested twice.
+            return parentPath == null || relativePath.StartsWith(parentPath, StringComparison.OrdinalIgnoreCase)
                      ? relativePath
                      : Path.Combine(parentPath, relativePath);
         }
@@ -263,9 +263,9 @@ namespace MediaManager.Reorganize
             Rule used = FindRule(file, out string parentPath);
             rule = rule ?? used;
             string path = file.Path;
-            // Without a rule, or when the rule gives no path (e.g. it is invalid), the current path
-            // is used below, so such a file maps to itself.
-            string relativePath = rule?.GetPath(file);
+            // Without a rule or a parent folder, or when the rule gives no path (e.g. it is
+            // invalid), the current path is used below, so such a file maps to itself.
+            string relativePath = parentPath == null ? null : rule?.GetPath(file);
 
             if (string.IsNullOrEmpty(relativePath))
             {

@@ -100,6 +100,19 @@ namespace MediaManager.Tests.Reorganize
 		}
 
 		[Fact]
+		public void AVideoForADeviceWithoutAVideoFolderIsNamedByTheFallbackRuleAndStaysWhereItIs()
+		{
+			device.VideoBaseFolder = null;
+			var clip = NewFile("c.mp4", MediaTypes.VideoMp4);
+			clip.Artist = "Show";
+			clip.PureTitle = "Pilot";
+
+			Assert.Equal("Show - Pilot.mp4", manager.GetFilePathForCopy(clip, device));
+			Assert.Equal(ReorganizeResults.NothingChanged, manager.Reorganize(clip));
+			Assert.Equal(Path.Combine(music, "incoming", "c.mp4"), clip.Path);
+		}
+
+		[Fact]
 		public void AFileThatWouldTakeTheNameOfAnotherGetsANumberAndStillCountsAsOrganized()
 		{
 			var first = NewFile("a.mp3");
