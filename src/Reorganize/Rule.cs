@@ -236,10 +236,10 @@ namespace MediaManager.Reorganize
                         if (separator.IsDirectorySeparator)
                         {
                             // A directory separator opening an empty folder is removed, and a
-                            // separator just before it is collapsed into it.
+                            // plain separator just before it is collapsed into it.
                             if (!nextSaveValue)
                                 ruleAttributes.Remove(attr);
-                            if (prevAttr is SeparatorAttribute)
+                            if (prevAttr is SeparatorAttribute prevSeparator && !prevSeparator.IsDirectorySeparator)
                                 ruleAttributes.Remove(prevAttr);
                             nextTextOnly = false;
                             nextSaveValue = false;

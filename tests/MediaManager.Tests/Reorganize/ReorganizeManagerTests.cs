@@ -113,6 +113,20 @@ namespace MediaManager.Tests.Reorganize
 		}
 
 		[Fact]
+		public void CleaningUpARuleKeepsOneOfTwoFolderSeparatorsInARow()
+		{
+			var rule = new Rule(RuleTypes.All, "Two levels");
+			rule.RuleAttributes.Add(new RuleAttribute("Artist"));
+			rule.RuleAttributes.Add(new SeparatorAttribute(true));
+			rule.RuleAttributes.Add(new SeparatorAttribute(true));
+			rule.RuleAttributes.Add(new RuleAttribute("Title"));
+
+			rule.Cleanup();
+
+			Assert.Equal(Path.Combine("Queen", "Bijou"), rule.GetPath(new MediaFile { Artist = "Queen", PureTitle = "Bijou" }));
+		}
+
+		[Fact]
 		public void AFileThatWouldTakeTheNameOfAnotherGetsANumberAndStillCountsAsOrganized()
 		{
 			var first = NewFile("a.mp3");
