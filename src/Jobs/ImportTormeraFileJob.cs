@@ -255,7 +255,7 @@ namespace MediaManager.Jobs
 
       var folder = itemData.converterData.customOutputFolderPath;
       // The file is named from its PPQ description and keeps the source file's extension.
-      var dst = Path.Combine(folder, Path.ChangeExtension(itemData.DescriptionInPPQ, Path.GetExtension(itemData.currentFilePath)));
+      var dst = Path.Combine(folder, itemData.DescriptionInPPQ + Path.GetExtension(itemData.currentFilePath));
       // GetFinalPath is given the PC device, since the custom folder lies outside the device
       // collections.
       dst = FileUtils.GetFinalPath(MoManager.Instance.DeviceManager.PcDevice, dst);

@@ -40,7 +40,7 @@ namespace MediaManager.Reorganize
             // file name with the extension of the current file.
             if (itemData.converterData.useCustomOutputFolder)
             {
-                finalPath = FileUtils.GetFinalPath(mediaFile.Device, Path.Combine(itemData.converterData.customOutputFolderPath, Path.ChangeExtension(itemData.DescriptionInPPQ, extension)));
+                finalPath = FileUtils.GetFinalPath(mediaFile.Device, Path.Combine(itemData.converterData.customOutputFolderPath, itemData.DescriptionInPPQ + extension));
             }
             else
             {

@@ -63,6 +63,24 @@ namespace MediaManager.Tests.Jobs
 		}
 
 		[Fact]
+		public async Task ADescriptionWithADotNamesARecordingForACustomFolderInFull()
+		{
+			var device = await TargetDeviceAsync();
+			foreach (var custom in new[] { Path.Combine(Folder, "custom"), Path.Combine(Folder, "music", "custom") })
+			{
+				var recording = Path.Combine(Folder, "recordings", "rec1.mp3");
+				TestMp3.Write(recording, "Unknown", "rec1");
+				var itemData = Recording(recording, device);
+				itemData.DescriptionInPPQ = "Mr. Smith";
+				itemData.converterData.useCustomOutputFolder = true;
+				itemData.converterData.customOutputFolderPath = custom;
+
+				Assert.Equal(JobStateType.job_finished, await RunAsync(itemData));
+				Assert.True(File.Exists(Path.Combine(custom, "Mr. Smith.mp3")), custom);
+			}
+		}
+
+		[Fact]
 		public async Task ARecordingForAFolderOutsideTheDeviceIsOnlyMovedThereAndAMissingRecordingFails()
 		{
 			var device = await TargetDeviceAsync();
