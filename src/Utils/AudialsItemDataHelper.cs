@@ -25,7 +25,7 @@ namespace MediaManager.Utils
 
             mediaFile.MediaType = GetMediaFileType(itemData);
             // Audio books use the genre as artist and album artist and leave the genre empty.
-            var isAudioBook = mediaFile.MediaType == MediaTypes.AudioBook;
+            var isAudioBook = mediaFile.MediaType == MediaTypes.AudioBook || mediaFile.MediaType == MediaTypes.AudioBookRecording;
             mediaFile.SourceType = itemData.sourceType;
 
             var fileTags = itemData.fileTagsData;

@@ -63,6 +63,21 @@ namespace MediaManager.Tests.Jobs
 		}
 
 		[Fact]
+		public async Task AnAudioBookRecordingTakesItsGenreAsArtist()
+		{
+			var device = await TargetDeviceAsync();
+			var recording = Path.Combine(Folder, "recordings", "rec1.mp3");
+			TestMp3.Write(recording, "Alpha", "Recorded Song");
+			var itemData = Recording(recording, device);
+			itemData.sourceType = SourceType.WavFile;
+			itemData.converterData.isAudioBook = true;
+			itemData.fileTagsData.genre = "Author";
+
+			Assert.Equal(JobStateType.job_finished, await RunAsync(itemData));
+			Assert.Equal(Path.Combine(Folder, "music", "Author - Recorded Song.mp3"), MoManager.Instance.Data.GetFiles(device.Collection).Single().Path);
+		}
+
+		[Fact]
 		public async Task ADescriptionWithADotNamesARecordingForACustomFolderInFull()
 		{
 			var device = await TargetDeviceAsync();
