@@ -81,8 +81,8 @@ namespace MediaManager
             string filePath = file.Path;
             TagsCollection tags = new TagsCollection();
             ITagsAnalyzer tagsAnalyzer = MoManager.Instance.TagsAnalyzer;
-            // Tags are read from the original now, so they can be written into a new output file
-            // later. The replace path does not write them.
+            // Tags are read from the original now, so they can be written into the output file
+            // later, on both the replace and the new file path.
             tagsAnalyzer.SafeReadTags(filePath, tags, false);
 
             List<FragmentToSkip> initialIntervals = XmlSerializerHelper.DeserializeFromText<List<FragmentToSkip>>(file.Video.VideoIntervals, false);
@@ -125,6 +125,7 @@ namespace MediaManager
                         // up as an external change. The same applies to newPath below.
                         DeviceWatcher.IgnorePath(filePath);
                         System.IO.File.Copy(businessLogic.OutputPath, filePath, true);
+                        tagsAnalyzer.SafeSaveTags(filePath, tags);
                         RescanJob.RescanFile(file);
 
                         MoManager.Instance.BackgroundJobs.AddTempState(file, TemporaryStates.ToBeRescanned);

@@ -157,6 +157,21 @@ namespace MediaManager.Tests.BackgroundJobs
 		}
 
 		[Fact]
+		public async Task AnEditedVideoWithoutTagsThatReplacesTheFileGetsTheFileTags()
+		{
+			var clip = (MediaFile)Files(await ScannedDeviceAsync("videos", "Clip")).Single();
+			var scanned = clip.ScanTime;
+			// The editor's output has no tags: the file is written without them while the editor is open.
+			VideoEditorHelper.Initialize(editor => TestMp3.Write(clip.Path, tag => { }), () => { });
+			await MoTestDevice.WaitUntil(() => MoManager.Instance.DataVm.GetVm(clip) != null);
+
+			MoManager.Instance.MusicTabVm.Commands.VideoEditor.Execute(MoManager.Instance.DataVm.GetVm(clip));
+
+			await MoTestDevice.WaitUntil(() => clip.ScanTime > scanned && clip.TemporaryStates == TemporaryStates.None);
+			Assert.Equal("Alpha", clip.Artist);
+		}
+
+		[Fact]
 		public async Task ATagJobRunsWhileAnEditWaitsForItsSaveAndTheEditEndsWithTheSave()
 		{
 			var files = Files(await ScannedDeviceAsync("music", "Clip", "Song")).Cast<MediaFile>().OrderBy(f => f.Title).ToArray();
