@@ -122,7 +122,7 @@ namespace MediaManager.Reorganize.Xml
                         var alias = attr.Alias;
                         var stringFormat = attr.StringFormat;
                         var fallbackValue = attr.FallbackValue;
-                        var defaultRuleAttribute = ruleCollection.DefaultAttributes.FirstOrDefault(a => a.Alias == alias);
+                        var defaultRuleAttribute = ruleCollection.DefaultAttributes.FirstOrDefault(a => string.Equals(alias, a.Alias, StringComparison.OrdinalIgnoreCase));
 
                         sb.Append("{");
 
