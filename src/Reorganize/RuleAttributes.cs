@@ -244,11 +244,10 @@ namespace MediaManager.Reorganize
                         // "system date" gives the installed culture's short date.
                         format = format.Substring("system".Length).TrimStart();
                     }
-                    // Date is replaced before time; matching is case-sensitive here although the
-                    // test above is not.
+                    // Date is replaced before time; matching ignores case, as the test above does.
                     return Regex.Replace(Regex.Replace(format, @"date", 
-                        dateTime.ToString(cultureInfo.DateTimeFormat.ShortDatePattern)), @"time", 
-                        dateTime.ToString(cultureInfo.DateTimeFormat.ShortTimePattern));
+                        dateTime.ToString(cultureInfo.DateTimeFormat.ShortDatePattern), RegexOptions.IgnoreCase), @"time", 
+                        dateTime.ToString(cultureInfo.DateTimeFormat.ShortTimePattern), RegexOptions.IgnoreCase);
                 }
                 return base.OnFormat(format, value);
             }
