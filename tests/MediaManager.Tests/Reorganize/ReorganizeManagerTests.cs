@@ -100,6 +100,33 @@ namespace MediaManager.Tests.Reorganize
 		}
 
 		[Fact]
+		public void AVideoForADeviceWithoutAVideoFolderIsNamedByTheFallbackRuleAndStaysWhereItIs()
+		{
+			device.VideoBaseFolder = null;
+			var clip = NewFile("c.mp4", MediaTypes.VideoMp4);
+			clip.Artist = "Show";
+			clip.PureTitle = "Pilot";
+
+			Assert.Equal("Show - Pilot.mp4", manager.GetFilePathForCopy(clip, device));
+			Assert.Equal(ReorganizeResults.NothingChanged, manager.Reorganize(clip));
+			Assert.Equal(Path.Combine(music, "incoming", "c.mp4"), clip.Path);
+		}
+
+		[Fact]
+		public void CleaningUpARuleKeepsOneOfTwoFolderSeparatorsInARow()
+		{
+			var rule = new Rule(RuleTypes.All, "Two levels");
+			rule.RuleAttributes.Add(new RuleAttribute("Artist"));
+			rule.RuleAttributes.Add(new SeparatorAttribute(true));
+			rule.RuleAttributes.Add(new SeparatorAttribute(true));
+			rule.RuleAttributes.Add(new RuleAttribute("Title"));
+
+			rule.Cleanup();
+
+			Assert.Equal(Path.Combine("Queen", "Bijou"), rule.GetPath(new MediaFile { Artist = "Queen", PureTitle = "Bijou" }));
+		}
+
+		[Fact]
 		public void AFileThatWouldTakeTheNameOfAnotherGetsANumberAndStillCountsAsOrganized()
 		{
 			var first = NewFile("a.mp3");
