@@ -77,7 +77,8 @@ namespace MediaManager.SpecializedCollections.Grouping
     {
       if (items.Length == 0) return;
 
-      items = OnFilterInputItems(items).ToArrayIfNeeded();
+      // The items are not filtered again: one that changed so that it no longer passes the input
+      // filter must still leave its groups.
       allItemsGroup?.RemoveItems(items);
 
       var groups = items

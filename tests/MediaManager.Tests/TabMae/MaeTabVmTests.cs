@@ -64,6 +64,31 @@ namespace MediaManager.Tests.TabMae
 		}
 
 		[Fact]
+		public async Task AFileGivenAnotherMediaTypeLeavesTheGroupsOfItsOldOneOnTheNextReset()
+		{
+			var data = new MoData();
+			var deviceConfig = new DeviceConfigVm();
+			var tab = new MaeTabVm(new DataVm(data, deviceConfig), deviceConfig);
+			var collection = new Collection { DeviceId = "maeRetypeTest" };
+			var jaws = new MediaFile { Collection = collection, Path = @"C:\Videos\1.mp4", Artist = "Spielberg", PureTitle = "Jaws", MediaType = MediaTypes.MoeMaeMovies };
+			tab.Initialize();
+			data.Add(collection);
+			data.Add(jaws);
+			data.Wait();
+			var collections = tab.AllLeftItems.OfType<GroupedCategoriesCollection>().ToList();
+			var movies = collections.Single(c => c.Category.MediaType == MediaTypes.MoeMaeMovies);
+			var videos = collections.Single(c => c.Category.MediaType == MediaTypes.VideoWmv);
+			await MoTestDevice.WaitUntil(() => movies.Any());
+
+			jaws.MediaType = MediaTypes.VideoWmv;
+			tab.Filter.Text = "jaws";
+
+			await MoTestDevice.WaitUntil(() => videos.Any() && !movies.Any());
+			Assert.Equal(new[] { new[] { "Spielberg", "Jaws" } }, Groups(videos));
+			Assert.Empty(movies);
+		}
+
+		[Fact]
 		public async Task ATabStartedAfterTheFilesAreLoadedGroupsThemToo()
 		{
 			var data = new MoData();
