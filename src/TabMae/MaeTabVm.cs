@@ -249,9 +249,9 @@ namespace MediaManager.TabMae
 				};
 
 			// A view created after initialization missed the initial fill, so it is seeded with
-			// the current filtered files.
+			// the current files of the files view, which follow the category selection.
 			if (this.IsInitialized)
-				deviceFilesView.OnParentAdded(this.filteredFilesView.ToArray());
+				deviceFilesView.OnParentAdded(this.filesView.ToArray());
 
 			return new DeviceCollectionWrapper(this, device, deviceFilesView);
 		}

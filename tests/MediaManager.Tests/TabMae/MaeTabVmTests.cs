@@ -121,5 +121,35 @@ namespace MediaManager.Tests.TabMae
 			Assert.Equal(2, deviceConfig.VisibleDevices.Count());
 			Assert.Equal(new[] { local }, tab.DeviceCollectionWrappers.Select(w => w.Device));
 		}
+
+		[Fact]
+		public async Task ADeviceListMadeAfterTheStartHoldsOnlyTheChosenCategory()
+		{
+			MediaManager.IO.DeviceIO.Factory = new MediaManager.IO.DeviceIOFactory();
+			var deviceConfig = new DeviceConfigVm { IsCopyMode = true };
+			var local = new DeviceVm(new Device { Id = "maeLateList", Name = "Local", Type = DeviceTypes.Fix, AudioBaseFolder = new RootDirectory(System.IO.Path.GetTempPath()) });
+			deviceConfig.AllDevices.Add(local);
+			var data = new MoData();
+			var tab = new MaeTabVm(new DataVm(data, deviceConfig), deviceConfig);
+			var viewOptions = (ViewOptionsVm)tab.ViewOptions;
+			var shown = viewOptions.ViewDisplayType;
+			viewOptions.ViewDisplayType = ViewDisplayTypes.DetailsView;
+			var collection = new Collection { Device = local.Device };
+			tab.Initialize();
+			data.Add(collection);
+			data.Add(
+				new MediaFile { Collection = collection, Path = @"C:\Videos\1.mp4", Artist = "Spielberg", PureTitle = "Jaws", MediaType = MediaTypes.MoeMaeMovies },
+				new MediaFile { Collection = collection, Path = @"C:\Videos\2.mp4", Artist = "Nolan", PureTitle = "Memento", MediaType = MediaTypes.VideoWmv });
+			data.Wait();
+			var movies = tab.AllLeftItems.OfType<GroupedCategoriesCollection>().Single(c => c.Category.MediaType == MediaTypes.MoeMaeMovies);
+			await MoTestDevice.WaitUntil(() => tab.FilteredFiles.Count() == 2);
+			tab.SelectionManager.SelectCategoriesCommand.Execute(new IMediaFilesFilter[] { movies });
+			await MoTestDevice.WaitUntil(() => tab.Files.Count == 1);
+
+			viewOptions.ViewDisplayType = shown;
+
+			var list = ((DeviceCollectionWrapper)tab.DeviceCollectionWrappers.Single()).Collection;
+			Assert.Equal(new[] { "Jaws" }, list.Select(f => f.Entity.PureTitle));
+		}
 	}
 }
