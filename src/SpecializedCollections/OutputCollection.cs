@@ -34,16 +34,18 @@ namespace MediaManager.SpecializedCollections
 				{
 					return;
 				}
-				isVisible = value;
 				if (value)
 				{
+					isVisible = value;
 					OnSetVisible();
 				}
 				else
 				{
 					// A hidden collection is emptied and from then on ignores Add, Remove, Clear
-					// and Reset; becoming visible again rebuilds it from the parent.
+					// and Reset; becoming visible again rebuilds it from the parent. It is emptied
+					// while still visible, as Clear ignores a hidden collection.
 					Clear();
+					isVisible = value;
 				}
 			}
 		}

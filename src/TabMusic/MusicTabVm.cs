@@ -238,7 +238,6 @@ namespace MediaManager.TabMusic
                 DebugName = "Rich Tracks View All",
                 GroupType = TrackGroup.ArtistAlbum,
                 AlbumComparer = Sort.AlbumArtistComparer,
-                InputFilter = c.PassAlbum,
             };
 
             // The details views hold only MediaTrack items, sorted by the details sort

@@ -73,6 +73,7 @@ namespace MediaManager.Tests.TabMusic
 				{
 					tag.Genres = new[] { genre + " " + id };
 					tag.Performers = new[] { artist + " " + id };
+					tag.Album = genre + " " + id;
 					tag.Title = title;
 				});
 			}
@@ -107,6 +108,32 @@ namespace MediaManager.Tests.TabMusic
 			await ChooseAsync(Columns.ArtistsColumn, Tab.Artists, "Alpha Band");
 			await ChooseAsync(Columns.GenresColumn, Tab.Genres, "Jazz", "Pop");
 			await AssertTracksAsync("Jazz song", "Pop song");
+		}
+
+		[Fact]
+		public async Task AfterAnAlbumAndAFilterTheAllMusicViewListsAllMusicAndTheAlbumsViewItHidesIsEmptied()
+		{
+			await StartAsync();
+			// An album choice leaves the main item as it is, so it is made again until the column
+			// takes it.
+			await MoTestDevice.WaitUntil(() =>
+			{
+				Columns.AlbumsColumn.SelectedItems.SetAll(Tab.Albums.OfType<FileGroup<AlbumVm>>().Where(g => g.Key?.ToString() == "Rock " + id).ToList());
+				return !Columns.AlbumsColumn.IsAllItemTargeted;
+			});
+			await AssertTracksAsync("Rock song");
+			Tab.Filter.Text = "rock";
+			await MoTestDevice.WaitUntil(() => Tab.FilteredFiles.Count(f => f.Entity.Path.StartsWith(Folder)) == 1);
+			Tab.Filter.Text = "song";
+			await MoTestDevice.WaitUntil(() => Tab.FilteredFiles.Count(f => f.Entity.Path.StartsWith(Folder)) == 3);
+			var albumsView = Tab.RichTracksView;
+
+			await ChooseAsync(Columns.GenresColumn, Tab.Genres, "All");
+
+			Assert.True(Tab.IsAllMusicSelected);
+			await AssertTracksAsync("Jazz song", "Pop song", "Rock song");
+			Assert.Empty(albumsView);
+			Tab.Filter.Text = "";
 		}
 
 		[Fact]
