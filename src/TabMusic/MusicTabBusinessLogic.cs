@@ -410,6 +410,9 @@ namespace MediaManager.TabMusic {
 
         private ApplyConceptResult CanApplyFavList(string favlistUid) {
             var favlist = FavoritesBusinessLogic.Instance.DataModel.AllFavLists.FirstOrDefault(f => f.Uid == favlistUid);
+            if (favlist == null)
+                return ApplyConceptResult.InvalidResult;
+
             // Passes a file if its artist or its album artist is a favorite in the chosen list.
             return GetResultFromFiles(f => favlist.Favorites.IsFavorite(f.Artist?.Uid) || favlist.Favorites.IsFavorite(f.AlbumArtist?.Uid));
         }

@@ -137,6 +137,21 @@ namespace MediaManager.Tests.TabMusic
 		}
 
 		[Fact]
+		public async Task AFavoritesListThatIsGoneFindsNothing()
+		{
+			await StartAsync();
+
+			MusicBusinessLogic.Instance.SetMainItem(new FavListProposal(), false);
+
+			Assert.False(Music.IsMainItemValid);
+		}
+
+		private class FavListProposal : SearchProposalItem
+		{
+			public override TormeraConcept getTormeraConcept() => new TormeraConcept_SearchSpecial(SearchProposals.FavList, "gone");
+		}
+
+		[Fact]
 		public async Task FilesSentToMaeLeaveTheMusicTab()
 		{
 			await StartAsync();
