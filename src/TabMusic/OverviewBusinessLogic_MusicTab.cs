@@ -250,7 +250,7 @@ namespace MediaManager.TabMusic
                     break;
             }
 
-            playlistItems.ForEach(r => Vm.Playlists.Add(r));
+            playlistItems?.ForEach(r => Vm.Playlists.Add(r));
         }
 
         /// <summary>
