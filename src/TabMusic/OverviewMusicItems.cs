@@ -29,6 +29,7 @@ namespace MediaManager.TabMusic
     public class OverviewArtistItem_MusicTab : OverviewArtistItem, ICustomItemDisplayDataProvider, IFilesProvider
     {
         string coverPath;
+        int imageRequested;
         MoItemDisplayData itemDisplayData;
 
         public OverviewArtistItem_MusicTab(FileGroup<ArtistVm> artist)
@@ -53,12 +54,12 @@ namespace MediaManager.TabMusic
             {
                 // The cover path is cached once found. If the artist has no image yet, the loaded
                 // path arrives later through the callback, which raises the change notification so
-                // bindings refresh.
+                // bindings refresh; the callback is registered on the first such read only.
                 if (coverPath != null)
                     return coverPath;
                 ArtistVm artist = Source as ArtistVm ?? (Source as FileGroup<ArtistVm>).Key;
                 coverPath = artist?.ImagePath;
-                if (coverPath == null)
+                if (coverPath == null && Interlocked.Exchange(ref imageRequested, 1) == 0)
                     artist.AfterImageLoaded(s =>
                     {
                         coverPath = s;
@@ -179,14 +180,16 @@ namespace MediaManager.TabMusic
             }
             catch (Exception ex)
             {
+                // A failed fetch ends the search, so later adds and removes are taken again.
+                isSearching = false;
                 LogHelper.Error("Overview_TopHitsCollection.Refresh", ex);
             }
         }
 
         async Task GetTopHitsIdsFromServer(SearchProposalItem proposal, CancellationToken cancellationToken)
         {
-            // While this flag is set, `Add` and `Remove` are ignored. A thrown exception leaves it
-            // set until the next fetch that completes.
+            // While this flag is set, `Add` and `Remove` are ignored. A failed fetch has `Refresh`
+            // reset it; a cancelled one leaves it to the newer fetch that cancelled it.
             isSearching = true;
 
             topHitsFromServer.Clear();
