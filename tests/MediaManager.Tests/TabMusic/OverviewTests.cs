@@ -103,6 +103,12 @@ namespace MediaManager.Tests.TabMusic
 			await MoTestDevice.WaitUntil(() => Tracks.SequenceEqual(new[] { "Z One", "Z Two" }) && Albums.SequenceEqual(new[] { "First" }));
 			Assert.Equal(new[] { "Z One", "Z Two" }, Tracks);
 			Assert.Equal(new[] { "First" }, Albums);
+			// The page was filled anew for the artist, which closes the tile; with many files in
+			// the module's data the album tiles are made anew too, so the tile is opened again.
+			first = Overview.Vm.Albums.Single(a => a.Title == "First " + id);
+			Overview.Vm.ExpandedTile = first;
+			Overview.SetTileTracks(first, 10);
+			await MoTestDevice.WaitUntil(() => first.Children.Count == 2);
 
 			var file = MoManager.Instance.MusicTabVm.FilteredFiles.OfType<MediaFileVm>().Single(f => f.Title == "Z Two" && f.ArtistToUse.Name == "Zulu " + id);
 			MoManager.Instance.MusicTabBusinessLogic.BrowseToTrack(file);
