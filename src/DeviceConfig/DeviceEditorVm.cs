@@ -219,11 +219,11 @@ namespace MediaManager.DeviceConfig
 		{
 			public string Username { get; set; }
 			public SecureString Password { get; set; }
-			string errr;
+			string error;
 			public string Error
 			{
-				get => errr;
-				private set => SetAndNotify(ref errr, value, nameof(Error));
+				get => error;
+				private set => SetAndNotify(ref error, value, nameof(Error));
 			}
 			public States NextState { get; set; }
 
