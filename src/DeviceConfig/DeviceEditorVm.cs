@@ -325,7 +325,7 @@ namespace MediaManager.DeviceConfig
 			Messenger.Default.Register<UsbMediaDetector>(this, _ => UsbDevicesView.Refresh());
 			// Refreshes every binding when the user enables or disables a device, since validity
 			// and online state may change.
-			Messenger.Default.Register<DeviceVm>(this, "DeviceEnabledToken", _ => NotifyAll()); // device enabled/disabled by the user
+			Messenger.Default.Register<DeviceVm>(this, DeviceVm.DeviceEnabledToken, _ => NotifyAll()); // device enabled/disabled by the user
 		}
 
 		#region Properties and commands
