@@ -54,8 +54,8 @@ namespace MediaManager.Scanning
 			/// </summary>
 			public bool Pass(string path)
 			{
-				string path2 = (IsFileName ? Path.GetFileName(path) : path);
-				return path2.ToNormalizedString().Normalized.StartsWith(FilePath.Normalized) && IsAlive;
+				string comparedPath = IsFileName ? Path.GetFileName(path) : path;
+				return comparedPath.ToNormalizedString().Normalized.StartsWith(FilePath.Normalized) && IsAlive;
 			}
 		}
 		public delegate void FilesChangedEventHandler(object sender, FilesChangedEventArgs e);
@@ -75,20 +75,20 @@ namespace MediaManager.Scanning
 			// Batching loop: names keep accumulating while events arrive, and a batch is raised
 			// only after a 50 ms poll finds the queue empty, so a steady stream of events delays
 			// reporting.
-			Task.Run(async delegate
+			Task.Run(async () =>
 			{
 				// Case-insensitive set collapses repeated events for the same path into one entry
 				// per batch.
 				HashSet<string> files = new HashSet<string>(StringComparer.InvariantCultureIgnoreCase);
 				while (!isDisposed)
 				{
-					bool value = false;
-					while (filesQueue.TryDequeue(out var result))
+					bool anyQueued = false;
+					while (filesQueue.TryDequeue(out var file))
 					{
-						value = true;
-						files.Add(result);
+						anyQueued = true;
+						files.Add(file);
 					}
-					if (value)
+					if (anyQueued)
 					{
 						await Task.Delay(50);
 					}
@@ -113,7 +113,7 @@ namespace MediaManager.Scanning
 		{
 			// Snapshot with ToList before removing, so the dictionary is not changed while the
 			// query walks it.
-			foreach (PathInfo item in filesToIgnore.Values.Where((PathInfo i) => !i.IsAlive).ToList())
+			foreach (PathInfo item in filesToIgnore.Values.Where(i => !i.IsAlive).ToList())
 			{
 				filesToIgnore.TryRemove(item.FilePath, out var _);
 			}
@@ -131,8 +131,8 @@ namespace MediaManager.Scanning
 			}
 			// Old watchers are disposed first so calling Start twice does not double up events.
 			ClearWatchers();
-			fileWatchers.AddRange((from d in RootDirectory.GetCleanedRootDirectories(device.AllRootDirectories)
-				select CreateFileSystemWatcher(d)).Where((FileSystemWatcher w) => w != null));
+			fileWatchers.AddRange(RootDirectory.GetCleanedRootDirectories(device.AllRootDirectories)
+				.Select(CreateFileSystemWatcher).Where(w => w != null));
 		}
 		public void Stop()
 		{
@@ -154,7 +154,7 @@ namespace MediaManager.Scanning
 				FileSystemWatcher fileSystemWatcher = new FileSystemWatcher(rootDirectory.FullPath)
 				{
 					IncludeSubdirectories = true,
-					NotifyFilter = (NotifyFilters.FileName | NotifyFilters.Attributes | NotifyFilters.Size | NotifyFilters.LastWrite),
+					NotifyFilter = NotifyFilters.FileName | NotifyFilters.Attributes | NotifyFilters.Size | NotifyFilters.LastWrite,
 					EnableRaisingEvents = true
 				};
 				fileSystemWatcher.Changed += Watcher_Changed;
@@ -170,16 +170,13 @@ namespace MediaManager.Scanning
 		}
 		private void ClearWatchers()
 		{
-			fileWatchers.ForEach(delegate(FileSystemWatcher f)
-			{
-				f.Dispose();
-			});
+			fileWatchers.ForEach(f => f.Dispose());
 			fileWatchers.Clear();
 		}
 		private void Watcher_Changed(object sender, FileSystemEventArgs e)
 		{
 			Cleanup();
-			if (filesToIgnore.Any((KeyValuePair<NormalizedString, PathInfo> f) => f.Value.Pass(e.FullPath)))
+			if (filesToIgnore.Any(f => f.Value.Pass(e.FullPath)))
 			{
 				return;
 			}
