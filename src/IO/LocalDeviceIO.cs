@@ -79,9 +79,9 @@ namespace MediaManager.IO
             return new FileInfoWrapper(this, fileInfo, parent);
         }
 
-        protected virtual DirectoryInfoWrapper CreateDirectoryInfoWrapper(DirectoryInfo fileInfo, DirectoryInfoWrapper parent = null)
+        protected virtual DirectoryInfoWrapper CreateDirectoryInfoWrapper(DirectoryInfo directoryInfo, DirectoryInfoWrapper parent = null)
         {
-            return new DirectoryInfoWrapper(this, fileInfo, parent);
+            return new DirectoryInfoWrapper(this, directoryInfo, parent);
         }
 
         /// <summary>

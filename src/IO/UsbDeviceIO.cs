@@ -52,9 +52,9 @@ namespace MediaManager.IO
             return new UsbFileInfoWrapper(this, fileInfo, parent as UsbDirectoryInfoWrapper);
         }
 
-        protected override DirectoryInfoWrapper CreateDirectoryInfoWrapper(DirectoryInfo fileInfo, DirectoryInfoWrapper parent)
+        protected override DirectoryInfoWrapper CreateDirectoryInfoWrapper(DirectoryInfo directoryInfo, DirectoryInfoWrapper parent)
         {
-            return new UsbDirectoryInfoWrapper(this, fileInfo, parent as UsbDirectoryInfoWrapper);
+            return new UsbDirectoryInfoWrapper(this, directoryInfo, parent as UsbDirectoryInfoWrapper);
         }
 
         /// <summary>
@@ -110,8 +110,8 @@ namespace MediaManager.IO
 
         protected class UsbDirectoryInfoWrapper : DirectoryInfoWrapper
         {
-            public UsbDirectoryInfoWrapper(UsbDeviceIO deviceIO, DirectoryInfo fileInfo, UsbDirectoryInfoWrapper parent)
-                : base(deviceIO, fileInfo, parent)
+            public UsbDirectoryInfoWrapper(UsbDeviceIO deviceIO, DirectoryInfo directoryInfo, UsbDirectoryInfoWrapper parent)
+                : base(deviceIO, directoryInfo, parent)
             {
 
             }
