@@ -8,9 +8,9 @@ namespace MediaManager.TabFileBrowser
 	/// </summary>
 	internal class FileBrowserTabBusinessLogic : IFileBrowserTabBusinessLogic
 	{
-		public FileBrowserTabBusinessLogic(FileBrowserTabVm FileBrowserTabVm)
+		public FileBrowserTabBusinessLogic(FileBrowserTabVm fileBrowserTabVm)
 		{
-			this.Vm = FileBrowserTabVm;
+			this.Vm = fileBrowserTabVm;
 		}
 
 		public FileBrowserTabVm Vm { get; private set; }
