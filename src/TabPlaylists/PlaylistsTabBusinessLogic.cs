@@ -38,9 +38,9 @@ namespace MediaManager.TabPlaylists
       Messenger.Default.Register<Playlist>(this, SortVm.Token, true,
         p =>
         {
-          if (p is UserPlaylist _p)
+          if (p is UserPlaylist userPlaylist)
           {
-            playlistsSynchronizer.SaveChanges(_p.PlaylistDescription);
+            playlistsSynchronizer.SaveChanges(userPlaylist.PlaylistDescription);
           }
         });
     }
