@@ -240,12 +240,10 @@ namespace MediaManager.TabPlaylists {
     /// Any other playlist type gets Invalid, which lands in the first sidebar group.
     /// </summary>
     private static HeaderTypes GetHeaderType(PlaylistVm playlist) {
-      var p = playlist.Playlist;
-
-      switch (p) {
-        case SmartPlaylist smartPlaylist:
+      switch (playlist.Playlist) {
+        case SmartPlaylist _:
           return HeaderTypes.SmartLists;
-        case UserPlaylist userPlaylist:
+        case UserPlaylist _:
           return HeaderTypes.User;
       }
 
