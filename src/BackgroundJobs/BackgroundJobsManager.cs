@@ -286,14 +286,14 @@ namespace MediaManager.BackgroundJobs
         /// ConcurrentQueue cannot remove a single item, so the queue and the progress collection
         /// are rebuilt from every job except the given one.
         /// </summary>
-        internal void RemoveJob(BackgroundJob jobs)
+        internal void RemoveJob(BackgroundJob job)
         {
-            var job = currentJobs.ToList();
-            job.Remove(jobs);
+            var jobs = currentJobs.ToList();
+            jobs.Remove(job);
 
             ClearJobs();
 
-            AddNewJobs(job);
+            AddNewJobs(jobs);
         }
 
         void ClearJobs()
