@@ -317,17 +317,13 @@ namespace MediaManager.BackgroundJobs
 
         internal MediaFile GetDownloadingMediaFile(ManagedAudialsItemState audialsItem)
         {
-            var result = currentJobs.OfType<DownloadJob>().Select(j => j.GetMediaFile(audialsItem)).NotNull().FirstOrDefault();
-
-            return result;
+            return currentJobs.OfType<DownloadJob>().Select(j => j.GetMediaFile(audialsItem)).NotNull().FirstOrDefault();
         }
 
         public FileItem GetFileItem(FileBase file)
         {
             // When several jobs hold the same file, the newest job's item is the one returned.
-            var result = currentJobs.ToArray().OrderByDescending(j => j.CreatedTime).Select(j => j.GetFileItem(file)).NotNull().ToList().FirstOrDefault();
-            
-            return result;
+            return currentJobs.ToArray().OrderByDescending(j => j.CreatedTime).Select(j => j.GetFileItem(file)).NotNull().ToList().FirstOrDefault();
         }
 
         static string GetJobsContent(Dictionary<BackgroundJob, int> jobs)

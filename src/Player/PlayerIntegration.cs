@@ -120,7 +120,7 @@ namespace MediaManager.Player
         source = plugin.Name
       };
 
-      var res = new SearchResultData(result, null, plugin)
+      return new SearchResultData(result, null, plugin)
       {
         Album = searchResult.Album,
         Year = searchResult.Year,
@@ -128,8 +128,6 @@ namespace MediaManager.Player
         IsVideo = searchResult.IsVideo,
         Bitrate = searchResult.Bitrate
       };
-
-      return res;
     }
   }
 

@@ -183,8 +183,7 @@ namespace MediaManager.Utils
                 case AudialsItems.SourceType.MoviesImport:
                     // The movie type is cast to MediaTypes, with VideoWmv passed as the fallback
                     // value.
-                    var type = itemData.fileTagsData.movieType.CastTo(MediaTypes.VideoWmv);
-                    return type;
+                    return itemData.fileTagsData.movieType.CastTo(MediaTypes.VideoWmv);
                 case AudialsItems.SourceType.StreamCaptureAgent:
                     return MediaTypes.SyncSource;
                 default:
