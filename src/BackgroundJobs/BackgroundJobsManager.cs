@@ -301,7 +301,7 @@ namespace MediaManager.BackgroundJobs
             // Drains the queue item by item because ConcurrentQueue in this framework has no
             // Clear.
             while (currentJobs.Count > 0)
-                currentJobs.TryDequeue(out var job);
+                currentJobs.TryDequeue(out _);
 
             // A new progress collection with a new cancellation source replaces the old one;
             // AddNewJobs then fills it again.

@@ -146,7 +146,6 @@ namespace MediaManager.Jobs
     private bool OnRun(out string failReason)
     {
       failReason = null;
-            var itemData = this.itemData;
             var srcFile = itemData.currentFilePath;
 
             LogHelper.Logger.Info($"Started to add item {itemData.DescriptionInPPQ} (ID: {itemData.tormeraID}, SourceType: {itemData.sourceType}) to MO");

@@ -21,7 +21,6 @@ namespace MediaManager.Utils
         public static void UpdateMediaFile(this AudialsItems.AudialsItemData itemData, MediaFile mediaFile)
         {
             var convData = itemData.converterData;
-            var isInplaceAsVideo = convData.useCustomOutputFolder;
 
             mediaFile.MediaType = GetMediaFileType(itemData);
             // Audio books use the genre as artist and album artist and leave the genre empty.
