@@ -10,7 +10,6 @@ namespace MediaManager.Utils
         /// Score grows with duration and size; for ripped sources missing start and end time lowers
         /// it. Unknown cut quality values return -1.
         /// </summary>
-        static int assertCounter;
         public static int ComputeQualityScore(MediaFile mediaFile)
         {
             var cutQuality = ECutQuality.Undefined;
