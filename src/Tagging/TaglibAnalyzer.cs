@@ -99,9 +99,9 @@ namespace MediaManager.Tagging
 					// Names are cleared only when the file has pictures, so a file without
 					// pictures keeps the names already present.
 					tags.PictureNames.Clear();
-					foreach (IPicture fileAbstraction in fileTags.Pictures)
+					foreach (IPicture picture in fileTags.Pictures)
 					{
-						SavePicture(tags, fileAbstraction);
+						SavePicture(tags, picture);
 					}
 				}
 			}
