@@ -158,7 +158,7 @@ namespace MediaManager.Tagging
 		private static TagsCollection.MediaTypes ToMediaType(TagLib.MediaTypes taglibMediaType)
 		{
 			// This relies on both enums having the same numeric values.
-			return (TagsCollection.MediaTypes)(int)taglibMediaType;
+			return (TagsCollection.MediaTypes)taglibMediaType;
 		}
 
 		/// <summary>
