@@ -286,14 +286,14 @@ namespace MediaManager.BackgroundJobs
         /// ConcurrentQueue cannot remove a single item, so the queue and the progress collection
         /// are rebuilt from every job except the given one.
         /// </summary>
-        internal void RemoveJob(BackgroundJob jobs)
+        internal void RemoveJob(BackgroundJob job)
         {
-            var job = currentJobs.ToList();
-            job.Remove(jobs);
+            var jobs = currentJobs.ToList();
+            jobs.Remove(job);
 
             ClearJobs();
 
-            AddNewJobs(job);
+            AddNewJobs(jobs);
         }
 
         void ClearJobs()
@@ -301,7 +301,7 @@ namespace MediaManager.BackgroundJobs
             // Drains the queue item by item because ConcurrentQueue in this framework has no
             // Clear.
             while (currentJobs.Count > 0)
-                currentJobs.TryDequeue(out var job);
+                currentJobs.TryDequeue(out _);
 
             // A new progress collection with a new cancellation source replaces the old one;
             // AddNewJobs then fills it again.
@@ -317,17 +317,13 @@ namespace MediaManager.BackgroundJobs
 
         internal MediaFile GetDownloadingMediaFile(ManagedAudialsItemState audialsItem)
         {
-            var result = currentJobs.OfType<DownloadJob>().Select(j => j.GetMediaFile(audialsItem)).NotNull().FirstOrDefault();
-
-            return result;
+            return currentJobs.OfType<DownloadJob>().Select(j => j.GetMediaFile(audialsItem)).NotNull().FirstOrDefault();
         }
 
         public FileItem GetFileItem(FileBase file)
         {
             // When several jobs hold the same file, the newest job's item is the one returned.
-            var result = currentJobs.ToArray().OrderByDescending(j => j.CreatedTime).Select(j => j.GetFileItem(file)).NotNull().ToList().FirstOrDefault();
-            
-            return result;
+            return currentJobs.ToArray().OrderByDescending(j => j.CreatedTime).Select(j => j.GetFileItem(file)).NotNull().ToList().FirstOrDefault();
         }
 
         static string GetJobsContent(Dictionary<BackgroundJob, int> jobs)

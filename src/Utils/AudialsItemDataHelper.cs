@@ -21,7 +21,6 @@ namespace MediaManager.Utils
         public static void UpdateMediaFile(this AudialsItems.AudialsItemData itemData, MediaFile mediaFile)
         {
             var convData = itemData.converterData;
-            var isInplaceAsVideo = convData.useCustomOutputFolder;
 
             mediaFile.MediaType = GetMediaFileType(itemData);
             // Audio books use the genre as artist and album artist and leave the genre empty.
@@ -183,8 +182,7 @@ namespace MediaManager.Utils
                 case AudialsItems.SourceType.MoviesImport:
                     // The movie type is cast to MediaTypes, with VideoWmv passed as the fallback
                     // value.
-                    var type = itemData.fileTagsData.movieType.CastTo(MediaTypes.VideoWmv);
-                    return type;
+                    return itemData.fileTagsData.movieType.CastTo(MediaTypes.VideoWmv);
                 case AudialsItems.SourceType.StreamCaptureAgent:
                     return MediaTypes.SyncSource;
                 default:
