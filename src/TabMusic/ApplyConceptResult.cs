@@ -11,7 +11,7 @@ namespace MediaManager.TabMusic
         /// A default struct has every flag false and a null message, and that state serves as the
         /// invalid result.
         /// </summary>
-        private static readonly ApplyConceptResult tf = new ApplyConceptResult();
+        private static readonly ApplyConceptResult invalidResult = new ApplyConceptResult();
         /// <summary>
         /// A struct, so every read returns a copy. Changing a flag on that copy leaves this shared
         /// value unchanged.
@@ -23,7 +23,7 @@ namespace MediaManager.TabMusic
         /// </summary>
         public static ApplyConceptResult InvalidResult
         {
-            get { return tf; }
+            get { return invalidResult; }
         }
 
 		/// <summary>
