@@ -64,7 +64,7 @@ namespace MediaManager.TabMusic
         {
             var groups = fileGroups?.ToList() ?? new List<FileGroup<T>>();
             SetTarget(groups.Any(v => v.IsAllItem), groups.Any(v => v.IsOtherItem),
-                groups.Where(v => v.IsNormalItem).Select(v => (object)v.Key.Entity.Identifier));
+                groups.Where(v => v.IsNormalItem).Select(v => v.Key.Entity.Identifier));
         }
 
         public void TargetName(string name)
