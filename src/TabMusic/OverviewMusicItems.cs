@@ -77,9 +77,8 @@ namespace MediaManager.TabMusic
                 // tab's filtered files on each read, so the result follows the current filter.
                 if (Source is FileGroup<ArtistVm> group)
                     return group.Items;
-                object src = Source;
-                if (src is ArtistVm artist)
-                    return MediaManager.MoManager.Instance.MusicTabVm.FilteredFiles.OfType<MediaFileVm>().Where((mf) => mf.Artist == artist);
+                if (Source is ArtistVm artist)
+                    return MoManager.Instance.MusicTabVm.FilteredFiles.OfType<MediaFileVm>().Where((mf) => mf.Artist == artist);
                 else
                     return new List<FileVm>();
             }
@@ -87,10 +86,10 @@ namespace MediaManager.TabMusic
 
         private void CreateItemDisplay()
         {
-            itemDisplayData = MediaManager.ItemDisplay.ItemDisplayFactory.New(Files);
+            itemDisplayData = ItemDisplayFactory.New(Files);
         }
 
-        public override TormeraItems.ItemDisplayData getDisplayItem()
+        public override ItemDisplayData getDisplayItem()
         {
             // Display data is built on first request and then reused for the life of this item.
             if (itemDisplayData == null)
@@ -309,7 +308,7 @@ namespace MediaManager.TabMusic
 
             if (index1 < 0)
             {
-                if ((x.Source as MediaTrack) is MediaTrack track1)
+                if (x.Source is MediaTrack track1)
                 {
                     if (!shuffledTracks.TryGetValue(track1, out index1))
                         index1 = int.MaxValue;
@@ -318,7 +317,7 @@ namespace MediaManager.TabMusic
 
             if (index2 < 0)
             {
-                if ((y.Source as MediaTrack) is MediaTrack track2)
+                if (y.Source is MediaTrack track2)
                 {
                     if (!shuffledTracks.TryGetValue(track2, out index2))
                         index2 = int.MaxValue;
@@ -388,7 +387,7 @@ namespace MediaManager.TabMusic
         static readonly AlbumVm nullAlbum = new AlbumVm(new Model.Album(NormalizedString.Empty, NormalizedString.Empty));
         AlbumVm expandedAlbum = nullAlbum;
 
-        public BelsaTra.Utils.ObservableList<OverviewTrackItem_MusicTab> OverviewItems { get; } = new BelsaTra.Utils.ObservableList<OverviewTrackItem_MusicTab>();
+        public ObservableList<OverviewTrackItem_MusicTab> OverviewItems { get; } = new ObservableList<OverviewTrackItem_MusicTab>();
 
         public Overview_ExpandedAlbumTracks(MusicTabVm musicTabVm)
             : base(musicTabVm.SelectedArtistsView, DuplicatesConfig.MusicDuplicates)
