@@ -174,7 +174,7 @@ namespace MediaManager.TabMusic
         {
             base.OnInitializing();
 
-            var c = SelectionManager;
+            var selectionManager = SelectionManager;
 
             // Keeps only music files that pass the filter, kept in artist, album, track order.
             filteredFilesView = new InOutCollection<FileVm, MediaFileVm>(deviceFilesView, true)
@@ -192,9 +192,9 @@ namespace MediaManager.TabMusic
             var selectedGenresView = new MediaFilesCollection(filteredFilesView)
             {
                 DebugName = "Selected Genres View",
-                InputFilter = c.PassGenre,
+                InputFilter = selectionManager.PassGenre,
             };
-            c.GenresColumn.AfterSelectionChanged(() => selectedGenresView.ResetAndUpdate());
+            selectionManager.GenresColumn.AfterSelectionChanged(() => selectedGenresView.ResetAndUpdate());
 
             artistsCollection = new GroupedFilesCollection<ArtistVm>(selectedGenresView, f => f.ArtistToUse)
             {
@@ -204,9 +204,9 @@ namespace MediaManager.TabMusic
             selectedArtistsView = new MediaFilesCollection(selectedGenresView)
             {
                 DebugName = "Selected Artists View",
-                InputFilter = c.PassArtist,
+                InputFilter = selectionManager.PassArtist,
             };
-            c.ArtistsColumn.AfterSelectionChanged(() => selectedArtistsView.ResetAndUpdate());
+            selectionManager.ArtistsColumn.AfterSelectionChanged(() => selectedArtistsView.ResetAndUpdate());
 
             // Albums are grouped from files that already pass the genre and artist selections. The
             // comparer sorts by artist first, then by album.
@@ -219,16 +219,16 @@ namespace MediaManager.TabMusic
             selectedAlbumsView = new MediaFilesCollection(selectedArtistsView)
             {
                 DebugName = "Selected Albums View",
-                InputFilter = c.PassAlbum,
+                InputFilter = selectionManager.PassAlbum,
             };
-            c.AlbumsColumn.AfterSelectionChanged(() => selectedAlbumsView.ResetAndUpdate());
+            selectionManager.AlbumsColumn.AfterSelectionChanged(() => selectedAlbumsView.ResetAndUpdate());
 
             richTracksView = new TrackRichView(selectedAlbumsView, Duplicates)
             {
                 DebugName = "Rich Tracks View",
                 GroupType = TrackGroup.ArtistAlbum,
                 AlbumComparer = Sort.AlbumArtistComparer,
-                InputFilter = c.PassAlbum,
+                InputFilter = selectionManager.PassAlbum,
             };
 
             // These all-items views read straight from filteredFilesView, so they skip the genre,
@@ -262,9 +262,9 @@ namespace MediaManager.TabMusic
             // updates.
             selectedAlbumsView.Updated += (s, e) => DeviceCollectionWrappers.UpdateObservableList();
 
-            c.GenresColumn.Initialize(genresCollection);
-            c.ArtistsColumn.Initialize(artistsCollection);
-            c.AlbumsColumn.Initialize(albumsCollection);
+            selectionManager.GenresColumn.Initialize(genresCollection);
+            selectionManager.ArtistsColumn.Initialize(artistsCollection);
+            selectionManager.AlbumsColumn.Initialize(albumsCollection);
 
             // The message uses the same static object as both its content and its token, so
             // receivers must register with that token.
