@@ -482,9 +482,9 @@ namespace MediaManager.TabMusic {
                 return false;
 
             var smgr = Vm.SelectionManager;
-            var genreVm = smgr.GenresColumn;
-            var artistVm = smgr.ArtistsColumn;
-            var albumVm = smgr.AlbumsColumn;
+            var genresColumn = smgr.GenresColumn;
+            var artistsColumn = smgr.ArtistsColumn;
+            var albumsColumn = smgr.AlbumsColumn;
             switch (concept.ConceptType) {
                 case ConceptTypes.SearchTerm:
                     // A search term only sets the filter text. The filter change handler then
@@ -494,52 +494,52 @@ namespace MediaManager.TabMusic {
                 case ConceptTypes.Genre:
                     // The columns to the right of the target column are set to All first, then the
                     // target itself, then the columns to its left.
-                    albumVm.TargetAllItem();
-                    artistVm.TargetAllItem();
+                    albumsColumn.TargetAllItem();
+                    artistsColumn.TargetAllItem();
 
                     var genreName = ((TormeraConcept_Genre)concept).GenreName;
                     if (((TormeraConcept_Genre)concept).IsOtherGenres)
-                        genreVm.TargetOtherItem();
+                        genresColumn.TargetOtherItem();
                     else
-                        genreVm.TargetName(genreName);
+                        genresColumn.TargetName(genreName);
 
                     return true;
                 case ConceptTypes.Artist:
-                    albumVm.TargetAllItem();
+                    albumsColumn.TargetAllItem();
 
                     var artistName = ((TormeraConcept_Artist)concept).ArtistName;
                     if (((TormeraConcept_Artist)concept).IsOtherArtists)
-                        artistVm.TargetOtherItem();
+                        artistsColumn.TargetOtherItem();
                     else
-                        artistVm.TargetName(artistName);
+                        artistsColumn.TargetName(artistName);
                     
-                    genreVm.TargetAllItem();
+                    genresColumn.TargetAllItem();
 
                     return true;
                 case ConceptTypes.Album:
                     var albumConcept = (TormeraConcept_Album)concept;
                     var identifier = IdentifierUtils.GetIdentifier(albumConcept.ArtistName, albumConcept.AlbumName);
 
-                    albumVm.TargetIdentifier(identifier);
+                    albumsColumn.TargetIdentifier(identifier);
 
                     artistName = ((TormeraConcept_Album)concept).ArtistName;
-                    artistVm.TargetName(artistName);
+                    artistsColumn.TargetName(artistName);
 
-                    genreVm.TargetAllItem();
+                    genresColumn.TargetAllItem();
 
                     return true;
                 case ConceptTypes.ArtistTrack:
                     var trackConcept = (TormeraConcept_ArtistTrack)concept;
 
-                    albumVm.TargetAllItem();
+                    albumsColumn.TargetAllItem();
 
                     artistName = ((TormeraConcept_ArtistTrack)concept).Artist;
                     if (string.IsNullOrEmpty(artistName))
-                        artistVm.TargetOtherItem();
+                        artistsColumn.TargetOtherItem();
                     else
-                        artistVm.TargetName(artistName);
+                        artistsColumn.TargetName(artistName);
 
-                    genreVm.TargetAllItem();
+                    genresColumn.TargetAllItem();
 
                     // A concrete file is selected directly. Otherwise every filtered file with the
                     // same artist and normalized title is selected once the view updates.
@@ -557,11 +557,11 @@ namespace MediaManager.TabMusic {
                 case ConceptTypes.Track:
                     var trackConcept2 = (TormeraConcept_Track)concept;
 
-                    albumVm.TargetAllItem();
+                    albumsColumn.TargetAllItem();
                     // The Track concept means tracks with no artist, so the artist column targets
                     // the Other item.
-                    artistVm.TargetOtherItem();
-                    genreVm.TargetAllItem();
+                    artistsColumn.TargetOtherItem();
+                    genresColumn.TargetAllItem();
 
                     if (trackConcept2.MediaFile != null) {
                         smgr.SelectFilesAfterUpdate(trackConcept2.MediaFile);
@@ -577,39 +577,39 @@ namespace MediaManager.TabMusic {
                 case ConceptTypes.MultipleSelection:
                     var multipleSelectionConcept = (TormeraConcept_MultipleSelection)concept;
 
-                    albumVm.TargetAllItem();
+                    albumsColumn.TargetAllItem();
 
                     if (multipleSelectionConcept.Artists.Count == 0)
-                        artistVm.TargetAllItem();
+                        artistsColumn.TargetAllItem();
                     else
-                        artistVm.TargetIdentifiers(multipleSelectionConcept.Artists.Select(a => IdentifierUtils.GetIdentifier(a.Name)));
+                        artistsColumn.TargetIdentifiers(multipleSelectionConcept.Artists.Select(a => IdentifierUtils.GetIdentifier(a.Name)));
 
                     if (multipleSelectionConcept.Genres.Count == 0)
-                        genreVm.TargetAllItem();
+                        genresColumn.TargetAllItem();
                     else
-                        genreVm.TargetIdentifiers(multipleSelectionConcept.Genres.Select(g => IdentifierUtils.GetIdentifier(g.Name)));
+                        genresColumn.TargetIdentifiers(multipleSelectionConcept.Genres.Select(g => IdentifierUtils.GetIdentifier(g.Name)));
 
                     return true;
                 case ConceptTypes.SearchSpecial:
                     switch (((TormeraConcept_SearchSpecial)concept).ProposalType) {
                         case SearchProposals.MyMusic:
-                            albumVm.TargetAllItem();
-                            artistVm.TargetAllItem();
-                            genreVm.TargetAllItem();
+                            albumsColumn.TargetAllItem();
+                            artistsColumn.TargetAllItem();
+                            genresColumn.TargetAllItem();
                             break;
                         case SearchProposals.TopCharts:
                             // Top charts apply only in the TopCharts view. Elsewhere all targets
                             // are cleared and the apply fails.
                             if (Vm.ViewOptions.ViewDisplayType != ViewDisplayTypes.TopCharts) {
-                                albumVm.ClearTarget();
-                                artistVm.ClearTarget();
-                                genreVm.ClearTarget();
+                                albumsColumn.ClearTarget();
+                                artistsColumn.ClearTarget();
+                                genresColumn.ClearTarget();
                                 return false;
                             }
 
-                            albumVm.TargetAllItem();
-                            artistVm.TargetAllItem();
-                            genreVm.TargetAllItem();
+                            albumsColumn.TargetAllItem();
+                            artistsColumn.TargetAllItem();
+                            genresColumn.TargetAllItem();
                             return true;
                         case SearchProposals.FavList:
                             return Vm.ViewOptions.ViewDisplayType == ViewDisplayTypes.TopCharts; // favlist has same rules as chart
