@@ -444,12 +444,12 @@ namespace MediaManager.TabMusic {
                 };
             }
 
-            var all = AllEnabledFiles.FirstOrDefault(predicate);
-            if (all != null) {
+            var file = AllEnabledFiles.FirstOrDefault(predicate);
+            if (file != null) {
                 if (Vm.DeviceConfig.IsCopyMode) {
                     return new ApplyConceptResult {
                         IsValid = true,
-                        DeviceToChange = all.Device,
+                        DeviceToChange = file.Device,
                     };
 
                 }
@@ -460,12 +460,12 @@ namespace MediaManager.TabMusic {
                 };
             }
 
-            all = AllDisabledFiles.FirstOrDefault(predicate);
-            if (all != null) {
+            file = AllDisabledFiles.FirstOrDefault(predicate);
+            if (file != null) {
 
                 return new ApplyConceptResult {
                     IsValid = true,
-                    DeviceToChange = all.Device,
+                    DeviceToChange = file.Device,
                 };
             }
 
