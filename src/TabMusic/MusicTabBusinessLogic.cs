@@ -307,9 +307,9 @@ namespace MediaManager.TabMusic {
                 return;
             }
 
-            var dict = StaticInfoAPI.GetArtistTwitterAndFacebook(uid);
-            Vm.TwitterUrl = dict.Key;
-            Vm.FacebookUrl = dict.Value;
+            var twitterAndFacebook = StaticInfoAPI.GetArtistTwitterAndFacebook(uid);
+            Vm.TwitterUrl = twitterAndFacebook.Key;
+            Vm.FacebookUrl = twitterAndFacebook.Value;
         }
 
         #endregion IMusicTabBusinessLogic messages
