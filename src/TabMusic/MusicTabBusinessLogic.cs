@@ -522,7 +522,7 @@ namespace MediaManager.TabMusic {
 
                     albumsColumn.TargetIdentifier(identifier);
 
-                    artistName = ((TormeraConcept_Album)concept).ArtistName;
+                    artistName = albumConcept.ArtistName;
                     artistsColumn.TargetName(artistName);
 
                     genresColumn.TargetAllItem();
@@ -533,7 +533,7 @@ namespace MediaManager.TabMusic {
 
                     albumsColumn.TargetAllItem();
 
-                    artistName = ((TormeraConcept_ArtistTrack)concept).Artist;
+                    artistName = trackConcept.Artist;
                     if (string.IsNullOrEmpty(artistName))
                         artistsColumn.TargetOtherItem();
                     else
