@@ -754,8 +754,7 @@ namespace MediaManager.TabMusic {
                 ? selectedArtists.Select(a => new TormeraConcept_MultipleSelection.ItemInfo(a.Key.Uid, a.Key?.Name)).ToList()
                 : new List<TormeraConcept_MultipleSelection.ItemInfo>();
 
-            var multipleSelection = new MultipleSelectionProposal(genres, artists) { IsLocal = true};
-            return multipleSelection;
+            return new MultipleSelectionProposal(genres, artists) { IsLocal = true};
         }
 
         #endregion Data Model was changed
