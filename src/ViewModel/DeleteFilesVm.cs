@@ -72,48 +72,48 @@ namespace MediaManager.ViewModel
 			}
 			public static List<DeviceGroup> CreateDeviceGroups(IEnumerable<FileVm> files)
 			{
-				List<DeviceGroup> list = new List<DeviceGroup>();
+				List<DeviceGroup> groups = new List<DeviceGroup>();
 				foreach (FileVm file in files)
 				{
 					object fileSource = GetFileSource(file);
 					// A device holding both media files and other files gets two groups, split by
 					// IsMediafilesGroup.
-					DeviceGroup deviceGroup = list.FirstOrDefault((DeviceGroup g) => object.Equals(fileSource, g.Source) && g.IsMediafilesGroup == file is MediaFileVm);
+					DeviceGroup deviceGroup = groups.FirstOrDefault((DeviceGroup g) => object.Equals(fileSource, g.Source) && g.IsMediafilesGroup == file is MediaFileVm);
 					if (deviceGroup == null)
 					{
 						deviceGroup = new DeviceGroup(fileSource, file is MediaFileVm);
-						list.Add(deviceGroup);
+						groups.Add(deviceGroup);
 					}
 					deviceGroup.Files.Add(file);
 				}
-				List<DeviceGroup> list2 = list.OrderBy((DeviceGroup f) => f, Comparer<DeviceGroup>.Create(OnCompareGroups)).ToList();
-				DeviceGroup deviceGroup2 = list2.FirstOrDefault();
+				List<DeviceGroup> sortedGroups = groups.OrderBy((DeviceGroup f) => f, Comparer<DeviceGroup>.Create(OnCompareGroups)).ToList();
+				DeviceGroup firstGroup = sortedGroups.FirstOrDefault();
 				// Set before expanding so the first group does not try to collapse itself.
-				expandedGroup = deviceGroup2;
-				if (deviceGroup2 == null)
+				expandedGroup = firstGroup;
+				if (firstGroup == null)
 				{
 					return new List<DeviceGroup>();
 				}
-				deviceGroup2.IsExpanded = true;
+				firstGroup.IsExpanded = true;
 				// Small lists show every group expanded; larger lists start with only the first
 				// one open.
 				if (DeleteListCount <= DeleteListExpandedLimit)
 				{
-					list2.ForEach(delegate(DeviceGroup g)
+					sortedGroups.ForEach(delegate(DeviceGroup g)
 					{
 						g.IsExpanded = true;
 					});
 				}
-				return list2;
+				return sortedGroups;
 			}
 			private static int OnCompareGroups(DeviceGroup x, DeviceGroup y)
 			{
 				// Device groups follow the device manager order; non-device sources sort with key
 				// 99, behind devices at low indexes.
-				int num = ComparerHelper.CompareDefaultFirst(x, y, (DeviceGroup i) => (!(i.Source is DeviceVm d)) ? 99 : MoManager.Instance.DeviceManager.Vm.AllDevices.IndexOf(d), 0);
-				if (num != 0)
+				int result = ComparerHelper.CompareDefaultFirst(x, y, (DeviceGroup i) => (!(i.Source is DeviceVm d)) ? 99 : MoManager.Instance.DeviceManager.Vm.AllDevices.IndexOf(d), 0);
+				if (result != 0)
 				{
-					return num;
+					return result;
 				}
 				// Link groups are ordered by their string source.
 				if (x.Source is string)
