@@ -40,7 +40,7 @@ namespace MediaManager.ViewModel
 			{
 				get
 				{
-					if (Files.OfType<MediaFileVm>().Any((MediaFileVm mf) => !mf.Entity.IsDuplicateVisible))
+					if (Files.OfType<MediaFileVm>().Any(mf => !mf.Entity.IsDuplicateVisible))
 					{
 						return Files.OfType<MediaFileVm>().Count() > 1;
 					}
@@ -78,7 +78,7 @@ namespace MediaManager.ViewModel
 					object fileSource = GetFileSource(file);
 					// A device holding both media files and other files gets two groups, split by
 					// IsMediafilesGroup.
-					DeviceGroup deviceGroup = groups.FirstOrDefault((DeviceGroup g) => object.Equals(fileSource, g.Source) && g.IsMediafilesGroup == file is MediaFileVm);
+					DeviceGroup deviceGroup = groups.FirstOrDefault(g => object.Equals(fileSource, g.Source) && g.IsMediafilesGroup == file is MediaFileVm);
 					if (deviceGroup == null)
 					{
 						deviceGroup = new DeviceGroup(fileSource, file is MediaFileVm);
@@ -86,7 +86,7 @@ namespace MediaManager.ViewModel
 					}
 					deviceGroup.Files.Add(file);
 				}
-				List<DeviceGroup> sortedGroups = groups.OrderBy((DeviceGroup f) => f, Comparer<DeviceGroup>.Create(OnCompareGroups)).ToList();
+				List<DeviceGroup> sortedGroups = groups.OrderBy(f => f, Comparer<DeviceGroup>.Create(OnCompareGroups)).ToList();
 				DeviceGroup firstGroup = sortedGroups.FirstOrDefault();
 				// Set before expanding so the first group does not try to collapse itself.
 				expandedGroup = firstGroup;
@@ -99,7 +99,7 @@ namespace MediaManager.ViewModel
 				// one open.
 				if (DeleteListCount <= DeleteListExpandedLimit)
 				{
-					sortedGroups.ForEach(delegate(DeviceGroup g)
+					sortedGroups.ForEach(g =>
 					{
 						g.IsExpanded = true;
 					});
@@ -110,7 +110,7 @@ namespace MediaManager.ViewModel
 			{
 				// Device groups follow the device manager order; non-device sources sort with key
 				// 99, behind devices at low indexes.
-				int result = ComparerHelper.CompareDefaultFirst(x, y, (DeviceGroup i) => (!(i.Source is DeviceVm d)) ? 99 : MoManager.Instance.DeviceManager.Vm.AllDevices.IndexOf(d), 0);
+				int result = ComparerHelper.CompareDefaultFirst(x, y, i => i.Source is DeviceVm d ? MoManager.Instance.DeviceManager.Vm.AllDevices.IndexOf(d) : 99);
 				if (result != 0)
 				{
 					return result;
@@ -118,7 +118,7 @@ namespace MediaManager.ViewModel
 				// Link groups are ordered by their string source.
 				if (x.Source is string)
 				{
-					return ComparerHelper.CompareDefaultFirst(x, y, (DeviceGroup f) => f.Source as string, null);
+					return ComparerHelper.CompareDefaultFirst(x, y, f => f.Source as string);
 				}
 				return 0;
 			}
@@ -198,7 +198,7 @@ namespace MediaManager.ViewModel
 		}
 		private void RefreshAffectedPlaylists()
 		{
-			AffectedPlaylists = MoManager.Instance.PlaylistsTabBusinessLogic.MiniPlayerVm.UserPlaylists.Where((PlaylistVm p) => p.MediaFiles.OfType<FileVm>().Intersect(ModifiedDeleteList).Any()).ToList();
+			AffectedPlaylists = MoManager.Instance.PlaylistsTabBusinessLogic.MiniPlayerVm.UserPlaylists.Where(p => p.MediaFiles.OfType<FileVm>().Intersect(ModifiedDeleteList).Any()).ToList();
 		}
 		public void AddDeviceToDeleteList(object source)
 		{
@@ -208,11 +208,11 @@ namespace MediaManager.ViewModel
 				if (DeleteList != null)
 				{
 					// The Contains check prevents duplicates when a group is added back.
-					ModifiedDeleteList.AddRange(DeleteList.Where((FileVm f) => f.Device == device && !ModifiedDeleteList.Contains(f)));
+					ModifiedDeleteList.AddRange(DeleteList.Where(f => f.Device == device && !ModifiedDeleteList.Contains(f)));
 				}
 				break;
 			case string linkSource:
-				ModifiedDeleteList.AddRange(DeleteList.Where((FileVm f) => f is MediaFileVm mediaFileVm && mediaFileVm.IsSearchResult && string.Equals(linkSource, mediaFileVm.PluginName) && !ModifiedDeleteList.Contains(f)));
+				ModifiedDeleteList.AddRange(DeleteList.Where(f => f is MediaFileVm mediaFileVm && mediaFileVm.IsSearchResult && string.Equals(linkSource, mediaFileVm.PluginName) && !ModifiedDeleteList.Contains(f)));
 				break;
 			}
 			AnyItemsToDelete = ModifiedDeleteList.Count > 0;
@@ -225,11 +225,11 @@ namespace MediaManager.ViewModel
 			case DeviceVm device:
 				if (DeleteList != null)
 				{
-					ModifiedDeleteList.RemoveAll((FileVm f) => f.Device == device);
+					ModifiedDeleteList.RemoveAll(f => f.Device == device);
 				}
 				break;
 			case string linkSource:
-				ModifiedDeleteList.RemoveAll((FileVm f) => f is MediaFileVm mediaFileVm && mediaFileVm.IsSearchResult && string.Equals(linkSource, mediaFileVm.PluginName));
+				ModifiedDeleteList.RemoveAll(f => f is MediaFileVm mediaFileVm && mediaFileVm.IsSearchResult && string.Equals(linkSource, mediaFileVm.PluginName));
 				break;
 			}
 			AnyItemsToDelete = ModifiedDeleteList.Count > 0;
