@@ -118,7 +118,7 @@ namespace MediaManager.ViewModel
 		{
 			get
 			{
-				if (itemDisplayData.Files.Count() == 1 && (itemDisplayData.Files.First().Entity as MediaFile) is MediaFile result)
+				if (itemDisplayData.Files.Count() == 1 && itemDisplayData.Files.First().Entity is MediaFile result)
 				{
 					return result;
 				}
@@ -144,7 +144,7 @@ namespace MediaManager.ViewModel
 		public PropertiesEditorVm()
 		{
 			SaveCommand = new RelayCommand(OnSave);
-			OpenFolderCommand = new RelayCommand(delegate
+			OpenFolderCommand = new RelayCommand(() =>
 			{
 				CommandsCenterBase.OnOpenFolder((MediaFile)editableData.Target);
 			});
@@ -182,11 +182,11 @@ namespace MediaManager.ViewModel
 				return;
 			}
 			List<SubtitleFile> subtitleFiles = XmlSerializerHelper.DeserializeFromText<List<SubtitleFile>>(singleMediaFile.Video.Subtitles, false);
-			subtitleFiles.ForEach(delegate(SubtitleFile s)
+			subtitleFiles.ForEach(s =>
 			{
 				s.MediaFile = singleMediaFile;
 			});
-			subtitleFiles.Select((SubtitleFile s) => new SubtitleFileWrapper
+			subtitleFiles.Select(s => new SubtitleFileWrapper
 			{
 				SubtitleFile = s
 			}).ForEach(Subtitles.Add);
@@ -210,7 +210,7 @@ namespace MediaManager.ViewModel
 		{
 			MediaFile singleMediaFile = SingleMediaFile;
 			// The same path cannot be added twice; a null return means nothing was added.
-			if (singleMediaFile == null || Subtitles.Any((SubtitleFileWrapper s) => s.SubtitleFile.FilePath == filePath))
+			if (singleMediaFile == null || Subtitles.Any(s => s.SubtitleFile.FilePath == filePath))
 			{
 				return null;
 			}
