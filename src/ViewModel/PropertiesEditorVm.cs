@@ -56,7 +56,7 @@ namespace MediaManager.ViewModel
 				}
 			}
 		}
-		private MoEditableData originalEditablelData;
+		private MoEditableData originalEditableData;
 		private MoEditableData editableData;
 		private MoItemDisplayData itemDisplayData;
 		private bool showSubtitles;
@@ -170,7 +170,7 @@ namespace MediaManager.ViewModel
 		public void Initialize(MoItemDisplayData itemDisplayData)
 		{
 			ItemDisplayData = itemDisplayData;
-			originalEditablelData = itemDisplayData.EditableData;
+			originalEditableData = itemDisplayData.EditableData;
 			// Works on a clone so cancelling the dialog leaves the original untouched.
 			EditableData = itemDisplayData.EditableData.Clone();
 			EditableData.IsInEditMode = true;
@@ -199,7 +199,7 @@ namespace MediaManager.ViewModel
 				// adds made here count as modifications.
 				editableData.Subtitles.Value = XmlSerializerHelper.SerializeAsText((from s in Subtitles
 					select s.SubtitleFile).ToList(), null);
-				editableData?.CopyModifiedPropertiesTo(originalEditablelData);
+				editableData?.CopyModifiedPropertiesTo(originalEditableData);
 				if (GlobalItemDisplayDataModel.Instance.CurrentDisplayItem is MoItemDisplayData moItemDisplayData)
 				{
 					moItemDisplayData.EditableData.NotifyIsModified();
