@@ -426,7 +426,7 @@ namespace MediaManager.ViewModel
 	{
 		internal override object GetIdentifier(MediaTrack track)
 		{
-			// This must match the identifier passed to the group at line 382, so that
+			// This must match the identifier passed to the group in OnCreateGroup, so that
 			// RemoveGroupFromCache finds the same key.
 			return track.MediaFile?.ArtistToUse;
 		}
@@ -441,7 +441,7 @@ namespace MediaManager.ViewModel
 	{
 		internal override object GetIdentifier(MediaTrack track)
 		{
-			// This must match the album given to the group at line 395 for removal by Identifier
+			// This must match the album given to the group in OnCreateGroup for removal by Identifier
 			// to work.
 			return track.MediaFile?.Album;
 		}
