@@ -22,8 +22,8 @@ namespace MediaManager.Anywhere
             Name = anywhereCollection.name;
             Id = MbsIdUtils.GetDeviceId(anywhereCollection.deviceID);
             MbsId = anywhereCollection.deviceID;
-            SetIsOnline(anywhereCollection.deviceState == DeviceStates.Connected);
-            SetIndexUpToDate(anywhereCollection.indexState == IndexStates.UpToDate);
+            SetIsOnline(anywhereCollection.deviceState == DeviceStates.online);
+            SetIndexUpToDate(anywhereCollection.indexState == IndexStates.uptodate);
         }
 
         public override bool IsOnline { get { return isOnline; } }

@@ -39,16 +39,12 @@ namespace jData.usermedia.collections
     public enum IndexStates
     {
         outdated,
-        uptodate,
-        /// <summary>The same state as uptodate; both names are used by the module.</summary>
-        UpToDate = uptodate
+        uptodate
     }
 
     public enum DeviceStates
     {
         offline,
-        online,
-        /// <summary>The same state as online; both names are used by the module.</summary>
-        Connected = online
+        online
     }
 }
