@@ -63,8 +63,8 @@ namespace MediaManager.Data
 			public bool IsDeviceEmpty(Device device)
 			{
 				return device.Collection != null
-					&& Collections.TryGetValue(device.Collection, out var _childrenCount)
-					&& _childrenCount == 0;
+					&& Collections.TryGetValue(device.Collection, out var filesCount)
+					&& filesCount == 0;
 			}
 
 			public void LogInfo()
@@ -1123,14 +1123,14 @@ namespace MediaManager.Data
 		{
 			// Removes by identifier, so the instance that is deleted and reported is the stored
 			// one, which may differ from the one passed in.
-			if (dataDictionary.TryRemove(entity.Identifier, out var updateEntity))
+			if (dataDictionary.TryRemove(entity.Identifier, out var removedEntity))
 			{
 				if (removeFromDatabase)
 				{
-					itemsToRemoveFromDatabase.Add(updateEntity);
+					itemsToRemoveFromDatabase.Add(removedEntity);
 				}
 
-				collectionChangedNotifier.Remove(updateEntity);
+				collectionChangedNotifier.Remove(removedEntity);
 
 				return true;
 			}
