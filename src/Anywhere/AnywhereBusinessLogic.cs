@@ -118,7 +118,7 @@ namespace MediaManager.Anywhere
                     // device.
                     if (anywhereCollection.deviceID != moManager.DeviceManager.PcDevice?.MbsId)
                     {
-                        var newVm = moManager.DeviceManager.AddDevice(new AnywhereDevice(anywhereCollection), false);
+                        moManager.DeviceManager.AddDevice(new AnywhereDevice(anywhereCollection), false);
                     }
                 }
             }
@@ -158,7 +158,7 @@ namespace MediaManager.Anywhere
             }
             else if (audialsEvent is InsertItems)
             {
-                InsertItems insertItems = ((InsertItems)audialsEvent);
+                InsertItems insertItems = (InsertItems)audialsEvent;
                 remoteCollections.AddRange(insertItems.data.OfType<RemoteCollection>());
             }
             await RefreshCollections();
