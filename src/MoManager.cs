@@ -248,7 +248,7 @@ namespace MediaManager
 			MbsOperations.Initialize();
 			AnywhereBusinessLogic.Initialize();
 			TormeraLoginManager.Instance.TormeraAccountChanged += TormeraLoginManager_TormeraAccountChanged;
-			TormeraSession.Instance.TormeraSessionChanged += TormeraSession_TormeraSessionChanged;;
+			TormeraSession.Instance.TormeraSessionChanged += TormeraSession_TormeraSessionChanged;
 
 			Data.Loaded += (s, e) =>
 			{
@@ -595,7 +595,7 @@ namespace MediaManager
 			if (streamingDevice == null)
 			{
 				//this happens during tests
-				return (new MediaFile[0]);
+				return new MediaFile[0];
 			}
 
 			if (!streamingDevice.IsEnabled)
@@ -603,7 +603,7 @@ namespace MediaManager
 				var t = new TaskDialogOptions { Content = GUIUtils.GetStringResource("MediaManager_UserMessage_ActivateStreamingCollection"), CommonButtons = TaskDialogCommonButtons.OKCancel, MainIcon = TaskDialogIcon.Info };
 				if (TaskDialog.Show(t).Result == TaskDialogSimpleResult.Cancel)
 				{
-					return (new MediaFile[0]);
+					return new MediaFile[0];
 				}
 				DelayHelper.Delay(200, () => streamingDevice.IsEnabled = true);
 			}
