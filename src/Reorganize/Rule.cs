@@ -318,7 +318,7 @@ namespace MediaManager.Reorganize
         {
             get
             {
-                var index = rules.FindIndex(r => r.IsGroup && r.Name == "CUSTOM RULES") + 1;
+                var index = rules.FindIndex(r => r.IsGroup && r.Name == XmlRuleCollection.Defaults.CustomGroupName) + 1;
                 if (index <= 0)
                     yield break;
                 while (index < rules.Count && !rules[index].IsGroup)
@@ -332,7 +332,7 @@ namespace MediaManager.Reorganize
         /// </summary>
         public void Add(Rule rule, bool notify = true)
         {
-            if (rules.FindIndex(r => r.IsGroup && r.Name == "CUSTOM RULES") >= 0)
+            if (rules.FindIndex(r => r.IsGroup && r.Name == XmlRuleCollection.Defaults.CustomGroupName) >= 0)
                 rule.IsCustom = true;
             rules.Add(rule);
             if (notify)
