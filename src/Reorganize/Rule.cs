@@ -255,7 +255,7 @@ namespace MediaManager.Reorganize
                         break;
                     case RuleAttribute _:
                         // A plain separator sitting just before a tag attribute is removed.
-                        if (prevAttr is SeparatorAttribute separator2 && !separator2.IsDirectorySeparator)
+                        if (prevAttr is SeparatorAttribute separatorBefore && !separatorBefore.IsDirectorySeparator)
                             ruleAttributes.Remove(prevAttr);
                         nextTextOnly = false;
                         nextSaveValue = true;
