@@ -409,7 +409,7 @@ namespace MediaManager.Reorganize.Xml
 
             //Add all missing Default Attributes
             var missingDefaultAttributes = Defaults.Attributes
-                .Where(a => DefaultAttributes.All(a1 => a1.Alias != a.Alias)).ToList();
+                .Where(a => DefaultAttributes.All(existing => existing.Alias != a.Alias)).ToList();
 
             DefaultAttributes.AddRange(missingDefaultAttributes);
 
@@ -439,7 +439,7 @@ namespace MediaManager.Reorganize.Xml
                 customGroupIndex = rules.Count - 1;
             }
 
-            var missingRules = Defaults.Rules.Where(r => rules.All(r1 => r1.Name != r.Name)).ToList();
+            var missingRules = Defaults.Rules.Where(r => rules.All(existing => existing.Name != r.Name)).ToList();
             saveRequired |= missingRules.Count > 0;
 
             // Subfolder rules go just before the custom header index, and flat rules before the
