@@ -126,7 +126,7 @@ namespace MediaManager.Reorganize
         /// <summary>
         /// Other files are never copied by this overload.
         /// </summary>
-        public bool CopyFile(OtherFile mediaFile, string originalPath)
+        public bool CopyFile(OtherFile file, string originalPath)
         {
             return false;
         }
