@@ -1,12 +1,8 @@
-using log4net.Util;
 using ManagedInterfaces;
 using MediaManager.Model;
 using MediaManager.Utils;
-using Microsoft.Win32;
 using BelsaTra.Utils;
 using System;
-using System.Reflection.Emit;
-using Utils;
 
 
 namespace MediaManager.Reorganize

@@ -1,7 +1,4 @@
 using System;
- using MediaManager.Model;
- using MediaManager.Utils;
- using BelsaTra.Utils;
  
 namespace MediaManager.Reorganize
 {
