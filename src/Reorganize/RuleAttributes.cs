@@ -280,8 +280,8 @@ namespace MediaManager.Reorganize
         /// </summary>
         public static FileAttribute SeasonNumber { get; } = new IntAttribute("SeasonNumber", f => f.Video.TvEpisodeNumber > 0 ? f.Video.TvSeasonNumber : 0, (f, v) => f.Video.TvSeasonNumber = v);
         public static FileAttribute EpisodeNumber { get; } = new IntAttribute("EpisodeNumber", f => f.Video.TvSeasonNumber > 0 ? f.Video.TvEpisodeNumber : 0, (f, v) => f.Video.TvEpisodeNumber = v);        
-        public static FileAttribute StartDateTime { get; } = new DateTimeAttribute("StartDateTime", OnGetStartTime, (f, v) => f.Autorip.RecStartTime = v, MediaManager.Utils.UnixTimeUtils.UnixTimeToDateTime(0));
-        public static FileAttribute EndDateTime { get; } = new DateTimeAttribute("EndDateTime", f => GetLocalDate(f.Autorip.RecEndTime), (f, v) => f.Autorip.RecEndTime = v, MediaManager.Utils.UnixTimeUtils.UnixTimeToDateTime(0));
+        public static FileAttribute StartDateTime { get; } = new DateTimeAttribute("StartDateTime", OnGetStartTime, (f, v) => f.Autorip.RecStartTime = v, UnixTimeUtils.UnixTimeToDateTime(0));
+        public static FileAttribute EndDateTime { get; } = new DateTimeAttribute("EndDateTime", f => GetLocalDate(f.Autorip.RecEndTime), (f, v) => f.Autorip.RecEndTime = v, UnixTimeUtils.UnixTimeToDateTime(0));
         public static FileAttribute Station { get; } = new StringAttribute("Station", f => f.IsMae ? f.Artist : f.Autorip.StationName, OnSetStation);
         public static FileAttribute FileName { get; } = new StringAttribute(@"FileName", f => Path.GetFileNameWithoutExtension(f.Path), OnSetFileName);
         public static FileAttribute Playlist { get; } = new StringAttribute(@"Playlist", OnGetFirstPlaylist, (f, v) => DataExtensionHelper.SetExtendedData(f.Path, "Playlist", v));
