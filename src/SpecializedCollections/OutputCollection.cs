@@ -34,18 +34,18 @@ namespace MediaManager.SpecializedCollections
 				{
 					return;
 				}
+				isVisible = value;
 				if (value)
 				{
-					isVisible = value;
 					OnSetVisible();
 				}
 				else
 				{
-					// A hidden collection is emptied and from then on ignores Add, Remove, Clear
-					// and Reset; becoming visible again rebuilds it from the parent. It is emptied
-					// while still visible, as Clear ignores a hidden collection.
+					// A hidden collection keeps the items it held when it was hidden (Clear ignores a
+					// hidden collection), so the items of a view that is not shown can still be read.
+					// From then on it ignores Add, Remove, Clear and Reset; becoming visible again
+					// rebuilds it from the parent.
 					Clear();
-					isVisible = value;
 				}
 			}
 		}

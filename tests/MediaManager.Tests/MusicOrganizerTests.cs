@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using MediaManager.Controls.TagDialog;
 using MediaManager.EF;
 using MediaManager.Model;
+using MediaManager.TabPlaylists;
 using MediaManager.Tests.Config;
 using MediaManager.Tests.Scanning;
 using Xunit;
@@ -102,6 +103,37 @@ namespace MediaManager.Tests
 			Assert.Empty(MoManager.Instance.Data.GetFiles(device.Collection));
 			Assert.False(File.Exists(files[0].Path));
 			Assert.True(File.Exists(files[1].Path));
+		}
+
+		[Fact]
+		public async Task AFileDeletedFromTheLibraryLeavesEveryUserPlaylistThatHoldsItAlsoOneNotShownAndAfterARestart()
+		{
+			var device = await ScannedDeviceAsync("playlists", ("Alpha", "A"), ("Alpha", "B"));
+			device.MbsId = device.Id;
+			var files = MoManager.Instance.Data.GetFiles(device.Collection).OrderBy(f => f.Path).Cast<MediaFile>().ToArray();
+			var mainVm = MoManager.Instance.MainVm;
+			mainVm.PlaylistsTabVm.Initialize();
+			mainVm.MiniPlayerVm.Initialize();
+			var logic = MoManager.Instance.PlaylistsTabBusinessLogic;
+			logic.Initialize();
+			var road = logic.CreateNewPlaylist("Road Trip");
+			logic.AddToPlaylist(road, files);
+			var wrapper = logic.Vm.AllWrappers.First(w => w.PlaylistVm.Playlist == road);
+			await MoTestDevice.WaitUntil(() => wrapper.PlaylistVm.MediaFiles.Count() == 2);
+			// The clone is then the current playlist, and "Road Trip" is not shown.
+			logic.Vm.Commands.Clone.Execute(wrapper);
+			await MoTestDevice.WaitUntil(() => logic.MiniPlayerVm.UserPlaylists.All(p => p.MediaFiles.Count() == 2));
+
+			MoManager.Instance.MusicOrganizer.DeleteFiles(new[] { files[0] }, false, false);
+
+			// A view that is not shown is rebuilt when it is shown again, so the entries are read.
+			int[] Ids(PlaylistVm playlist) => ((UserPlaylist)playlist.Playlist).Entries.Select(e => e.LocalId).ToArray();
+			await MoTestDevice.WaitUntil(() => logic.Vm.UserPlaylists.All(p => Ids(p).Length == 1));
+			Assert.All(logic.Vm.UserPlaylists, p => Assert.Equal(new[] { files[1].Id }, Ids(p)));
+			var again = new PlaylistsTabBusinessLogic(new PlaylistsTabVm(mainVm.DataVm, mainVm.DeviceConfigVm), new MiniPlayerVm(mainVm.DataVm, mainVm.DeviceConfigVm));
+			again.Initialize();
+			Assert.Equal(2, again.Vm.UserPlaylists.Count());
+			Assert.All(again.Vm.UserPlaylists, p => Assert.Equal(new[] { files[1].Id }, Ids(p)));
 		}
 
 		[Fact]

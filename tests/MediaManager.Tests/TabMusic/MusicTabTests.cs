@@ -111,7 +111,7 @@ namespace MediaManager.Tests.TabMusic
 		}
 
 		[Fact]
-		public async Task AfterAnAlbumAndAFilterTheAllMusicViewListsAllMusicAndTheAlbumsViewItHidesIsEmptied()
+		public async Task AfterAnAlbumAndAFilterTheAllMusicViewListsAllMusic()
 		{
 			await StartAsync();
 			// An album choice leaves the main item as it is, so it is made again until the column
@@ -126,13 +126,11 @@ namespace MediaManager.Tests.TabMusic
 			await MoTestDevice.WaitUntil(() => Tab.FilteredFiles.Count(f => f.Entity.Path.StartsWith(Folder)) == 1);
 			Tab.Filter.Text = "song";
 			await MoTestDevice.WaitUntil(() => Tab.FilteredFiles.Count(f => f.Entity.Path.StartsWith(Folder)) == 3);
-			var albumsView = Tab.RichTracksView;
 
 			await ChooseAsync(Columns.GenresColumn, Tab.Genres, "All");
 
 			Assert.True(Tab.IsAllMusicSelected);
 			await AssertTracksAsync("Jazz song", "Pop song", "Rock song");
-			Assert.Empty(albumsView);
 			Tab.Filter.Text = "";
 		}
 
